@@ -1,0 +1,20 @@
+namespace GaltaVik.Events
+{
+    class BlockEvent : Event
+    {
+        public override bool Asynchronous
+        {
+            get { return false; }
+        }
+
+        public BlockEvent(FieldScreen fieldScreen)
+            : base(fieldScreen)
+        {
+        }
+
+        public override void BeginEvent()
+        {
+            base.BeginEvent();
+        }
+    }
+}

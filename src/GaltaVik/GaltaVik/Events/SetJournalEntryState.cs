@@ -1,0 +1,66 @@
+using Microsoft.Xna.Framework;
+using System.Xml.Linq;
+
+namespace GaltaVik.Events
+{
+    class SetJournalEntryState : Event
+    {
+        #region Abstract Implementation
+        public override bool Asynchronous
+        {
+            get { return true; }
+        }
+        #endregion
+        #region VarsConst
+
+        bool complete = true;
+        int journalEntryID;
+        bool updateOnly;
+        #endregion
+
+        #region Constructors
+        public SetJournalEntryState(FieldScreen fieldScreen) : base(fieldScreen) { }
+        #endregion
+
+        public override void BeginEvent()
+        {
+            JournalEntryState state = GaltaVikGame.GameLog.GetJournalEntry(journalEntryID);
+            if (state == null)
+            {
+                if (!updateOnly)
+                {
+                    fieldScreen.ShowPopupTip("Journal entry added.");
+                    GaltaVikGame.GameLog.SetJournalEntryState(journalEntryID, complete);
+                }
+            }
+            else
+            {
+                if (state.Complete != complete)
+                {
+                    fieldScreen.ShowPopupTip("Journal entry updated.");
+                    GaltaVikGame.GameLog.SetJournalEntryState(journalEntryID, complete);
+                }
+            }
+
+            base.BeginEvent();
+        }
+
+        public override void Update(GameTime gameTime)
+        {
+            EndEvent();
+            base.Update(gameTime);
+        }
+
+        public override void LoadXML(XElement node)
+        {
+            journalEntryID = int.Parse(node.Attribute("ID").Value);
+            complete = node.Attribute("State").Value == "Complete";
+            if (node.Attribute("UpdateOnly") != null)
+            {
+                updateOnly = bool.Parse(node.Attribute("UpdateOnly").Value);
+            }
+
+            base.LoadXML(node);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace GaltaVik
+{
+    public class GameFlag
+    {
+        public GameFlag()
+        {
+            
+        }
+    }
+}

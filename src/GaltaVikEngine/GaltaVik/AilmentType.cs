@@ -1,0 +1,4 @@
+namespace GaltaVik
+{
+    public enum AilmentType { None, Petrify, Slow, Poison, Frozen, Dark, Stun, Poison2, Burning }
+}

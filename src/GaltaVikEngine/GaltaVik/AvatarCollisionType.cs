@@ -1,0 +1,7 @@
+namespace GaltaVik
+{
+    public enum AvatarCollisionType
+    {
+        Box, PerPixel, None
+    }
+}

@@ -1,0 +1,4 @@
+namespace GaltaVik
+{
+    public enum BehaviorType { Patrol, HitAndRun, Harass, CirclePoint }
+}

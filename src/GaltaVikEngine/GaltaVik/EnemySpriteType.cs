@@ -1,0 +1,4 @@
+namespace GaltaVik
+{
+    public enum EnemySpriteType { TwoFrame, Directional, Humanoid, Slime }
+}

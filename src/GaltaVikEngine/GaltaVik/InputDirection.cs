@@ -1,0 +1,4 @@
+namespace GaltaVik
+{
+    public enum InputDirection { Up, Down, Left, Right }
+}

@@ -1,0 +1,7 @@
+namespace GaltaVik
+{
+    public enum ProjectileSpriteType
+    {
+        NonDirectional, Directional
+    }
+}

@@ -1,0 +1,7 @@
+namespace GaltaVik
+{
+    public enum StatTypes
+    {
+        ATK, DEF, STR, TGH, VIT, INT, HP, MP
+    }
+}

@@ -1,0 +1,4 @@
+namespace GaltaVik
+{
+    public enum TriggerType { Touch, Examine }
+}

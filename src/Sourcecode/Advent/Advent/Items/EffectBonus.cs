@@ -1,0 +1,4 @@
+namespace GaltaVik.Items
+{
+    public enum EffectBonus { RegenHP = 1, RegenMP = 2, RapidCharge = 3, Invisibility = 4 }
+}
