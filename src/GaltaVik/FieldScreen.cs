@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using System.Xml.Linq;
 using TiledLib;
-using System.Windows.Forms;
 using Microsoft.Xna.Framework.Media;
 
 using GaltaVik.Comparers;

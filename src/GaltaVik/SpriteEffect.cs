@@ -1,5 +1,4 @@
 using System;
-using GaltaVik.Entities;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

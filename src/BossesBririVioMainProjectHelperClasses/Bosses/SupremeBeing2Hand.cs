@@ -4,8 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using System.Xml.Linq;
 using GaltaVik.Spells;
-using GaltaVik.Logic;
-using GaltaVik.AI;
 
 namespace GaltaVik.Bosses
 {

@@ -7,9 +7,8 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 
 using GaltaVik;
-using GaltaVik.GaltaVikGame;
+using static GaltaVik.GaltaVikGame;
 using GaltaVik.Spells;
-using GaltaVik.Characters;
 using TiledLib;
 
 namespace GaltaVik.Bosses

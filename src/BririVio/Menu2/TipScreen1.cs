@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
 
-using GaltaVik.GaltaVikGame;
+using static GaltaVik.GaltaVikGame;
 
 namespace GaltaVik.Menu
 {

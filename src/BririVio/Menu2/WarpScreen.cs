@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using GaltaVik.GaltaVikGame;
+using static GaltaVik.GaltaVikGame;
 
 namespace GaltaVik.Menu
 {

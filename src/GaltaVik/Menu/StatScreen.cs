@@ -1,8 +1,6 @@
 using GaltaVik;
 using GaltaVik.Items;
-using GaltaVik.Levels;
 using GaltaVik.Menu;
-using GaltaVik.Scripting;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;

@@ -1,10 +1,8 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Storage;
 using GaltaVik.Items;
 using GaltaVik.Spells;
-using GaltaVik.Spells.Mutations;
 
 namespace GaltaVik.Bosses
 {

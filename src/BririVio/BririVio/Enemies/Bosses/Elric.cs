@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
 using GaltaVik.Spells;
 using GaltaVik.Items;
-using GaltaVik.Particles;
 using GaltaVik.Events;
 
 namespace GaltaVik.Bosses

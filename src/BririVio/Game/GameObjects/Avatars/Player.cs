@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using GaltaVik.States;
 using TiledLib;
 using System.Xml.Linq;
-using GaltaVik.GameObjects.Avatars;
 using GaltaVik.Items;
 using GaltaVik.Menu;
 using Microsoft.Xna.Framework.Audio;

@@ -2,9 +2,7 @@ using System;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using TiledLib.ObjectLayer;
 using TiledLib;
-using TiledLib.Layer;
 using Microsoft.Xna.Framework.Graphics.PackedVector;
 using GaltaVik.Spells;
 

@@ -1,8 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using TiledLib.ObjectLayer;
 using TiledLib;
-using TiledLib.Layer;
 using Microsoft.Xna.Framework.Graphics.PackedVector;
 
 namespace GaltaVik.Bosses
