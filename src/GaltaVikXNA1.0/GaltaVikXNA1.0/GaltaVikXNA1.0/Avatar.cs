@@ -69,7 +69,7 @@ namespace GaltaVik
 		
 		protected bool keepInCameraView = false;
 		
-		protected Effect colorize;
+		protected Microsoft.Xna.Framework.Graphics.Effect colorize;
 
 		protected float speedMultiplier = 1;
 
@@ -460,7 +460,7 @@ namespace GaltaVik
 				}
 			}
 			
-			colorize = FieldScreen.Content.Load<Effect>("colorize");
+			colorize = FieldScreen.Content.Load<Microsoft.Xna.Framework.Graphics.Effect>("Colorize");
 		}
 		#endregion		
 		
