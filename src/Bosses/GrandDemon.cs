@@ -9,6 +9,7 @@ namespace GaltaVik.Bosses
 {
     internal class GrandDemon : Enemy
     {
+        Timer p = new Timer();
         enum GrandDemonState
         {
             Pausing,
@@ -177,7 +178,7 @@ namespace GaltaVik.Bosses
             this.meteo.Update(gameTime);
             this.verticalLightning.Update(gameTime);
             this.waveSpell.Update(this.position, gameTime);
-            if (DamageRecoveryTimer.Running)
+            if (damageRecoveryTimer.Running)
                 damageRecoveryTimer.Update(gameTime);
 
             this.UpdateProjectiles(gameTime);

@@ -186,6 +186,12 @@ namespace GaltaVik.Events
 			base.Update(gameTime);
 		}
 
+		protected void UpdateLines()
+		{
+			if (smallFont != null)
+				nextWord = TextLines.Fill(words, nextWord, lines, line => smallFont.MeasureString(line).X <= 300);
+		}
+
 		/// <summary>
 		/// Draws dialog window and lines as applicable.
 		/// </summary>

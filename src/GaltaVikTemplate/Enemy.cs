@@ -14,6 +14,7 @@ namespace GaltaVik
 {
     public class Enemy : Avatar
     {
+        protected ref Vector2 direction { get { return ref m; } }
         #region Fields
 
         protected SpriteSheet weaponSpriteSheet;

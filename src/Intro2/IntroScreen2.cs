@@ -41,7 +41,7 @@ namespace GaltaVik.Intro
         public override void Draw(GameTime gameTime)
         {
             spriteBatch.Begin();
-            graphicsDevice.Clear(GaltaVikGame.GaltaVikGame.BlackColor);
+            graphicsDevice.Clear(GaltaVikGame.BlackColor);
 
             spriteBatch.Draw(overlookingVillage, Vector2.Zero, null, AdjustedColor, 0f, Vector2.Zero, 1.0f, SpriteEffects.None, 0);
 

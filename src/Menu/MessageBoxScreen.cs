@@ -76,6 +76,11 @@ namespace GaltaVik.Menu
             base.Update(gameTime);
         }
 
+        protected void UpdateLines()
+        {
+            nextWord = TextLines.Fill(words, nextWord, lines, line => smallFont.MeasureString(line).X <= 150);
+        }
+
         public override void Draw(GameTime gameTime)
         {
             SpriteBatch.Begin();

@@ -10,6 +10,7 @@ namespace GaltaVik.Spells
 {
 	class HolyPortal : AttackSpell
 	{
+		Vector2 portalPosition;
 		#region Variables / Properties / Constructors
 
 		public enum PortalState

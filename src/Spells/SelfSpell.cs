@@ -79,7 +79,7 @@ namespace GaltaVik.Spells
 			SelfSpell ssSrc = (SelfSpell)srcSpell;
 
 			ssTarget.flashColor = ssSrc.flashColor;
-			ssTarget.flicker = ssSrc.flicker;
+			ssTarget.projectileFlicker = ssSrc.projectileFlicker;
 			ssTarget.projectileOpacity = ssSrc.projectileOpacity;
 			ssTarget.projectileBlendMode = ssSrc.projectileBlendMode;
 		}

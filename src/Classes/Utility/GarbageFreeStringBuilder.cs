@@ -80,7 +80,7 @@ namespace GaltaVik
 
 			this.UpdateMyString();
 		}
-		public void Append(int value, int padAmount)
+		public void Append(int value, int padAmount = 0)
 		{
 			Append(value, padAmount, ' ');
 		}

@@ -64,7 +64,7 @@ namespace GaltaVik.Menu
             {
                 this.GaltaVikGame.PopScreen(this);
             }
-            else if (InputManager.InputDirectionPressed(Menu.InputDirection.Down))
+            else if (InputManager.InputDirectionPressed(InputDirection.Down))
             {
                 if (selectedSaveGame < GaltaVikGame.SavedGames.Length - 1)
                 {
@@ -72,7 +72,7 @@ namespace GaltaVik.Menu
                     GaltaVikGame.PlaySFX("CursorMoved");
                 }
             }
-            else if (InputManager.InputDirectionPressed(Menu.InputDirection.Up))
+            else if (InputManager.InputDirectionPressed(InputDirection.Up))
             {
                 if (selectedSaveGame > 0)
                     selectedSaveGame--;

@@ -52,7 +52,7 @@ namespace GaltaVik.Bosses
 				temp.Respawn();
 
 				// set their position around me
-				Vector2 childPosition = this.spawnPosition;
+				Vector2 childPosition = this.position;
 				if (i == 0)
 				{
 					childPosition.X -= 32;

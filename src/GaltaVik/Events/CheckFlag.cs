@@ -22,7 +22,7 @@ namespace GaltaVik.Events
 		public override bool HasSubEvents
 		{
 			get {
-				if(this.GaltaVikGame.GameLog.GetFlagState(flagID))
+				if(GaltaVikGame.GameLog.GetFlagState(flagID))
 					return trueEvent != null && trueEvent.HasSubEvents; 
 				else
 					return falseEvent != null && falseEvent.HasSubEvents; 
@@ -66,7 +66,7 @@ namespace GaltaVik.Events
         public override void BeginEvent()
         {
 			// check the value; launch the appropriate event
-			if (this.GaltaVikGame.GameLog.GetFlagState(flagID))
+			if (GaltaVikGame.GameLog.GetFlagState(flagID))
 			{
 				if(trueEvent != null)
 				{

@@ -158,8 +158,8 @@ namespace GaltaVik.Intro
             {
                 // take input to end
                 this.currentState = IntroScreeen10State.TheEnd;
-                if (this.InputManager.ButtonJustPressed(GaltaVikGame.Settings.ConfirmButton)
-                    || this.InputManager.KeyJustPressed(GaltaVikGame.Settings.ConfirmKeys))
+                if (InputManager.ButtonJustPressed(GaltaVikGame.Settings.ConfirmButton)
+                    || InputManager.KeyJustPressed(GaltaVikGame.Settings.ConfirmKeys))
                 {
                     this.complete = true;
                 }

@@ -95,7 +95,7 @@ namespace GaltaVik.Spells
 					this.projectile.ResetTimer();
 					if (this.projectile.Direction != Vector2.Zero)
 					{
-						this.GaltaVikGame.PlaySFX("MechRocketExplode");
+						GaltaVikGame.PlaySFX("MechRocketExplode");
 					}
 					this.projectile.Direction = Vector2.Zero;
 

@@ -1,4 +1,4 @@
 namespace GaltaVik
 {
-    public enum EnemySpriteType { TwoFrame, Directional, Humanoid, Slime }
+    public enum EnemySpriteType { TwoFrame, Directional, Humanoid, Slime, UpDown }
 }

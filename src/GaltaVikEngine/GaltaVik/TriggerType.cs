@@ -1,4 +1,4 @@
 namespace GaltaVik
 {
-    public enum TriggerType { Touch, Examine }
+    public enum TriggerType { Touch, Examine, FootTouch }
 }

@@ -5,6 +5,7 @@ namespace GaltaVik.Spells
 {
     class VerticalLightning : Spell
     {
+        protected Vector2 startingPosition;
         Timer timer = new Timer();
 
         protected Vector2 targetPosition;

@@ -21,7 +21,7 @@ namespace GaltaVik
             set { desiredDrawOrder = value; }
         }
 
-        FieldScreen fieldScreen;
+        protected FieldScreen fieldScreen;
         public FieldScreen FieldScreen
         {
             get { return fieldScreen; }

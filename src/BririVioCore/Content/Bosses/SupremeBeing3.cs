@@ -490,7 +490,7 @@ namespace GaltaVik.Bosses
         private void UpdateSwoopState(GameTime gameTime)
         {
             Position = Vector2.Lerp(waypoints[0] * 16, waypoints[1] * 16, this.stateTimer.CounterPercent);
-            Position.Y += (float)(150 * Math.Sin(Math.PI * this.stateTimer.CounterPercent));
+            position.Y += (float)(150 * Math.Sin(Math.PI * this.stateTimer.CounterPercent));
         }
 
         private void UpdatePreSwoopState(GameTime gameTime)
@@ -523,7 +523,7 @@ namespace GaltaVik.Bosses
                 float diffX = Position.X - destination.X;
                 if (Math.Abs(diffX) < 1)
                 {
-                    Position.X = destination.X;
+                    position.X = destination.X;
                     nextWaypoint = (nextWaypoint + 1) % waypoints.Length;
 
                     animTimer = 0.0f;
@@ -535,25 +535,25 @@ namespace GaltaVik.Bosses
                     }
                 }
                 else if (diffX < 0)
-                    Position.X += MoveSpeed;
+                    position.X += MoveSpeed;
                 else
-                    Position.X -= MoveSpeed;
+                    position.X -= MoveSpeed;
             }
             else
             {
                 float diffY = Position.Y - destination.Y;
                 if (Math.Abs(diffY) < 1)
                 {
-                    Position.Y = destination.Y;
+                    position.Y = destination.Y;
                 }
                 else if (diffY < 0)
-                    Position.Y += MoveSpeed;
+                    position.Y += MoveSpeed;
                 else
-                    Position.Y -= MoveSpeed;
+                    position.Y -= MoveSpeed;
             }
 
-            Position.X = (float)Math.Round(Position.X, 0);
-            Position.Y = (float)Math.Round(Position.Y, 0);
+            position.X = (float)Math.Round(Position.X, 0);
+            position.Y = (float)Math.Round(Position.Y, 0);
         }
 
         /// <summary>

@@ -141,6 +141,11 @@ namespace GaltaVik.Menu
             }
         }
 
+        protected void UpdateLines()
+        {
+            nextWord = TextLines.Fill(words, nextWord, lines, line => smallFont.MeasureString(line).X <= 300);
+        }
+
         public void Draw(GameTime gameTime)
         {
             Vector2 placement = new Vector2(0f, 50f);

@@ -9,6 +9,7 @@ namespace GaltaVik.Bosses
 {
     class Kraken : Enemy
     {
+        Timer timer = new Timer();
         private KrakenState krakenState = KrakenState.Submerged;
 
         private Vector2 targetPosition;
@@ -132,7 +133,7 @@ namespace GaltaVik.Bosses
                 inkBall.AnimLength = largeTentacleAnimLength;
                 inkBall.Enabled = false;
                 inkBall.Flicker = false;
-                inkBall.Attack = new Attacks.Attack(100, Vector2.Zero, Element.None, DamageType.Phyicical);
+                inkBall.Attack = new Attack(100, Vector2.Zero, Element.None, DamageType.Phyicical);
                 inkBall.AilmentType = AilmentType.Dark;
                 inkBall.AilmentChance = 1f;
                 projectiles.Add(inkBall);
@@ -155,7 +156,7 @@ namespace GaltaVik.Bosses
             base.Initialize();
         }
 
-        public override int TakeDamage(Attacks.Attack attack)
+        public override int TakeDamage(Attack attack)
         {
             int damage = base.TakeDamage(attack);
             if (currentStateType == AvatarStateType.Dying)
@@ -229,7 +230,7 @@ namespace GaltaVik.Bosses
         private void StartCurrentTentacle()
         {
             GaltaVikGame.PlaySFX("KrakenTentacle");
-            projectiles[attackingTentacle % 4].Attack = new Attacks.Attack(enemyType.Attack, Vector2.Zero, Element.None, DamageType.Phyicical);
+            projectiles[attackingTentacle % 4].Attack = new Attack(enemyType.Attack, Vector2.Zero, Element.None, DamageType.Phyicical);
             projectiles[attackingTentacle % 4].Enabled = true;
             projectiles[attackingTentacle % 4].Arm();
             projectiles[attackingTentacle % 4].ResetTimer();

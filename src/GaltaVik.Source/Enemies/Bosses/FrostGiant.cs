@@ -271,11 +271,11 @@ namespace GaltaVik.Bosses
             {
                 if (moveLeft)
                 {
-                    Position.X -= 1f;
+                    position.X -= 1f;
                 }
                 else
                 {
-                    Position.X += 1f;
+                    position.X += 1f;
                 }
 
 
@@ -288,7 +288,7 @@ namespace GaltaVik.Bosses
                     moveLeft = false;
                 }
 
-                Position.Y = birthPosition.Y - (float)System.Math.Sin(stateTimer.CounterPercent * System.Math.PI) * 128f / 32f;
+                position.Y = birthPosition.Y - (float)System.Math.Sin(stateTimer.CounterPercent * System.Math.PI) * 128f / 32f;
             }
             else if (frostGiantState != FrostGiantStateType.Smashing)
             {

@@ -5,6 +5,7 @@ namespace GaltaVik
 {
     public class PopupText : DrawableEntity
     {
+        Vector2 startingPosition;
         const float fadeDuration = 2000f;
         const float visibleDuration = 5000f;
 

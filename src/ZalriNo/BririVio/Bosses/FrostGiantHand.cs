@@ -76,7 +76,7 @@ namespace GaltaVik.Bosses
             boulderProjectile.SpriteSheetY = 0;
             boulderProjectile.RotationEffect = SpriteEffects.None;
             boulderProjectile.AnimFrames = 4;
-            boulderProjectile.AnimLength = 300f;
+            boulderProjectile.AnimLength = 300;
             boulderProjectile.Attack = new Attack(50, Vector2.Zero, Element.None, DamageType.Phyicical);
             projectiles.Add(boulderProjectile);
 

@@ -210,7 +210,7 @@ namespace GaltaVik.Bosses
                         jumpTrailPositions.RemoveAt(5);
                 }
 
-                Position.Y -= 6;
+                position.Y -= 6;
             }
             else if (currentJumpState == JumpState.Descending)
             {
@@ -222,7 +222,7 @@ namespace GaltaVik.Bosses
                     jumpStartPosition = FieldScreen.Player.Position;
                     jumpStartPosition.X += 1;
 
-                    Position.X = FieldScreen.Player.Position.X + 1;
+                    position.X = FieldScreen.Player.Position.X + 1;
                 }
 
                 spriteSheetX = 6 * spriteWidth;
@@ -231,7 +231,7 @@ namespace GaltaVik.Bosses
                 if (jumpStartPosition.Y - Position.Y <= 7)
                 {
                     FieldScreen.ShakeScreen = true;
-                    Position.Y = jumpStartPosition.Y;
+                    position.Y = jumpStartPosition.Y;
                     currentJumpState = JumpState.Landing;
                     specialAttackTimer.Play(landingLength);
                     GaltaVikGame.PlaySFX("ElricLand");
@@ -239,7 +239,7 @@ namespace GaltaVik.Bosses
                 else
                 {
                     bool prevInvie = InView;
-                    Position.Y += 7;
+                    position.Y += 7;
 
                     if (!prevInvie && InView && elricJumpR != null)
                         elricJumpR.Play();

@@ -74,7 +74,7 @@ namespace GaltaVik.Bosses
                 enemy.Respawn();
                 enemy.Direction = AvatarDirection.Down;
                 
-                Vector2 pos = this.StartingPosition;
+                Vector2 pos = this.position;
                 if (i == 0)
                 {
                     pos.X -= 48f;

@@ -134,6 +134,11 @@ namespace GaltaVik.Events
             base.Update(gameTime);
         }
 
+        protected void UpdateLines()
+        {
+            this.nextWord = TextLines.Fill(this.words, this.nextWord, this.lines, line => line.Length <= this.maxLineLength);
+        }
+
         public override void Draw(GameTime gameTime)
         {
             this.fieldScreen.SpriteBatch.Begin();

@@ -16,6 +16,7 @@ namespace GaltaVik
 {
     public class Player : Avatar
     {
+        ref Vector2 spawnPosition { get { return ref position; } }
         #region ContentItems
 
         protected Texture2D armoredSheet;
@@ -486,7 +487,7 @@ namespace GaltaVik
 
         }
 
-        public bool TakeDamage(int damage, Vector2 attackPosition, float pushDistance)
+        public bool TakeDamage(int damage, Vector2 attackPosition, float pushDistance = 0)
         {
             return TakeDamage(damage, attackPosition, pushDistance, true, 1250);
         }

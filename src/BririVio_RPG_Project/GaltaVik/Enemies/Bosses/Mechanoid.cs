@@ -10,6 +10,7 @@ namespace GaltaVik.Bosses
 {
 	class Mechanoid : Enemy
 	{
+		Timer p = new Timer();
 		
 
 		const float maxBeamInterval = 2000;

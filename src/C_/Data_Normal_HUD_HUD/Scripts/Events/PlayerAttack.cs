@@ -2,7 +2,7 @@ using Microsoft.Xna.Framework;
 
 namespace GaltaVik.Events
 {
-    class PlayerAttack : GaltaVik.Event
+    class PlayerAttack : Event
     {
         #region Properties
 

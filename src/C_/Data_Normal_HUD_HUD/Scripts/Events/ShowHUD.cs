@@ -2,7 +2,7 @@ using Microsoft.Xna.Framework;
 
 namespace GaltaVik.Events
 {
-    class ShowHUD : GaltaVik.Event
+    class ShowHUD : Event
     {
         #region Properties
 

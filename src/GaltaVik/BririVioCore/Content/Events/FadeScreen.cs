@@ -8,7 +8,7 @@ namespace GaltaVik.Events
     /// <summary>
     /// An event that fades the FieldScreen in or out
     /// </summary>
-    class FadeScreen : GaltaVik.Event
+    class FadeScreen : Event
     {
         #region Variable Declarations
 

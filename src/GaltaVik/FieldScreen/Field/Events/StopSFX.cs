@@ -20,7 +20,7 @@ namespace GaltaVik.Events
 
 		public override void BeginEvent()
 		{
-            this.GaltaVikGame.StopSFX(sfxName);
+            GaltaVikGame.StopSFX(sfxName);
 
 			base.BeginEvent();
 		}

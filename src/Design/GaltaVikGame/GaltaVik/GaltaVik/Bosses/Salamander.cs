@@ -7,6 +7,7 @@ namespace GaltaVik.Bosses
 {
     class Salamander : Enemy
     {
+        Timer p = new Timer();
         enum SalamanderState
         {
             Pausing,
