@@ -44,7 +44,7 @@ namespace GaltaVik
         public static SavedGame[] SavedGames = new SavedGame[3];
         public static bool GBA2 = false;
         public static Color BlackColor = Color.Black;
-        public static SamplerState SamplerState = SamplerState.PointClamp;
+        public SamplerState SamplerState = SamplerState.PointClamp;
 
         static List<GameScreen> screens = new List<GameScreen>();
         static ShopScreen shopScreen;
