@@ -1234,7 +1234,7 @@ namespace GaltaVik
             {
                 if (coinDrops[i].Enabled == false)
                     continue;
-                if (coinDrops[i].CurrentState != CollectableItemState.HasBeenDropped)
+                if (coinDrops[i].CurrentState != CoinDrop.CoinDropState.Birth)
                 {
                     if (player.WorldSpaceCollisionBox.Intersects(coinDrops[i].WorldSpaceCollisionBox) ||
                         player.WeaponPixelCollision(null, AvatarCollisionType.Box, coinDrops[i].WorldSpaceCollisionBox, coinDrops[i].WorldSpaceCollisionBox, 0, 0, 8))
@@ -1257,7 +1257,7 @@ namespace GaltaVik
             {
                 if (itemDrops[i].Enabled == false)
                     continue;                
-                if (itemDrops[i].CurrentState != CollectableItemState.HasBeenDropped)
+                if (itemDrops[i].CurrentState != ItemDrop.ItemDropState.Birth)
                 {
                     if (player.WorldSpaceCollisionBox.Intersects(itemDrops[i].WorldSpaceCollisionBox) ||
                         player.WeaponPixelCollision(null, AvatarCollisionType.Box, itemDrops[i].WorldSpaceCollisionBox, itemDrops[i].WorldSpaceCollisionBox, 0, 0, 8))

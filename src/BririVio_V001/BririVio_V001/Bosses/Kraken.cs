@@ -263,7 +263,7 @@ namespace GaltaVik.Bosses
                 else
                 {
                     projectile.RotationEffect = SpriteEffects.None;
-                    projectile.Rotation = Angle.ToRadians(-90);
+                    projectile.Rotation = MathHelper.ToRadians(-90);
                     projectile.Position = Position + new Vector2(10, 92);
                 }
                 projectile.Flicker = true;

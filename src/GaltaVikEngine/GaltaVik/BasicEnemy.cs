@@ -1,0 +1,4 @@
+namespace GaltaVik
+{
+    public enum BasicEnemy { SupremeBeingForm2Left = 107 }
+}
