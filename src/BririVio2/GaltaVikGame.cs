@@ -194,7 +194,7 @@ namespace GaltaVik
             {
                 NPC npc = new NPC(fieldScreen);
                 npc.LoadXML(node);
-                NPCS[npc.ID] = npc;
+                NPCS[npc.InstanceID] = npc;
             }
             foreach (XElement node in LoadData("Shops").Elements())
                 Shops[int.Parse(node.Attribute("ID").Value)] = new Shop(node.Elements().Select(x => int.Parse(x.Attribute("ID").Value)).ToList(),
@@ -532,7 +532,8 @@ namespace GaltaVik
         public void LoadGame(string file)
         {
             XElement savedGame = XDocument.Load(Path.Combine(DataFolder, file)).Root;
-            GameLog = GameLog.LoadXML(savedGame.Element("GameLog"));
+            GameLog = new GameLog();
+            GameLog.LoadXML(savedGame.Element("GameLog"));
             ResetFieldScreen();
             Player player = new Player(fieldScreen);
             player.LoadXML(savedGame.Element("Player"));
@@ -555,7 +556,9 @@ namespace GaltaVik
                 XElement savedGame = XDocument.Load(Path.Combine(DataFolder, "savedGame" + i + ".dat")).Root;
                 Player player = new Player(fieldScreen);
                 player.LoadXML(savedGame.Element("Player"));
-                SavedGames[i] = new SavedGame(player, GameLog.LoadXML(savedGame.Element("GameLog")));
+                GameLog gameLog = new GameLog();
+                gameLog.LoadXML(savedGame.Element("GameLog"));
+                SavedGames[i] = new SavedGame(player, gameLog);
             }
         }
         #endregion
