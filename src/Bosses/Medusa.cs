@@ -73,7 +73,7 @@ namespace GaltaVik.Bosses
             Texture2D mouthTexture = FieldScreen.Content.Load<Texture2D>("EnemySprites//Medusa3");
             this.mouth = mouthTexture;
 
-            Texture2D projectileTex = FieldScreen.Content.Load<Texture2D>("spellSprites//medusaprojectile");
+            Texture2D projectileTex = FieldScreen.Content.Load<Texture2D>("SpellSprites//medusaprojectile");
 
             SpriteSheet ss = new SpriteSheet(projectileTex, projectileTex.Width / 4, projectileTex.Height);
 

@@ -194,7 +194,7 @@ namespace GaltaVik
                 return;
 
             projectile = new Projectile(this.FieldScreen);
-            Texture2D spriteTexture = FieldScreen.Content.Load<Texture2D>("spellSprites//" + SpriteSheetName);
+            Texture2D spriteTexture = FieldScreen.Content.Load<Texture2D>("SpellSprites//" + SpriteSheetName);
             int spriteHeight = spriteTexture.Height;
             if (SpriteType == ProjectileSpriteType.Directional)
                 spriteHeight /= 4;

@@ -619,8 +619,8 @@ namespace GaltaVik
             HPMeterRed = Content.Load<Texture2D>("HUD//HPMeterRed");
             MPMeter = Content.Load<Texture2D>("HUD//MPMeter");
             Charge0 = Content.Load<Texture2D>("HUD//DarkAxeCharge");
-            ItemIcons = Content.Load<Texture2D>("Menu//itemIcons");
-            SpellIcons = Content.Load<Texture2D>("Menu//spellIcons");
+            ItemIcons = Content.Load<Texture2D>("Menu//ItemIcons");
+            SpellIcons = Content.Load<Texture2D>("Menu//SpellIcons");
             messageFont = Content.Load<SpriteFont>("FieldScreenMessage");
             messageFont.Spacing = 1; 
             hudFont = Content.Load<SpriteFont>("040b03Outline");
@@ -856,7 +856,7 @@ namespace GaltaVik
 
             Player.LoadContent();
             enemyProjectiles = Content.Load<Texture2D>("SpellSprites//ProjectileSheet1");
-            levelNameBackground = Content.Load<Texture2D>("HUD//PromptMessageWindow");
+            levelNameBackground = Content.Load<Texture2D>("HUD//promptMessageWindow");
 
             
             globalMusic.Clear();

@@ -52,7 +52,7 @@ namespace GaltaVik.Bosses
         public override void LoadContent()
         {
             base.LoadContent();
-            Texture2D textureSheet = FieldScreen.Content.Load<Texture2D>("enemysprites//guardcapsword2");
+            Texture2D textureSheet = FieldScreen.Content.Load<Texture2D>("EnemySprites//guardcapsword2");
             weaponSpriteSheet = new SpriteSheet(textureSheet, 144, 192);
 
             for (int n = 0; n < 1; n++)

@@ -87,7 +87,7 @@ namespace GaltaVik.Bosses
                 holyPortal = (HolyPortal)GaltaVikGame.SpellList[1209].CreateInstance();
 			}
 
-            Texture2D tex = FieldScreen.Content.Load<Texture2D>("spellSprites//SupremeBeingForm2_EyeBeamSheet");
+            Texture2D tex = FieldScreen.Content.Load<Texture2D>("SpellSprites//SupremeBeingForm2_EyeBeamSheet");
 			SpriteSheet sheet = new SpriteSheet(tex, tex.Width / 4, tex.Height);
 			Projectile eyeBeam = new Projectile(FieldScreen)
 			{

@@ -63,10 +63,10 @@ namespace GaltaVik.Menu {
         /// </summary>
         public override void LoadContent()
         {
-            background = content.Load<Texture2D>("Menu//stats");
+            background = content.Load<Texture2D>("Menu//Stats");
             base.LoadContent();
 
-            dialogFont = Content.Load<SpriteFont>("dialogFont");
+            dialogFont = Content.Load<SpriteFont>("DialogFont");
             dialogFont.Spacing = 1;
 
             tinyFont = Content.Load<SpriteFont>("040b03");

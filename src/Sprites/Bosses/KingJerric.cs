@@ -62,9 +62,9 @@ namespace GaltaVik.Bosses
         public override void LoadContent()
         {
             base.LoadContent();
-            Texture2D texture = this.FieldScreen.Content.Load<Texture2D>("enemySprites//KingAxe");
+            Texture2D texture = this.FieldScreen.Content.Load<Texture2D>("EnemySprites//KingAxe");
             weaponSpriteSheet = new SpriteSheet(texture, 72 * 2, 48 * 4);
-            Texture2D waveSprite = this.FieldScreen.Content.Load<Texture2D>("spellSprites//KingAxeWave");
+            Texture2D waveSprite = this.FieldScreen.Content.Load<Texture2D>("SpellSprites//KingAxeWave");
             for (var i = 0; i < 3; i++)
             {
                 Projectile projectile = new Projectile(this.FieldScreen);

@@ -133,7 +133,7 @@ namespace GaltaVik.Bosses
             wingSoundInstance = GaltaVikGame.SoundEffectManager.GetInstance("WingFlap");
             stepSoundInstance = GaltaVikGame.SoundEffectManager.GetInstance("HolyStep");
 
-            Texture2D fireBallSheet = FieldScreen.Content.Load<Texture2D>("spellSprites//HolyFire");
+            Texture2D fireBallSheet = FieldScreen.Content.Load<Texture2D>("SpellSprites//HolyFire");
             for (int l = 0; l < fireBallCount; ++l)
             {
                 Projectile p = new Projectile(this.FieldScreen);
@@ -149,9 +149,9 @@ namespace GaltaVik.Bosses
             }
 
             Texture2D[] asteroidSheets = new Texture2D[] {
-                FieldScreen.Content.Load<Texture2D>("spellSprites//asteroid1"),
-                FieldScreen.Content.Load<Texture2D>("spellSprites//asteroid2"),
-                FieldScreen.Content.Load<Texture2D>("spellSprites//asteroid3"),
+                FieldScreen.Content.Load<Texture2D>("SpellSprites//asteroid1"),
+                FieldScreen.Content.Load<Texture2D>("SpellSprites//asteroid2"),
+                FieldScreen.Content.Load<Texture2D>("SpellSprites//asteroid3"),
             };
 
             for (int l = 0; l < asteroidCount; ++l)

@@ -104,7 +104,7 @@ namespace GaltaVik.Menu
             moreArrow = content.Load<Texture2D>("Menu//MoreArrow");
             smallFont = content.Load<SpriteFont>("DialogFont");
             smallFont.Spacing = 1;
-            cursor = content.Load<Texture2D>("menu//smallcursor");
+            cursor = content.Load<Texture2D>("Menu//smallCursor");
         }
 
        

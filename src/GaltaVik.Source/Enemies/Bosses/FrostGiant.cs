@@ -109,7 +109,7 @@ namespace GaltaVik.Bosses
 
             #region Load Breath Attack
 
-            Texture2D breath = FieldScreen.Content.Load<Texture2D>("spellSprites//iceGiantBreath");
+            Texture2D breath = FieldScreen.Content.Load<Texture2D>("SpellSprites//iceGiantBreath");
             SpriteSheet breathSpriteSheet = new SpriteSheet(breath, breath.Width / 6, breath.Height);
 
             for (int i = 0; i < 2; i++)

@@ -45,7 +45,7 @@ namespace GaltaVik.Events
         public override void LoadContent()
         {
             warpAnimation = new SpriteAnimation(fieldScreen,
-                "spellSprites//WarpMagic1", 64, 128, 500, 10);
+                "SpellSprites//WarpMagic1", 64, 128, 500, 10);
             base.LoadContent();
         }
 

@@ -69,7 +69,7 @@ namespace GaltaVik.Events
             this.moreArrow = this.fieldScreen.Content.Load<Texture2D>(@"Menu//MoreArrow");
             this.smallFont = this.fieldScreen.Content.Load<SpriteFont>("DialogFont");
             this.smallFont.Spacing = 1f;
-            this.cursor = this.fieldScreen.Content.Load<Texture2D>(@"menu//smallcursor");
+            this.cursor = this.fieldScreen.Content.Load<Texture2D>(@"Menu//smallCursor");
 
             base.LoadContent();
         }

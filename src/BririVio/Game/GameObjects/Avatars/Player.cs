@@ -442,7 +442,7 @@ namespace GaltaVik
             magicSheet = this.FieldScreen.Content.Load<Texture2D>("MagicSheet1");
             spellSpriteSheet = new SpriteSheet(magicSheet, 32, 32);
             unarmoredSheet = FieldScreen.Content.Load<Texture2D>("prisonGalvis_NoShadow");
-            armoredSheet = FieldScreen.Content.Load<Texture2D>("enemysprites//galvis_noShadow");
+            armoredSheet = FieldScreen.Content.Load<Texture2D>("EnemySprites//galvis_noShadow");
             demonSheet = FieldScreen.Content.Load<Texture2D>("demonGalvis");
             itemIcons = FieldScreen.Content.Load<Texture2D>("Menu//ItemIcons");
             spellIcons = FieldScreen.Content.Load<Texture2D>("Menu//SpellIcons");
