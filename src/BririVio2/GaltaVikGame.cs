@@ -241,18 +241,6 @@ namespace GaltaVik
             spriteBatch.End();
             base.Draw(gameTime);
         }
-
-        protected override void OnDeactivated(object sender, EventArgs args)
-        {
-            TopScreen.PauseMusic();
-            base.OnDeactivated(sender, args);
-        }
-
-        protected override void OnActivated(object sender, EventArgs args)
-        {
-            TopScreen.ResumeMusic();
-            base.OnActivated(sender, args);
-        }
         #endregion
 
         #region Screens

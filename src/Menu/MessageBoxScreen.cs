@@ -78,7 +78,8 @@ namespace GaltaVik.Menu
 
         protected void UpdateLines()
         {
-            nextWord = TextLines.Fill(words, nextWord, lines, line => smallFont.MeasureString(line).X <= 150);
+            if (smallFont != null)
+                nextWord = TextLines.Fill(words, nextWord, lines, line => smallFont.MeasureString(line).X <= 150);
         }
 
         public override void Draw(GameTime gameTime)

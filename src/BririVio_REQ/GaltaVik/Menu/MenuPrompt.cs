@@ -143,7 +143,8 @@ namespace GaltaVik.Menu
 
         protected void UpdateLines()
         {
-            nextWord = TextLines.Fill(words, nextWord, lines, line => smallFont.MeasureString(line).X <= 300);
+            if (smallFont != null)
+                nextWord = TextLines.Fill(words, nextWord, lines, line => smallFont.MeasureString(line).X <= 300);
         }
 
         public void Draw(GameTime gameTime)
