@@ -70,12 +70,12 @@ namespace GaltaVik.Tests
             Run(game => { for (int i = 0; i < count; i++) game.Tick(); });
         }
 
-        /// <summary>Holds keys down for some frames, then lets them go, as a player's key press.</summary>
-        public void Press(int frames, params Keys[] keys)
+        /// <summary>Holds a key down for some frames, then lets it go, as a player's key press.</summary>
+        public void Hold(int frames, Keys key)
         {
             Run(game =>
             {
-                setKeys.Invoke(null, new object[] { new List<Keys>(keys) });
+                setKeys.Invoke(null, new object[] { new List<Keys> { key } });
                 for (int i = 0; i < frames; i++) game.Tick();
                 setKeys.Invoke(null, new object[] { new List<Keys>() });
                 game.Tick();
@@ -83,9 +83,11 @@ namespace GaltaVik.Tests
             });
         }
 
+        /// <summary>Presses keys one after another.</summary>
         public void Press(params Keys[] keys)
         {
-            Press(1, keys);
+            foreach (Keys key in keys)
+                Hold(1, key);
         }
 
         public void Dispose()

@@ -42,5 +42,47 @@ namespace GaltaVik.Tests
             Assert.True(GaltaVikGame.TrialMode);
             Assert.IsType<TitleScreen>(GaltaVikGame.TopScreen);
         }
+            void OpenOptions()
+        {
+            host.Run(g => g.ReturnToTitleScreen());
+            host.Run(g => g.ShowSettingsScreen());
+            Assert.IsType<SettingsScreen>(GaltaVikGame.TopScreen);
+        }
+
+        [Fact]
+        public void OptionsSaveKeepsTheChangesAndCancelRestoresThemKeysIncluded()
+        {
+            OpenOptions();
+            float music = GaltaVikGame.Settings.BGMusicVolume;
+            host.Hold(20, Keys.Right);
+            host.Press(Keys.Down, Keys.Down, Keys.Right, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Enter);
+            Assert.IsType<KeyboardSettingsScreen>(GaltaVikGame.TopScreen);
+            host.Press(Keys.Enter, Keys.K, Keys.Escape, Keys.Down, Keys.Enter);
+            Assert.IsType<TitleScreen>(GaltaVikGame.TopScreen);
+            Assert.True(GaltaVikGame.Settings.BGMusicVolume > music);
+            music = GaltaVikGame.Settings.BGMusicVolume;
+            Assert.Equal(3, GaltaVikGame.Settings.Difficulty);
+            Assert.Equal(Keys.K, GaltaVikGame.Settings.AttackKeys[0]);
+            Assert.Contains("<Difficulty>3</Difficulty>", System.IO.File.ReadAllText(System.IO.Path.Combine(GaltaVikGame.DataFolder, "settings.xml")));
+
+            OpenOptions();
+            host.Hold(20, Keys.Left);
+            host.Press(Keys.Down, Keys.Down, Keys.Left, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Enter);
+            host.Press(Keys.Enter, Keys.L, Keys.Escape, Keys.Down, Keys.Right, Keys.Enter);
+            Assert.Equal(music, GaltaVikGame.Settings.BGMusicVolume);
+            Assert.Equal(3, GaltaVikGame.Settings.Difficulty);
+            Assert.Equal(Keys.K, GaltaVikGame.Settings.AttackKeys[0]);
+            host.Run(g => { GaltaVikGame.Settings.AttackKeys[0] = Keys.Enter; GaltaVikGame.Settings.Difficulty = 2; });
+        }
+
+        [Fact]
+        public void AKeyAlreadyInUseIsRefused()
+        {
+            OpenOptions();
+            host.Press(Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Enter, Keys.Down, Keys.Enter, Keys.Z);
+            Assert.Equal(Keys.Space, GaltaVikGame.Settings.JumpKeys[0]);
+            Assert.True((bool)typeof(KeyboardSettingsScreen).GetField("showWarningMessage", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GaltaVikGame.TopScreen));
+            host.Press(Keys.Enter, Keys.Escape, Keys.Down, Keys.Right, Keys.Enter);
+        }
     }
 }
