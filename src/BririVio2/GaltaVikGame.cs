@@ -180,6 +180,7 @@ namespace GaltaVik
             {
                 Spell spell = (Spell)Activator.CreateInstance(Type.GetType("GaltaVik.Spells." + node.Name.LocalName) ?? typeof(Spell), fieldScreen);
                 spell.LoadXML(node);
+                spell.Initialize();
                 spell.LoadContent();
                 SpellList[spell.ID] = spell;
             }
