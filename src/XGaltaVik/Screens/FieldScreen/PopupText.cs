@@ -5,7 +5,7 @@ namespace GaltaVik
 {
     public class PopupText : DrawableEntity
     {
-        Vector2 startingPosition;
+        ref Vector2 startingPosition { get { return ref position; } }
         const float fadeDuration = 2000f;
         const float visibleDuration = 5000f;
 
