@@ -85,7 +85,7 @@ namespace GaltaVik
         public static ShopScreen ShopScreen { get { return shopScreen; } }
         public static float SFXVolume { get { return Settings.SFXVolume; } }
         public static bool TrialMode { get { return Guide.IsTrialMode; } }
-        public static string DataFolder { get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "GaltaVik"); } }
+        public static string DataFolder { get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "GaltaVik"); } }
         public FieldScreen FieldScreen { get { return fieldScreen; } }
         public int RenderWidth { get { return 400; } }
         public int RenderHeight { get { return 225; } }
