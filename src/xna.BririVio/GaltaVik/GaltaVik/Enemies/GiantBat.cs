@@ -27,7 +27,7 @@ namespace GaltaVik.Bosses
         public GiantBat(FieldScreen fieldScreen)
             : base(fieldScreen, GaltaVikGame.EnemyTypes[11])
         {
-            
+            heading = Vector2.Zero;
         }
 
         public override void LoadContent()
