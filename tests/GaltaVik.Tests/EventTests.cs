@@ -199,6 +199,18 @@ namespace GaltaVik.Tests
                         foreach (XElement node in XDocument.Load(stream).Root.Descendants())
                             check(table, node);
 
+                foreach (EnemyType type in GaltaVikGame.EnemyTypes.Values)
+                    try
+                    {
+                        Enemy enemy = new Enemy(g.FieldScreen, type);
+                        enemy.Initialize();
+                        enemy.LoadContent();
+                    }
+                    catch (Exception e)
+                    {
+                        found.Add("enemy type " + type.ID + ": " + e.Message);
+                    }
+
                 foreach (KeyValuePair<int, XElement> pair in GaltaVikGame.Events)
                 {
                     try
