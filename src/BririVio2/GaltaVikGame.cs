@@ -528,6 +528,7 @@ namespace GaltaVik
             player.LoadXML(savedGame.Element("Player"));
             player.Initialize();
             player.LoadContent();
+            player.ApplyAilment(GameLog.AilmentType);
             LoadGame loadGame = new LoadGame(fieldScreen);
             loadGame.Initialize();
             loadGame.LoadContent();
