@@ -566,6 +566,11 @@ namespace GaltaVik
         /// </summary>
         public override void Initialize()
         {
+            if (this.map != null)
+            {
+                this.map.OnDrawSpriteLayer -= DrawSpriteLayer;
+                this.map.OnAddSortedTile -= AddSortedTile;
+            }
             this.map = null;
             GaltaVikGame.GameLog.LevelName = string.Empty;
             currentMusic = string.Empty;

@@ -149,10 +149,11 @@ namespace GaltaVik
                 heading = new Vector2(heading.Y, -heading.X);
                 behaviorTimer.Play(400);
             }
-            else if (movementType == NPCMovementType.Circle)
+            else if (movementType == NPCMovementType.Circle && dt > 0)
             {
+                // the velocity that reaches the point on the circle this frame, when the speed allows
                 circleAngle += speed / circleRadius * dt;
-                m = circlePoint + new Vector2((float)Math.Cos(circleAngle), (float)Math.Sin(circleAngle)) * circleRadius - position;
+                m = (circlePoint + new Vector2((float)Math.Cos(circleAngle), (float)Math.Sin(circleAngle)) * circleRadius - position) / dt;
                 if (m.Length() > speed)
                     m = Vector2.Normalize(m) * speed;
             }
