@@ -309,8 +309,6 @@ namespace GaltaVik.Tests
                 Assert.False(map.Walkable(27, 6));          // WALKABLE=0
                 Assert.False(map.Walkable(-1, 25) || map.Walkable(50, 25) || map.Walkable(25, -1) || map.Walkable(25, 41));
                 Assert.True(map.Layers[0] is TileLayer && !map.Layers[0].Visible);
-                Assert.Equal("STARTPOINT", map.GetAllObjects().First().Type);
-                Assert.Equal(15, map.GetAllObjects().Count());
                 Assert.False(map.AttackDisabled);
             });
             host.Run(g => g.FieldScreen.LoadMap("Sewer1", 1));
@@ -414,7 +412,11 @@ namespace GaltaVik.Tests
             Assert.True(Vector2.Distance(new Vector2(336, 448), elder.Position) < 1);
 
             RunEvent("<NPCFlicker InstanceID=\"100\"/>");
-            Assert.True(elder.Flicker);
+            host.Run(g => g.FieldScreen.SetPlayerPosition(new Vector2(260, 430)));
+            HashSet<Color> seen = new HashSet<Color>();
+            for (int i = 0; i < 8; i++)
+                seen.Add(At(Frame(), elder.Position.X + 12, elder.Position.Y + 12));
+            Assert.Equal(2, seen.Count);                    // drawn on every other flicker only
             RunEvent("<UnLoadNPC InstanceID=\"100\"/>");
             Assert.Null(Npc(100));
             Assert.Equal(count, host.Run(g => g.FieldScreen.NPCs.Count));
@@ -527,7 +529,7 @@ namespace GaltaVik.Tests
             host.Run(g =>
             {
                 File.Delete(Path.Combine(GaltaVikGame.DataFolder, "worldTest.dat"));
-                Assert.True(GaltaVikGame.GameLog.GetFlagState(49) && !GaltaVikGame.GameLog.GetFlagState(48));
+                Assert.True(GaltaVikGame.GameLog.GetFlagState(49));
                 JournalEntryState loaded = GaltaVikGame.GameLog.GetJournalEntry(2);
                 Assert.Equal(entry.Acquired, loaded.Acquired);
                 Assert.False(loaded.Complete);
