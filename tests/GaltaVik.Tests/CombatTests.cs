@@ -9,6 +9,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
+using static GaltaVik.Tests.GameHost;
 
 namespace GaltaVik.Tests
 {
@@ -16,47 +17,28 @@ namespace GaltaVik.Tests
     public class CombatTests : IDisposable
     {
         readonly GameHost host;
-        readonly TimeSpan maxElapsedTime;
         readonly int difficulty;
 
         public CombatTests(GameHost host)
         {
             this.host = host;
-            maxElapsedTime = host.Run(g => g.MaxElapsedTime);
             difficulty = GaltaVikGame.Settings.Difficulty;
         }
 
         public void Dispose()
         {
-            host.Run(g => { g.MaxElapsedTime = maxElapsedTime; GaltaVikGame.Settings.Difficulty = difficulty; });
+            GaltaVikGame.Settings.Difficulty = difficulty;
         }
 
         #region Helpers
-        static readonly MethodInfo setKeys = typeof(Keyboard).GetMethod("SetKeys", BindingFlags.Static | BindingFlags.NonPublic);
-
-        static T Get<T>(object o, string name)
-        {
-            for (Type t = o.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                if (f != null)
-                    return (T)f.GetValue(o);
-            }
-            throw new MissingFieldException(name);
-        }
-
         FieldScreen Field { get { return host.Game.FieldScreen; } }
         Player Player { get { return host.Game.FieldScreen.Player; } }
 
-        /// <summary>
-        /// A new game on WORLD1 with the player on open grass at (480,480) facing right and no enemies.
-        /// One update per frame, so game time does not depend on how busy the machine is.
-        /// </summary>
+        /// <summary>A new game on WORLD1 with the player on open grass at (480,480) facing right and no enemies.</summary>
         void Start()
         {
             host.Run(g =>
             {
-                g.MaxElapsedTime = g.TargetElapsedTime;
                 g.ReturnToTitleScreen();
                 g.NewGame();
                 g.ReturnToFieldScreen();
@@ -71,22 +53,10 @@ namespace GaltaVik.Tests
             Wait(2);
         }
 
-        /// <summary>Runs an event script as the map and enemy scripts do.</summary>
-        void RunEvent(string steps)
-        {
-            host.Run(g =>
-            {
-                GaltaVikGame.Events[9000] = XElement.Parse("<Event ID=\"9000\"><Events>" + steps + "</Events></Event>");
-                g.QueueEvent(9000);
-                GaltaVikGame.Events.Remove(9000);
-            });
-            Wait(2);
-        }
-
         /// <summary>Puts an enemy of a type on the map at a pixel position through a LoadEnemy event.</summary>
         Enemy Spawn(int typeID, float x, float y)
         {
-            RunEvent("<LoadEnemy EnemyID=\"" + typeID + "\" InstanceID=\"1\" Position=\"" + x / 16 + "," + y / 16 + "\" Direction=\"Left\"/>");
+            host.RunEvent("<LoadEnemy EnemyID=\"" + typeID + "\" InstanceID=\"1\" Position=\"" + x / 16 + "," + y / 16 + "\" Direction=\"Left\"/>");
             List<EnemySpawnPoint> points = Get<List<EnemySpawnPoint>>(Field, "enemySpawnPoints");
             return points[points.Count - 1].Enemy;
         }
@@ -96,30 +66,9 @@ namespace GaltaVik.Tests
             host.Run(g => Get<List<EnemySpawnPoint>>(g.FieldScreen, "enemySpawnPoints").Clear());
         }
 
-        /// <summary>Lets the game run (drawing only the last frame), until a condition holds if one is given.</summary>
-        int Wait(int frames, Func<bool> until = null)
+        void Wait(int frames, Func<bool> until = null)
         {
-            return host.Run(g =>
-            {
-                for (int i = 0; i < frames; i++)
-                {
-                    if (until != null && until())
-                        return i;
-                    if (i < frames - 1)
-                        g.SuppressDraw();
-                    g.Tick();
-                }
-                return frames;
-            });
-        }
-
-        /// <summary>Holds a key for some frames (drawing only the last), then lets it go.</summary>
-        void Hold(Keys key, int frames)
-        {
-            host.Run(g => setKeys.Invoke(null, new object[] { new List<Keys> { key } }));
-            Wait(frames);
-            host.Run(g => setKeys.Invoke(null, new object[] { new List<Keys>() }));
-            Wait(2);
+            host.Frames(frames, until == null ? null : g => until());
         }
 
         static bool Playing(string sfx)
@@ -128,26 +77,17 @@ namespace GaltaVik.Tests
             return Get<List<SoundEffectInstance>>(manager, "instances").Any(i => i.State == SoundState.Playing);
         }
 
-        /// <summary>Presses keys one after another (drawing only the last frame).</summary>
-        void Press(params Keys[] keys)
-        {
-            foreach (Keys key in keys)
-                Hold(key, 1);
-        }
-
         /// <summary>Presses a key and tells whether a sound started with it.</summary>
         bool PressPlays(Keys key, string sfx)
         {
             return host.Run(g =>
             {
                 GaltaVikGame.EndAllSFX();
-                setKeys.Invoke(null, new object[] { new List<Keys> { key } });
-                g.SuppressDraw();
-                g.Tick();
+                GameHost.SetKeys(key);
+                GameHost.Step(g, 1);
                 bool played = Playing(sfx);
-                setKeys.Invoke(null, new object[] { new List<Keys>() });
-                g.Tick();
-                g.Tick();
+                GameHost.SetKeys();
+                GameHost.Step(g, 2);
                 return played;
             });
         }
@@ -168,7 +108,7 @@ namespace GaltaVik.Tests
         {
             Start();
             Enemy rat = Spawn(1, 508, 488);
-            Press(Keys.Enter);
+            host.Press(Keys.Enter);
             Assert.True(Player.IsAttacking);
             Assert.Equal(12 - 5, rat.HP);
             Assert.Equal("5", StatusText(rat));
@@ -180,7 +120,7 @@ namespace GaltaVik.Tests
             {
                 Wait(40, () => rat.Attackable);
                 host.Run(g => rat.Position = new Vector2(508, 488));
-                Press(Keys.Enter);
+                host.Press(Keys.Enter);
             }
             Assert.True(rat.HP <= 0);
             Assert.Equal(3, Player.Experience);
@@ -217,12 +157,12 @@ namespace GaltaVik.Tests
         public void HoldingAttackWithTheGauntletChargesOneShotAtSixAndThreeAtEight()
         {
             Start();
-            Hold(Keys.Enter, 60);
+            host.Hold(60, Keys.Enter);
             Assert.Equal(0, Player.Projectiles.Count(p => p.Enabled));
 
             Enemy rat = Spawn(1, 600, 488);
             host.Run(g => Player.SetItemQuantity(500, 1));
-            Hold(Keys.Enter, 45);
+            host.Hold(45, Keys.Enter);
             List<Projectile> shots = Player.Projectiles.Where(p => p.Enabled).ToList();
             Assert.Single(shots);
             Assert.Equal(shots[0].SpriteSheet.SpriteHeight, shots[0].SpriteSheetY);
@@ -232,7 +172,7 @@ namespace GaltaVik.Tests
             ClearEnemies();
 
             Wait(40, () => !Player.Projectiles.Any(p => p.Enabled));
-            Hold(Keys.Enter, 100);
+            host.Hold(100, Keys.Enter);
             shots = Player.Projectiles.Where(p => p.Enabled).ToList();
             Assert.Equal(3, shots.Count);
             Assert.All(shots, p => Assert.Equal(3 * p.SpriteSheet.SpriteHeight, p.SpriteSheetY));
@@ -245,7 +185,7 @@ namespace GaltaVik.Tests
             host.Run(g => { Player.GiveSpell(1); Player.GiveSpell(601); Player.GiveSpell(602); });
             Enemy rat = Spawn(1, 560, 488);
             int mp = Player.MP;
-            Press(Keys.Z);
+            host.Press(Keys.Z);
             Wait(40, () => Player.EquippedSpell.Running);
             Assert.InRange(Player.MP, mp - 3, mp - 2);
             Wait(40, () => rat.HP < 12);
@@ -254,7 +194,7 @@ namespace GaltaVik.Tests
             ClearEnemies();
             Wait(150, () => !Player.EquippedSpell.Running);
             host.Run(g => { Player.HP = 2; Player.MP = Player.MaxMP; });
-            Press(Keys.PageDown, Keys.Z);
+            host.Press(Keys.PageDown, Keys.Z);
             Wait(40, () => Player.EquippedSpell.Running);
             Assert.Equal("Cure", Player.EquippedSpell.Name);
             Assert.Equal(2 + 25, Player.HP);
@@ -262,7 +202,7 @@ namespace GaltaVik.Tests
 
             Wait(80, () => !Player.EquippedSpell.Running);
             host.Run(g => Player.ApplyAilment(AilmentType.Poison));
-            Press(Keys.PageDown, Keys.Z);
+            host.Press(Keys.PageDown, Keys.Z);
             Assert.Equal("Heal", Player.EquippedSpell.Name);
             Wait(40, () => Player.EquippedSpell.Running);
             Assert.Equal(AvatarStateType.Default, Player.CurrentStateType);
@@ -281,11 +221,11 @@ namespace GaltaVik.Tests
             Start();
             host.Run(g => { Player.GiveSpell(1); Player.GiveSpell(2); Player.GiveSpell(3); });
             Assert.Equal(1, Player.SpellID);
-            Press(Keys.PageDown);
+            host.Press(Keys.PageDown);
             Assert.Equal(2, Player.SpellID);
-            Press(Keys.PageDown, Keys.PageDown);
+            host.Press(Keys.PageDown, Keys.PageDown);
             Assert.Equal(1, Player.SpellID);
-            Press(Keys.PageUp);
+            host.Press(Keys.PageUp);
             Assert.Equal(3, Player.SpellID);
         }
 
@@ -294,7 +234,7 @@ namespace GaltaVik.Tests
         {
             Start();
             host.Run(g => Player.HP = 5);
-            Press(Keys.X);
+            host.Press(Keys.X);
             Assert.Equal(25, Player.HP);
             Assert.Equal(2, Player.GetItemQuantity(400));
 
@@ -303,7 +243,7 @@ namespace GaltaVik.Tests
             Assert.Equal(2, Player.GetItemQuantity(400));
 
             host.Run(g => { Player.SetItemQuantity(400, 0); Player.HP = 5; });
-            Press(Keys.X);
+            host.Press(Keys.X);
             Assert.Equal(5, Player.HP);
         }
 
@@ -382,7 +322,7 @@ namespace GaltaVik.Tests
             Wait(300, pinned(() => ghost.Invincibile));
             Assert.False(ghost.Attackable);
             host.Run(g => ghost.Position = Player.Position + new Vector2(28, 8));
-            Press(Keys.Enter);
+            host.Press(Keys.Enter);
             Assert.Equal(20, ghost.HP);
         }
 
@@ -397,21 +337,21 @@ namespace GaltaVik.Tests
             Assert.Equal(AilmentType.Poison, GaltaVikGame.GameLog.AilmentType);
             Wait(200, () => Player.HP < max);
             Assert.Equal(max - 2, Player.HP);
-            Press(Keys.X);
+            host.Press(Keys.X);
             Assert.Equal(AvatarStateType.Default, Player.CurrentStateType);
             Assert.Equal(4, Player.GetItemQuantity(402));
 
             host.Run(g => { Player.HP = max; Player.MP = Player.MaxMP; Player.ApplyAilment(AilmentType.Poison2); });
             Wait(200, () => Player.HP < max);
             Assert.Equal(max - 15, Player.HP);
-            Press(Keys.Z);
+            host.Press(Keys.Z);
             Wait(40, () => Player.CurrentStateType == AvatarStateType.Default);
             Assert.Equal(AvatarStateType.Default, Player.CurrentStateType);
 
             host.Run(g => { Player.HP = max; Player.ApplyAilment(AilmentType.Burning); });
             Wait(200, () => Player.HP < max);
             Assert.Equal(max - 50, Player.HP);
-            RunEvent("<HealPlayer/>");
+            host.RunEvent("<HealPlayer/>");
             Assert.Equal(AvatarStateType.Default, Player.CurrentStateType);
             Assert.Equal(max, Player.HP);
 
@@ -419,27 +359,27 @@ namespace GaltaVik.Tests
             {
                 host.Run(g => Player.ApplyAilment(still));
                 Vector2 at = Player.Position;
-                Hold(Keys.Right, 10);
+                host.Hold(10, Keys.Right);
                 Assert.Equal(at, Player.Position);
                 Assert.NotEqual(AvatarStateType.Default, Player.CurrentStateType);
                 if (still == AilmentType.Frozen)
                     Wait(320, () => Player.CurrentStateType == AvatarStateType.Default);
                 else
-                    RunEvent("<HealPlayer/>");
+                    host.RunEvent("<HealPlayer/>");
                 Assert.Equal(AvatarStateType.Default, Player.CurrentStateType);
             }
 
             float x = Player.Position.X;
-            Hold(Keys.Right, 20);
+            host.Hold(20, Keys.Right);
             float normal = Player.Position.X - x;
             host.Run(g => Player.ApplyAilment(AilmentType.Slow));
             x = Player.Position.X;
-            Hold(Keys.Right, 20);
+            host.Hold(20, Keys.Right);
             Assert.InRange(Player.Position.X - x, normal / 2 - 2, normal / 2 + 2);
-            RunEvent("<HealPlayer/>");
+            host.RunEvent("<HealPlayer/>");
 
             host.Run(g => Player.ApplyAilment(AilmentType.Dark));
-            Hold(Keys.Enter, 45);
+            host.Hold(45, Keys.Enter);
             Assert.DoesNotContain(Player.Projectiles, p => p.Enabled);
             Assert.Equal(AvatarStateType.Dark, Player.CurrentStateType);
         }
@@ -472,12 +412,12 @@ namespace GaltaVik.Tests
             host.Run(g => { Player.HP = 3; Player.MP = 0; g.FieldScreen.GiveXP(20); });
             Assert.IsType<LevelUpScreen>(GaltaVikGame.TopScreen);
             Assert.Equal(2, Player.Level);
-            Press(Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Enter);
+            host.Press(Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Enter);
             Assert.IsType<MessageBoxScreen>(GaltaVikGame.TopScreen);
-            Press(Keys.Enter, Keys.Up, Keys.Up, Keys.Up, Keys.Up, Keys.Right, Keys.Right, Keys.Left, Keys.Down, Keys.Right, Keys.Right, Keys.Right);
+            host.Press(Keys.Enter, Keys.Up, Keys.Up, Keys.Up, Keys.Up, Keys.Right, Keys.Right, Keys.Left, Keys.Down, Keys.Right, Keys.Right, Keys.Right);
             Assert.Equal(2, Player.Strength);
             Assert.Equal(3, Player.Toughness);
-            Press(Keys.Down, Keys.Down, Keys.Down, Keys.Enter);
+            host.Press(Keys.Down, Keys.Down, Keys.Down, Keys.Enter);
             Assert.IsType<FieldScreen>(GaltaVikGame.TopScreen);
             Assert.Equal(Player.MaxHP, Player.HP);
             Assert.Equal(Player.MaxMP, Player.MP);
@@ -500,7 +440,7 @@ namespace GaltaVik.Tests
             Assert.Equal(0, Player.SpriteSheetY);
             Assert.Equal(6 * Player.SpriteWidth, Player.SpriteSheetX);
             Wait(260, () => death.DeathState == Events.PlayerDeath.PlayerDeathState.Done);
-            Press(Keys.Enter);
+            host.Press(Keys.Enter);
             Assert.IsType<TitleScreen>(GaltaVikGame.TopScreen);
         }
     }

@@ -11,6 +11,7 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
+using static GaltaVik.Tests.GameHost;
 
 namespace GaltaVik.Tests
 {
@@ -24,48 +25,18 @@ namespace GaltaVik.Tests
         readonly GameHost host;
         public EventTests(GameHost host) { this.host = host; }
 
-        static readonly MethodInfo setKeys = typeof(Keyboard).GetMethod("SetKeys", BindingFlags.Static | BindingFlags.NonPublic);
-        static readonly MethodInfo update = typeof(Game).GetMethod("Update", BindingFlags.Instance | BindingFlags.NonPublic);
-        static readonly TimeSpan step = TimeSpan.FromTicks(166667);
-        static TimeSpan clock = TimeSpan.FromHours(1);
-
-        static T Get<T>(object o, string name)
-        {
-            for (Type t = o as Type ?? o.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
-                if (f != null)
-                    return (T)f.GetValue(o is Type ? null : o);
-            }
-            throw new MissingFieldException(name);
-        }
-
         static Player Player(GaltaVikGame g) { return g.FieldScreen.Player; }
 
-        /// <summary>Runs frames of the game's Update with keys held; stops early once done is true.</summary>
+        /// <summary>Runs frames of the game with keys held; stops early once done is true.</summary>
         bool Run(int frames, Func<GaltaVikGame, bool> done = null, params Keys[] keys)
         {
             return host.Run(g =>
             {
-                setKeys.Invoke(null, new object[] { new List<Keys>(keys) });
-                bool reached = false;
-                for (int i = 0; i < frames && !(reached = done != null && done(g)); i++)
-                {
-                    clock += step;
-                    update.Invoke(g, new object[] { new GameTime(clock, step) });
-                }
-                setKeys.Invoke(null, new object[] { new List<Keys>() });
-                return reached || (done != null && done(g));
+                SetKeys(keys);
+                bool reached = Step(g, frames, done);
+                SetKeys();
+                return reached;
             });
-        }
-
-        void Press(params Keys[] keys)
-        {
-            foreach (Keys key in keys)
-            {
-                Run(1, null, key);
-                Run(2);
-            }
         }
 
         /// <summary>Presses a key every few frames (dialog pages, cut-scene pages) until done.</summary>
@@ -73,7 +44,7 @@ namespace GaltaVik.Tests
         {
             for (int i = 0; i < times && !host.Run(done); i++)
             {
-                Press(key);
+                host.Press(key);
                 Run(20, done);
             }
             Assert.True(host.Run(done));
@@ -278,8 +249,8 @@ namespace GaltaVik.Tests
             host.Run(g => g.ReturnToTitleScreen());
             TitleScreen title = (TitleScreen)host.Run(g => GaltaVikGame.TopScreen);
             while (host.Run(g => Convert.ToInt32(Get<object>(title, "selectedMenuItem"))) != 0)
-                Press(Keys.Up);
-            Press(Keys.Enter);
+                host.Press(Keys.Up);
+            host.Press(Keys.Enter);
             Assert.True(Run(90, g => GaltaVikGame.TopScreen is IntroScreenMaster2));
             host.Frames(5);
             PressUntil(Keys.Enter, g => GaltaVikGame.TopScreen == g.FieldScreen, 60);
@@ -297,7 +268,7 @@ namespace GaltaVik.Tests
             host.Frames(5);
             PressUntil(Keys.Enter, g => GaltaVikGame.TopScreen is TipScreen1, 30);
             Assert.True(host.Run(g => GaltaVikGame.GameLog.GetFlagState(1)));
-            Press(Keys.Enter);
+            host.Press(Keys.Enter);
             Assert.True(Run(60, Idle));
             host.Run(g =>
             {
@@ -316,11 +287,11 @@ namespace GaltaVik.Tests
         {
             host.Run(g => { g.ReturnToFieldScreen(); g.NewGame(); });
             Assert.IsType<IntroScreenMaster2>(host.Run(g => GaltaVikGame.TopScreen));
-            Press(Keys.Escape);
+            host.Press(Keys.Escape);
             Assert.True(Run(60, g => GaltaVikGame.TopScreen == g.FieldScreen && GaltaVikGame.GameLog.MapName == "PRISON1"));
             Assert.True(Run(300, g => Message(g) != null));
             host.Frames(5);
-            Press(Keys.Escape);
+            host.Press(Keys.Escape);
             Assert.True(Run(60, g => GaltaVikGame.TopScreen is TipScreen1));
             host.Run(g =>
             {
@@ -331,13 +302,13 @@ namespace GaltaVik.Tests
                 Assert.False(g.FieldScreen.CameraLocked);
                 Assert.False(g.FieldScreen.GetSpriteAnimation(1).Flicker);
             });
-            Press(Keys.Enter);
+            host.Press(Keys.Enter);
             Assert.True(Run(60, Idle));
 
             Go("WORLD1", 1);
             Place(29.5f, 20, AvatarDirection.Right);
             Assert.True(Run(600, g => Message(g) != null, Keys.Right));
-            Press(Keys.Escape);
+            host.Press(Keys.Escape);
             Assert.True(Run(300, Idle));
             host.Run(g =>
             {
@@ -385,11 +356,11 @@ namespace GaltaVik.Tests
             Run(60, null, Keys.Right);
             float bank = host.Run(g => Player(g).Position.X);
             Assert.True(bank < 9 * 16);
-            Press(Keys.Space);
+            host.Press(Keys.Space);
             Assert.False(host.Run(g => Player(g).Jumping));
 
             Place(5.75f, 4.5f, AvatarDirection.Up);
-            Press(Keys.Enter);
+            host.Press(Keys.Enter);
             Assert.True(Run(60, g => Message(g) == "Obtained the Jump Boots!"));
             PressUntil(Keys.Enter, Idle);
             Assert.Equal(1, host.Run(g => Player(g).GetItemQuantity(503)));
@@ -423,7 +394,7 @@ namespace GaltaVik.Tests
             Assert.True(Run(60, g => !Player(g).Jumping, Keys.Down));
             Assert.True(host.Run(g => Player(g).Position.Y) >= 30 * 16);
             Place(10.5f, 32.25f, AvatarDirection.Up);
-            Press(Keys.Enter);
+            host.Press(Keys.Enter);
             Assert.True(Run(60, g => Message(g) == "Obtained the Dash Boots!"));
             PressUntil(Keys.Enter, Idle);
             Assert.StartsWith("Hold the \"LeftAlt\" key", host.Run(g => Get<string>(Get<PopupText>(g.FieldScreen, "popupTip"), "tipText")));
@@ -443,17 +414,17 @@ namespace GaltaVik.Tests
             Assert.True(host.Run(g => Player(g).Position.Y) < 9 * 16);
 
             Place(7.5f, 4.5f, AvatarDirection.Up);
-            Press(Keys.Enter);
+            host.Press(Keys.Enter);
             Assert.True(Run(30, g => Message(g) == "You need a key to open this door"));
             PressUntil(Keys.Enter, Idle);
             Assert.False(host.Run(g => g.FieldScreen.Switches[0].On || g.FieldScreen.Doors[1].Open));
 
             host.Run(g => Player(g).AddItemQuantity(501, 1));
-            Press(Keys.Enter);
+            host.Press(Keys.Enter);
             Assert.True(Run(60, g => Message(g) == "The key turns in the lock and the cell door swings open."));
             Assert.True(host.Run(g => g.FieldScreen.Switches[0].On && g.FieldScreen.Doors[1].Open));
             PressUntil(Keys.Enter, Idle);
-            Press(Keys.Enter);
+            host.Press(Keys.Enter);
             Assert.False(Run(30, g => Message(g) != null));
             Assert.True(host.Run(g => g.FieldScreen.Switches[0].On));
 
@@ -470,28 +441,28 @@ namespace GaltaVik.Tests
         {
             Enter("PRISON1", 1, 1);
             Place(1.5f, 4, AvatarDirection.Up);
-            Press(Keys.Enter);
+            host.Press(Keys.Enter);
             Assert.True(Run(30, g => Message(g) == "One of the bricks is loose. Pull it out?"));
             Run(30);
-            Press(Keys.Down, Keys.Enter);
+            host.Press(Keys.Down, Keys.Enter);
             Assert.True(Run(60, Idle));
             Assert.False(host.Run(g => Player(g).GetItemQuantity(501) > 0 || GaltaVikGame.GameLog.GetFlagState(3)));
 
             Run(30);
-            Press(Keys.Enter);
+            host.Press(Keys.Enter);
             Assert.True(Run(30, g => Message(g) != null));
             PressUntil(Keys.Enter, g => Message(g) != null && Message(g).StartsWith("A rusty key"));
             PressUntil(Keys.Enter, Idle);
             Assert.True(host.Run(g => Player(g).GetItemQuantity(501) == 1 && GaltaVikGame.GameLog.GetFlagState(3)));
             Run(30);
-            Press(Keys.Enter);
+            host.Press(Keys.Enter);
             Assert.True(Run(30, g => Message(g) == "Just an empty hole in the wall."));
             PressUntil(Keys.Enter, Idle);
 
             Func<string> talk = () =>
             {
                 Place(16.5f, 12, AvatarDirection.Right);
-                Press(Keys.Enter);
+                host.Press(Keys.Enter);
                 PressUntil(Keys.Enter, g => Message(g) != null && Message(g).Contains("30 gold would"));
                 string reply = null;
                 PressUntil(Keys.Enter, g => (reply = reply ?? (Message(g) != null && !Message(g).Contains("30 gold would") ? Message(g) : null)) != null && Idle(g));
@@ -518,7 +489,7 @@ namespace GaltaVik.Tests
             Assert.True(Run(60, g => g.FieldScreen.ShakeScreen, Keys.Right));
             Assert.True(host.Run(g => g.FieldScreen.CurrentEffect != null && GaltaVikGame.GameLog.GetFlagState(4)));
             host.Frames(10);
-            Assert.True(Run(300, g => Message(g) != null));
+            Assert.True(Run(900, g => Message(g) != null));
             Assert.Equal("The whole sewer shook! Something terrible is happening up there.", host.Run(Message));
             Assert.False(host.Run(g => g.FieldScreen.ShakeScreen || g.FieldScreen.CurrentEffect != null));
             PressUntil(Keys.Enter, Idle);
@@ -562,10 +533,10 @@ namespace GaltaVik.Tests
         {
             Enter("WORLD1", 1, 1, 4, 5, 8, 9, 10);
             Place(28, 8.5f, AvatarDirection.Up);
-            Press(Keys.Enter);
+            host.Press(Keys.Enter);
             Assert.True(Run(30, g => Message(g) == "A crystal glows with a strange light. Touch it?"));
             Run(30);
-            Press(Keys.Enter);
+            host.Press(Keys.Enter);
             Assert.True(Run(60, g => g.FieldScreen.Opacity < 1));
             host.Run(g =>
             {
@@ -588,7 +559,7 @@ namespace GaltaVik.Tests
                 Assert.Equal(0, g.FieldScreen.GetSpriteAnimation(1).EndFrame);
             });
             Run(30);
-            Press(Keys.Enter);
+            host.Press(Keys.Enter);
             Assert.True(Run(30, g => Message(g) == "The crystal hums quietly."));
         }
 
@@ -611,7 +582,7 @@ namespace GaltaVik.Tests
             Assert.Equal("TOWN1ENTRANCE", host.Run(g => GaltaVikGame.GameLog.MapName));
 
             Place(19, 26, AvatarDirection.Down);
-            Press(Keys.Enter);
+            host.Press(Keys.Enter);
             Assert.True(Run(30, g => Message(g) == "You knock on the door..."));
             PressUntil(Keys.Enter, g => GaltaVikGame.TopScreen is IntroScreenMaster3, 60);
             host.Run(g =>
@@ -634,13 +605,13 @@ namespace GaltaVik.Tests
         {
             Enter("TOWN1ENTRANCE", 1, 1, 4, 5, 8, 9, 10);
             Place(33.5f, 20.5f, AvatarDirection.Down);
-            Press(Keys.Enter);
+            host.Press(Keys.Enter);
             Assert.True(Run(30, g => Message(g) != null && Message(g).StartsWith("An ancient statue")));
             Run(30);
-            Press(Keys.Down, Keys.Enter);
+            host.Press(Keys.Down, Keys.Enter);
             Assert.True(Run(60, Idle));
             Run(30);
-            Press(Keys.Enter);
+            host.Press(Keys.Enter);
             PressUntil(Keys.Enter, g => GaltaVikGame.TopScreen is IntroScreenMaster4);
             Assert.Equal(0f, host.Run(g => g.FieldScreen.Opacity));
             host.Frames(5);
@@ -648,7 +619,7 @@ namespace GaltaVik.Tests
             host.Frames(5);
             Run(3200);
             host.Frames(5);
-            Press(Keys.Enter);
+            host.Press(Keys.Enter);
             Assert.IsType<TitleScreen>(host.Run(g => GaltaVikGame.TopScreen));
         }
 

@@ -7,23 +7,13 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
+using static GaltaVik.Tests.GameHost;
 
 namespace GaltaVik.Tests
 {
     /// <summary>Puts the game into a state in the field and reads what the screens hold (MenuTests, SaveTests).</summary>
     static class Field
     {
-        public static T Get<T>(object target, string name)
-        {
-            for (System.Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (field != null)
-                    return (T)field.GetValue(target);
-            }
-            throw new System.MissingFieldException(name);
-        }
-
         /// <summary>A fresh game on a map, as after a warp there, with the given flags set.</summary>
         public static Player Play(GameHost host, string map, int startPoint, params int[] flags)
         {
@@ -36,8 +26,7 @@ namespace GaltaVik.Tests
                     GaltaVikGame.GameLog.SetFlagState(flag, true);
                 g.FieldScreen.LoadMap(map, startPoint);
             });
-            for (int i = 0; i < 100 && host.Run(g => Events(g).Count) > 0; i++)
-                host.Frames(1);
+            host.Frames(100, g => Events(g).Count == 0);
             return host.Run(g => g.FieldScreen.Player);
         }
 
@@ -83,40 +72,11 @@ namespace GaltaVik.Tests
         }
     }
 
-    /// <summary>
-    /// The field tests run the game in the small window with one update a frame: drawing the large window
-    /// under Xvfb takes most of a frame, and several updates a frame would repeat a held key.
-    /// Both are put back afterwards.
-    /// </summary>
-    public abstract class FieldTests : System.IDisposable
-    {
-        protected readonly GameHost host;
-        readonly bool fullSizeWindow;
-
-        protected FieldTests(GameHost host)
-        {
-            this.host = host;
-            fullSizeWindow = GaltaVikGame.Settings.FullSizeWindow;
-            host.Run(g => { GaltaVikGame.Settings.FullSizeWindow = false; g.ApplySettings(); g.IsFixedTimeStep = false; });
-        }
-
-        public void Dispose()
-        {
-            host.Run(g => { GaltaVikGame.Settings.FullSizeWindow = fullSizeWindow; g.ApplySettings(); g.IsFixedTimeStep = true; });
-        }
-
-        /// <summary>Lets the game run until a condition holds (at most some seconds of frames).</summary>
-        protected void Until(System.Func<GaltaVikGame, bool> condition)
-        {
-            for (int i = 0; i < 300 && !host.Run(condition); i++)
-                host.Frames(1);
-        }
-    }
-
     [Collection("Game")]
-    public class MenuTests : FieldTests
+    public class MenuTests
     {
-        public MenuTests(GameHost host) : base(host) { }
+        readonly GameHost host;
+        public MenuTests(GameHost host) { this.host = host; }
 
         [Fact]
         public void StatScreenEquipsGearChangingTheStatsShownAndTheSprite()
@@ -125,21 +85,21 @@ namespace GaltaVik.Tests
             host.Run(g => { player.AddItemQuantity(102, 1); player.AddItemQuantity(6, 1); });
             host.Press(Keys.E);
             StatScreen stats = Assert.IsType<StatScreen>(GaltaVikGame.TopScreen);
-            Assert.Equal("2", Field.Get<string>(stats, "playerDEF"));
-            for (int i = 0; i < 6 && Field.Get<int>(stats, "cursorSelection") != 2; i++)
+            Assert.Equal("2", Get<string>(stats, "playerDEF"));
+            for (int i = 0; i < 6 && Get<int>(stats, "cursorSelection") != 2; i++)
                 host.Press(Keys.Down);
             host.Press(Keys.Enter);
             Assert.IsType<EquipScreen>(GaltaVikGame.TopScreen);
             host.Press(Keys.Down, Keys.Enter);
             Assert.Same(stats, GaltaVikGame.TopScreen);
             Assert.Equal(102, player.ArmorID);
-            Assert.Equal("9", Field.Get<string>(stats, "playerDEF"));
+            Assert.Equal("9", Get<string>(stats, "playerDEF"));
             host.Press(Keys.Escape);
-            Assert.Same(Field.Get<Texture2D>(player, "armoredSheet"), Field.Get<Texture2D>(player, "spriteSheet"));
+            Assert.Same(Get<Texture2D>(player, "armoredSheet"), Get<Texture2D>(player, "spriteSheet"));
 
             host.Press(Keys.E, Keys.Up, Keys.Up, Keys.Enter, Keys.Down, Keys.Enter, Keys.Escape);
             Assert.Equal(6, player.WeaponID);
-            Assert.Same(Field.Get<Texture2D>(player, "demonSheet"), Field.Get<Texture2D>(player, "spriteSheet"));
+            Assert.Same(Get<Texture2D>(player, "demonSheet"), Get<Texture2D>(player, "spriteSheet"));
         }
 
         [Fact]
@@ -188,12 +148,12 @@ namespace GaltaVik.Tests
             host.Run(g => { GaltaVikGame.GameLog.SetJournalEntryState(1, false); GaltaVikGame.GameLog.SetJournalEntryState(2, true); });
             UseScreen use = Field.UseMenu(host, 2);
             host.Press(Keys.Down);
-            for (int i = 0; i < 3 && Field.Get<int>(use, "currentJournalOption") != 0; i++)
+            for (int i = 0; i < 3 && Get<int>(use, "currentJournalOption") != 0; i++)
                 host.Press(Keys.Right);
             string[] shown = new string[3];
             for (int option = 0; option < 3; option++)
             {
-                shown[option] = string.Join(" ", Field.Get<System.Collections.IEnumerable>(use, "journalEntryLines").Cast<object>()
+                shown[option] = string.Join(" ", Get<System.Collections.IEnumerable>(use, "journalEntryLines").Cast<object>()
                     .Select(line => (string)line.GetType().GetProperty("Line").GetValue(line)));
                 host.Press(Keys.Right);
             }
@@ -210,7 +170,7 @@ namespace GaltaVik.Tests
             Field.Play(host, "PRISON1", 1, 1);
             UseScreen use = Field.UseMenu(host, 6);
             host.Press(Keys.Enter);
-            Assert.True(Field.Get<MenuPrompt>(use, "quitPrompt").Open);
+            Assert.True(Get<MenuPrompt>(use, "quitPrompt").Open);
             host.Press(Keys.Enter);
             Assert.Same(use, GaltaVikGame.TopScreen);
             host.Press(Keys.Enter, Keys.Down, Keys.Enter);
@@ -296,12 +256,12 @@ namespace GaltaVik.Tests
             Field.UseMenu(host, 1);
             host.Press(Keys.Down, Keys.Enter, Keys.Enter);
             WarpScreen warp = Assert.IsType<WarpScreen>(GaltaVikGame.TopScreen);
-            Assert.Equal(5, Field.Get<System.Collections.ICollection>(warp, "warpLocations").Count);
+            Assert.Equal(5, Get<System.Collections.ICollection>(warp, "warpLocations").Count);
             Assert.Equal(1, player.MP);
             host.Press(Keys.Down, Keys.Enter);
             Assert.Same(host.Run(g => g.FieldScreen), GaltaVikGame.TopScreen);
             Assert.Equal("TOWN1ENTRANCE", GaltaVikGame.GameLog.MapName);
-            Until(g => GaltaVikGame.GameLog.MapName == "WORLD1");
+            host.Frames(300, g => GaltaVikGame.GameLog.MapName == "WORLD1");
             Assert.Equal("WORLD1", GaltaVikGame.GameLog.MapName);
         }
 
@@ -338,7 +298,7 @@ namespace GaltaVik.Tests
             host.Frames(5);
             Assert.Null(host.Run(Dialog));
             host.Press(Keys.Z);
-            Until(g => Dialog(g) != null);
+            host.Frames(300, g => Dialog(g) != null);
             Assert.Same(host.Run(g => g.FieldScreen), GaltaVikGame.TopScreen);
             Assert.Equal(refusal, host.Run(Dialog));
         }
@@ -348,7 +308,7 @@ namespace GaltaVik.Tests
         {
             Field.Play(host, "PRISON1", 1, 1);
             host.Run(g => g.QueueEvent(4));
-            Until(g => GaltaVikGame.TopScreen is TipScreen1);
+            host.Frames(300, g => GaltaVikGame.TopScreen is TipScreen1);
             Assert.IsType<TipScreen1>(GaltaVikGame.TopScreen);
             host.Press(Keys.Enter);
             Assert.IsType<FieldScreen>(GaltaVikGame.TopScreen);

@@ -4,14 +4,18 @@ using System.Xml.Linq;
 using GaltaVik.Menu;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
+using static GaltaVik.Tests.GameHost;
 
 namespace GaltaVik.Tests
 {
     [Collection("Game")]
-    public class SaveTests : FieldTests
+    public class SaveTests
     {
-        public SaveTests(GameHost host) : base(host)
+        readonly GameHost host;
+
+        public SaveTests(GameHost host)
         {
+            this.host = host;
             DeleteSaves();
         }
 
@@ -27,9 +31,9 @@ namespace GaltaVik.Tests
         /// <summary>In the use menu's Save or Load part (option 4 or 3), picks a slot with Down/Up.</summary>
         void Slot(UseScreen use, int slot)
         {
-            for (int i = 0; i < 3 && Field.Get<int>(use, "selectedSaveGame") < slot; i++)
+            for (int i = 0; i < 3 && Get<int>(use, "selectedSaveGame") < slot; i++)
                 host.Press(Keys.Down);
-            for (int i = 0; i < 3 && Field.Get<int>(use, "selectedSaveGame") > slot; i++)
+            for (int i = 0; i < 3 && Get<int>(use, "selectedSaveGame") > slot; i++)
                 host.Press(Keys.Up);
         }
 
@@ -38,13 +42,13 @@ namespace GaltaVik.Tests
         {
             host.Run(g => g.ReturnToTitleScreen());
             TitleScreen title = Assert.IsType<TitleScreen>(GaltaVikGame.TopScreen);
-            for (int i = 0; i < 4 && Field.Get<object>(title, "selectedMenuItem").ToString() != "Continue"; i++)
+            for (int i = 0; i < 4 && Get<object>(title, "selectedMenuItem").ToString() != "Continue"; i++)
                 host.Press(Keys.Down);
             host.Press(Keys.Enter);
             LoadGameScreen load = Assert.IsType<LoadGameScreen>(GaltaVikGame.TopScreen);
-            for (int i = 0; i < 3 && Field.Get<int>(load, "selectedSaveGame") > slot; i++)
+            for (int i = 0; i < 3 && Get<int>(load, "selectedSaveGame") > slot; i++)
                 host.Press(Keys.Up);
-            for (int i = 0; i < 3 && Field.Get<int>(load, "selectedSaveGame") < slot; i++)
+            for (int i = 0; i < 3 && Get<int>(load, "selectedSaveGame") < slot; i++)
                 host.Press(Keys.Down);
             return load;
         }
@@ -89,7 +93,7 @@ namespace GaltaVik.Tests
             Assert.Matches("^00:00:[0-9][0-9]$", GaltaVikGame.SavedGames[0].Time);
             host.Run(g => GaltaVikGame.GameLog = new GameLog());
             host.Press(Keys.Enter);
-            Until(g => GaltaVikGame.TopScreen == g.FieldScreen && Field.Events(g).Count == 0);
+            host.Frames(300, g => GaltaVikGame.TopScreen == g.FieldScreen && Field.Events(g).Count == 0);
 
             player = host.Run(g => g.FieldScreen.Player);
             Assert.Equal("PRISON1", GaltaVikGame.GameLog.MapName);
@@ -119,7 +123,7 @@ namespace GaltaVik.Tests
             Field.Play(host, "PRISON1", 1, 1);
             UseScreen use = Field.UseMenu(host, 4);
             host.Press(Keys.Down, Keys.Enter, Keys.Enter);
-            Assert.Equal("None", Field.Get<object>(use, "activeMenu").ToString());
+            Assert.Equal("None", Get<object>(use, "activeMenu").ToString());
             Assert.False(Saved(0) || Saved(1) || Saved(2));
             host.Press(Keys.Escape);
 
@@ -136,7 +140,7 @@ namespace GaltaVik.Tests
             host.Press(Keys.Down);
             Slot(use, 1);
             host.Press(Keys.Enter);
-            Until(g => Field.Events(g).Count == 0);
+            host.Frames(300, g => Field.Events(g).Count == 0);
             Assert.Equal("WORLD1", GaltaVikGame.GameLog.MapName);
             Assert.Equal(33, host.Run(g => g.FieldScreen.Player.Gold));
             DeleteSaves();

@@ -12,15 +12,10 @@ namespace GaltaVik.Tests
         readonly GameHost host;
         public StartTests(GameHost host) { this.host = host; }
 
-        static T Field<T>(GaltaVikGame game, string name)
-        {
-            return (T)typeof(GaltaVikGame).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game);
-        }
-
         [Fact]
         public void SplashLegendAndIntroLeadToTheTitle()
         {
-            host.Run(g => g.PushScreen(Field<GameScreen>(g, "splashScreen")));
+            host.Run(g => g.PushScreen(GameHost.Get<GameScreen>(g, "splashScreen")));
             host.Frames(400);
             host.Press(Keys.Enter);
             Assert.IsType<LegendScreen>(GaltaVikGame.TopScreen);
@@ -35,8 +30,7 @@ namespace GaltaVik.Tests
         {
             host.Run(g => g.ReturnToTitleScreen());
             TitleScreen title = (TitleScreen)GaltaVikGame.TopScreen;
-            FieldInfo selected = typeof(TitleScreen).GetField("selectedMenuItem", BindingFlags.Instance | BindingFlags.NonPublic);
-            while ((int)selected.GetValue(title) != 3)
+            while ((int)GameHost.Get<object>(title, "selectedMenuItem") != 3)
                 host.Press(Keys.Up);
             host.Press(Keys.Enter);
             Assert.True(GaltaVikGame.TrialMode);
@@ -81,7 +75,7 @@ namespace GaltaVik.Tests
             OpenOptions();
             host.Press(Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Enter, Keys.Down, Keys.Enter, Keys.Z);
             Assert.Equal(Keys.Space, GaltaVikGame.Settings.JumpKeys[0]);
-            Assert.True((bool)typeof(KeyboardSettingsScreen).GetField("showWarningMessage", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GaltaVikGame.TopScreen));
+            Assert.True(GameHost.Get<bool>(GaltaVikGame.TopScreen, "showWarningMessage"));
             host.Press(Keys.Enter, Keys.Escape, Keys.Down, Keys.Right, Keys.Enter);
         }
     }

@@ -11,42 +11,26 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using TiledLib;
 using Xunit;
+using static GaltaVik.Tests.GameHost;
 
 namespace GaltaVik.Tests
 {
     /// <summary>Maps (TiledLib), walking a map, NPCs, treasure chests, flags and the journal (GameLog).</summary>
     [Collection("Game")]
-    public class WorldTests : IDisposable
+    public class WorldTests
     {
         readonly GameHost host;
         public WorldTests(GameHost host) { this.host = host; }
 
-        public void Dispose()
-        {
-            host.Run(g => g.MaxElapsedTime = TimeSpan.FromMilliseconds(500));
-        }
-
         #region Helpers
-        static T Get<T>(object o, string name)
-        {
-            for (Type t = o.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                if (f != null)
-                    return (T)f.GetValue(o);
-            }
-            throw new MissingFieldException(name);
-        }
-
         FieldScreen Field { get { return host.Game.FieldScreen; } }
         Player Player { get { return host.Game.FieldScreen.Player; } }
 
-        /// <summary>A new game on a map with the player at a pixel position, no enemies and no level name banner; one update per frame.</summary>
+        /// <summary>A new game on a map with the player at a pixel position, no enemies and no level name banner.</summary>
         void Start(string map, float x, float y)
         {
             host.Run(g =>
             {
-                g.MaxElapsedTime = g.TargetElapsedTime;
                 g.ReturnToTitleScreen();
                 g.NewGame();
                 g.ReturnToFieldScreen();
@@ -59,12 +43,10 @@ namespace GaltaVik.Tests
                 Get<Timer>(g.FieldScreen, "showLevelNameTimer").Stop();     // the level name banner would cover the HUD
                 g.FieldScreen.SetPlayerPosition(new Vector2(x, y));
             });
-            Run(2);
+            host.Frames(2);
         }
 
-        static readonly MethodInfo setKeys = typeof(Keyboard).GetMethod("SetKeys", BindingFlags.Static | BindingFlags.NonPublic);
-
-        /// <summary>Lets the game run until a condition holds (at most some frames, drawing only the last); returns the frames it took.</summary>
+        /// <summary>Lets the game run until a condition holds (at most some frames); returns the frames it took.</summary>
         int Wait(int frames, Func<bool> until)
         {
             return host.Run(g =>
@@ -73,44 +55,17 @@ namespace GaltaVik.Tests
                 {
                     if (until())
                         return i;
-                    if (i < frames - 1)
-                        g.SuppressDraw();
-                    g.Tick();
+                    Step(g, 1);
                 }
                 return frames;
             });
         }
 
-        void Run(int frames)
-        {
-            Wait(frames, () => false);
-        }
-
-        /// <summary>Holds a key down for some frames, then lets it go, as a player does.</summary>
-        void Hold(Keys key, int frames)
-        {
-            host.Run(g => setKeys.Invoke(null, new object[] { new List<Keys> { key } }));
-            Run(frames);
-            host.Run(g => setKeys.Invoke(null, new object[] { new List<Keys>() }));
-            Run(2);
-        }
-
-        void Press(params Keys[] keys)
-        {
-            foreach (Keys key in keys)
-                Hold(key, 1);
-        }
-
         /// <summary>Runs one frame and returns the picture drawn (400x225).</summary>
         Color[] Frame()
         {
-            return host.Run(g =>
-            {
-                g.Tick();
-                Color[] data = new Color[g.RenderWidth * g.RenderHeight];
-                Get<RenderTarget2D>(g, "renderTarget").GetData(data);
-                return data;
-            });
+            host.Frames(1);
+            return host.Draw();
         }
 
         /// <summary>The colour drawn at a world position (the camera of the last frame applied).</summary>
@@ -149,22 +104,10 @@ namespace GaltaVik.Tests
         {
             for (int i = 0; i < 30 && Dialog() != null; i++)
             {
-                Press(Keys.Enter);
-                Run(10);
+                host.Press(Keys.Enter);
+                host.Frames(10);
             }
             Assert.Null(Dialog());
-        }
-
-        /// <summary>Queues an event script as map objects and NPCs do, then lets it start.</summary>
-        void RunEvent(string steps)
-        {
-            host.Run(g =>
-            {
-                GaltaVikGame.Events[9000] = XElement.Parse("<Event ID=\"9000\"><Events>" + steps + "</Events></Event>");
-                g.QueueEvent(9000);
-                GaltaVikGame.Events.Remove(9000);
-            });
-            Run(2);
         }
 
         bool EventsDone()
@@ -190,7 +133,7 @@ namespace GaltaVik.Tests
             Assert.NotEqual(tile, player);
             Assert.Equal(player, At(frame, 184, 220));      // feet below the tiles' bottom: the player is in front
 
-            Hold(Keys.Up, 14);
+            host.Hold(14, Keys.Up);
             Assert.InRange(host.Run(g => Player.Position.Y), 186, 190);
             frame = Frame();
             Assert.Equal(tile, At(frame, 184, 214));        // row 13 still lower than the feet: it hides the player
@@ -202,16 +145,16 @@ namespace GaltaVik.Tests
         public void WallsAndAnEnabledFenceStopThePlayer()
         {
             Start("Prison1", 48, 96);                       // cell A
-            Hold(Keys.Left, 30);
+            host.Hold(30, Keys.Left);
             Assert.InRange(host.Run(g => Player.Position.X), 10, 12);   // the wall column 0 (WALKABLE=0)
-            Hold(Keys.Up, 30);
+            host.Hold(30, Keys.Up);
             Assert.InRange(host.Run(g => Player.Position.Y), 42, 44);   // the wall row 3
 
             host.Run(g => g.FieldScreen.SetPlayerPosition(new Vector2(240, 222)));  // corridor, under the guard
-            Hold(Keys.Right, 40);
+            host.Hold(40, Keys.Right);
             Assert.InRange(host.Run(g => Player.Position.X), 262, 264); // fence 1 at x 288
             host.Run(g => g.FieldScreen.Fences[0].Enabled = false);
-            Hold(Keys.Right, 40);
+            host.Hold(40, Keys.Right);
             Assert.True(host.Run(g => Player.Position.X) > 300);
         }
 
@@ -219,14 +162,14 @@ namespace GaltaVik.Tests
         public void TheCameraFollowsThePlayerAndStopsAtTheMapEdges()
         {
             Start("World1", 400, 250);
-            Hold(Keys.Right, 30);
+            host.Hold(30, Keys.Right);
             Vector2 position = host.Run(g => Player.Position), camera = host.Run(g => g.FieldScreen.Camera);
             Assert.True(position.X > 450);
             Assert.Equal(new Vector2((float)Math.Round(position.X + 12 - 200), (float)Math.Round(position.Y + 16 - 112)), camera);
 
             host.Run(g => g.FieldScreen.SetPlayerPosition(new Vector2(700, 560)));
-            Hold(Keys.Right, 30);
-            Hold(Keys.Down, 30);
+            host.Hold(30, Keys.Right);
+            host.Hold(30, Keys.Down);
             Assert.Equal(new Vector2(800 - 400, 656 - 225), host.Run(g => g.FieldScreen.Camera));
             Assert.True(host.Run(g => Player.Position.X) > 750);
 
@@ -248,16 +191,16 @@ namespace GaltaVik.Tests
             Assert.Equal(0, visits[13 * 30 + 14]);
             Color unvisited = cell(Frame(), 14, 13);
 
-            Hold(Keys.Right, 60);
+            host.Hold(60, Keys.Right);
             Assert.True(visits[13 * 30 + 14] > 0);
             Color[] shown = Frame();
             Color visited = cell(shown, 14, 13);
             Assert.True(visited.R + visited.G + visited.B > unvisited.R + unvisited.G + unvisited.B);
 
-            Press(Keys.M);
+            host.Press(Keys.M);
             Assert.False(host.Run(g => Player.ShowMapInHUD));
             Assert.NotEqual(visited, cell(Frame(), 14, 13));
-            Press(Keys.M);
+            host.Press(Keys.M);
             Assert.True(host.Run(g => Player.ShowMapInHUD));
             Assert.Equal(visited, cell(Frame(), 14, 13));
         }
@@ -266,7 +209,7 @@ namespace GaltaVik.Tests
         public void WalkingIntoAWarpLoadsTheOtherMapAtItsStartPointWithTheLevelName()
         {
             Start("Prison1", 360, 300);
-            Hold(Keys.Down, 25);
+            host.Hold(25, Keys.Down);
             Assert.True(Wait(120, () => GaltaVikGame.GameLog.MapName == "SEWER1" && EventsDone()) < 120);
             Assert.Equal(new Vector2(48, 112), host.Run(g => Player.Position));
             Assert.Equal("Sewer", host.Run(g => GaltaVikGame.GameLog.LevelName));
@@ -279,21 +222,21 @@ namespace GaltaVik.Tests
         public void IceMakesThePlayerSlideAndADamageFloorHurts()
         {
             Start("Sewer1", 240, 200);                      // plain floor: stops as the key is let go
-            Hold(Keys.Right, 20);
+            host.Hold(20, Keys.Right);
             float x = host.Run(g => Player.Position.X);
-            Run(10);
+            host.Frames(10);
             Assert.Equal(x, host.Run(g => Player.Position.X));
 
             host.Run(g => g.FieldScreen.SetPlayerPosition(new Vector2(240, 100)));   // ice (Friction)
             int hp = host.Run(g => Player.HP);
-            Hold(Keys.Right, 20);
+            host.Hold(20, Keys.Right);
             x = host.Run(g => Player.Position.X);
-            Run(10);
+            host.Frames(10);
             Assert.True(host.Run(g => Player.Position.X) > x + 3);
             Assert.Equal(hp, host.Run(g => Player.HP));
 
             host.Run(g => g.FieldScreen.SetPlayerPosition(new Vector2(240, 310)));   // Damage=5 floor
-            Run(2);
+            host.Frames(2);
             Assert.True(host.Run(g => Player.HP) < hp);
         }
 
@@ -358,7 +301,7 @@ namespace GaltaVik.Tests
             {
                 for (int i = 0; i < 60; i++)
                 {
-                    g.Tick();
+                    Step(g, 1);
                     facings.Add(dancer.Direction);
                 }
             });
@@ -371,11 +314,11 @@ namespace GaltaVik.Tests
             Assert.True(Wait(200, () => villager.Position != walk) < 200);   // after a pause of at most 3 s
 
             host.Run(g => g.FieldScreen.SetPlayerPosition(hen - new Vector2(30, 0)));
-            Run(20);
+            host.Frames(20);
             Assert.True(Vector2.Distance(chicken.Position, Player.Position) > 45);
 
             host.Run(g => g.FieldScreen.SetPlayerPosition(shop - new Vector2(32, 0)));
-            Hold(Keys.Right, 20);
+            host.Hold(20, Keys.Right);
             Assert.InRange(host.Run(g => Player.Position.X), shop.X - 28, shop.X - 24);
         }
 
@@ -383,10 +326,10 @@ namespace GaltaVik.Tests
         public void AttackFacingAnNpcRunsItsEvent()
         {
             Start("Prison1", 264, 192);                     // left of the guard, behind the fence
-            Press(Keys.Left, Keys.Enter);
+            host.Press(Keys.Left, Keys.Enter);
             Assert.Null(Dialog());
-            Run(30);
-            Press(Keys.Right, Keys.Enter);
+            host.Frames(30);
+            host.Press(Keys.Right, Keys.Enter);
             Assert.Equal("Guard: Halt! How did you get out of your cell?", Dialog());
         }
 
@@ -395,29 +338,29 @@ namespace GaltaVik.Tests
         {
             Start("Town1Entrance", 32, 216);
             int count = host.Run(g => g.FieldScreen.NPCs.Count);
-            RunEvent("<LoadNPC NPCID=\"2\" InstanceID=\"100\" Position=\"19,25.5\" MovementType=\"Stand\" Direction=\"Down\"/>");
+            host.RunEvent("<LoadNPC NPCID=\"2\" InstanceID=\"100\" Position=\"19,25.5\" MovementType=\"Stand\" Direction=\"Down\"/>");
             NPC elder = Npc(100);
             Assert.Equal(new Vector2(304, 408), elder.Position);
             Assert.Equal(NPCMovementType.Stand, elder.MovementType);
             Assert.Equal(AvatarDirection.Down, elder.Direction);
             Assert.NotSame(GaltaVikGame.NPCS[2], elder);
 
-            RunEvent("<JumpNPC InstanceID=\"100\"/>");
+            host.RunEvent("<JumpNPC InstanceID=\"100\"/>");
             Assert.True(elder.Jumping);
             Assert.InRange(Wait(60, () => EventsDone()), 35, 50);
             Assert.False(elder.Jumping);
 
-            RunEvent("<MoveNPC InstanceID=\"100\" Speed=\"1\" WaypointID=\"1\" Direction=\"Left\"/>");
+            host.RunEvent("<MoveNPC InstanceID=\"100\" Speed=\"1\" WaypointID=\"1\" Direction=\"Left\"/>");
             Assert.True(Wait(90, () => EventsDone()) < 90);
             Assert.True(Vector2.Distance(new Vector2(336, 448), elder.Position) < 1);
 
-            RunEvent("<NPCFlicker InstanceID=\"100\"/>");
+            host.RunEvent("<NPCFlicker InstanceID=\"100\"/>");
             host.Run(g => g.FieldScreen.SetPlayerPosition(new Vector2(260, 430)));
             HashSet<Color> seen = new HashSet<Color>();
             for (int i = 0; i < 8; i++)
                 seen.Add(At(Frame(), elder.Position.X + 12, elder.Position.Y + 12));
             Assert.Equal(2, seen.Count);                    // drawn on every other flicker only
-            RunEvent("<UnLoadNPC InstanceID=\"100\"/>");
+            host.RunEvent("<UnLoadNPC InstanceID=\"100\"/>");
             Assert.Null(Npc(100));
             Assert.Equal(count, host.Run(g => g.FieldScreen.NPCs.Count));
         }
@@ -429,8 +372,8 @@ namespace GaltaVik.Tests
         {
             Vector2 chest = host.Run(g => g.FieldScreen.TreasureChests.First(c => c.ID == chestID).Position);
             host.Run(g => g.FieldScreen.SetPlayerPosition(chest + new Vector2(-4, 4)));
-            Press(Keys.Up, Keys.Enter);
-            Run(5);
+            host.Press(Keys.Up, Keys.Enter);
+            host.Frames(5);
             return Dialog();
         }
 
@@ -447,7 +390,7 @@ namespace GaltaVik.Tests
 
             Vector2 chest5 = host.Run(g => g.FieldScreen.TreasureChests.First(c => c.ID == 5).Position);
             host.Run(g => g.FieldScreen.SetPlayerPosition(chest5 + new Vector2(-4, 4)));
-            Press(Keys.Down, Keys.Enter);                   // facing down: the player swings instead
+            host.Press(Keys.Down, Keys.Enter);                   // facing down: the player swings instead
             Assert.Null(Dialog());
             Wait(60, () => !Player.IsAttacking);
 
@@ -488,33 +431,33 @@ namespace GaltaVik.Tests
             Start("Prison1", 48, 96);
             string check = "<CheckFlag FlagID=\"49\"><True><Events><ShowDialog Message=\"yes\"/></Events></True>" +
                 "<False><Events><ShowDialog Message=\"no\"/></Events></False></CheckFlag>";
-            RunEvent(check);
+            host.RunEvent(check);
             Wait(10, DialogShowing);
             Assert.Equal("no", Dialog());
             CloseDialogs();
-            RunEvent("<SetFlag FlagID=\"49\" Value=\"true\"/>" + check);
+            host.RunEvent("<SetFlag FlagID=\"49\" Value=\"true\"/>" + check);
             Wait(10, DialogShowing);
             Assert.Equal("yes", Dialog());
             CloseDialogs();
             Assert.True(host.Run(g => GaltaVikGame.GameLog.GetFlagState(49)));
 
-            RunEvent("<SetJournalEntryState ID=\"2\" State=\"Complete\" UpdateOnly=\"true\"/>");
+            host.RunEvent("<SetJournalEntryState ID=\"2\" State=\"Complete\" UpdateOnly=\"true\"/>");
             Assert.Null(host.Run(g => GaltaVikGame.GameLog.GetJournalEntry(2)));
-            Run(60);
-            RunEvent("<SetJournalEntryState ID=\"2\" State=\"Active\"/>");
+            host.Frames(60);
+            host.RunEvent("<SetJournalEntryState ID=\"2\" State=\"Active\"/>");
             JournalEntryState entry = host.Run(g => GaltaVikGame.GameLog.GetJournalEntry(2));
             Assert.False(entry.Complete);
             Assert.True(entry.Acquired > TimeSpan.Zero);
 
-            Press(Keys.Escape);
+            host.Press(Keys.Escape);
             object use = GaltaVikGame.TopScreen;
             for (int i = 0; i < 7 && Get<object>(use, "selectedMenu").ToString() != "Journal"; i++)
-                Press(Keys.Right);
-            Press(Keys.Enter);
+                host.Press(Keys.Right);
+            host.Press(Keys.Enter);
             List<string> lines = host.Run(g => ((IEnumerable)Get<object>(use, "journalEntryLines")).Cast<object>()
                 .Select(l => (string)l.GetType().GetProperty("Line").GetValue(l)).ToList());
             Assert.Contains(GaltaVikGame.JournalEntries[2].Message, string.Join(" ", lines.Where(l => l != "")));
-            Press(Keys.Escape, Keys.Escape);
+            host.Press(Keys.Escape, Keys.Escape);
             Assert.Same(Field, GaltaVikGame.TopScreen);
 
             OpenChest(2);
