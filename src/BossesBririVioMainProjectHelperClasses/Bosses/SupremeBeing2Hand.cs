@@ -70,7 +70,7 @@ namespace GaltaVik.Bosses
             armSegment = FieldScreen.Content.Load<Texture2D>("EnemySprites//SupremeBeingForm2_ArmSegement");
 
             Texture2D swordSheetTexture = FieldScreen.Content.Load<Texture2D>("SpellSprites//SupremeBeingForm2_Sword");
-            SpriteSheet swordSheet = new SpriteSheet(swordSheetTexture, swordSheetTexture.Width, swordSheetTexture.Height);
+            SpriteSheet swordSheet = new SpriteSheet(swordSheetTexture, swordSheetTexture.Width / 4, swordSheetTexture.Height);
 
             Projectile swordSlash = new Projectile(FieldScreen);
             swordSlash.Flicker = false;
