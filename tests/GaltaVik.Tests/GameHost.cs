@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
@@ -86,6 +87,7 @@ namespace GaltaVik.Tests
             for (int i = 0; i < frames && !(done != null && done(game)); i++)
             {
                 clock += step;
+                FrameworkDispatcher.Update();               // as Game.Tick does: frees the sounds that have ended
                 update.Invoke(game, new object[] { new GameTime(clock, step) });
             }
             draw.Invoke(game, new object[] { new GameTime(clock, step) });
@@ -117,12 +119,16 @@ namespace GaltaVik.Tests
                 Hold(1, key);
         }
 
+        [DllImport("libGL.so.1")]
+        static extern void glFinish();
+
         /// <summary>The picture of the last frame drawn (400x225).</summary>
         public Color[] Draw()
         {
             return Run(game =>
             {
                 Color[] data = new Color[game.RenderWidth * game.RenderHeight];
+                glFinish();                                 // Mesa's threaded llvmpipe may not have drawn it all yet
                 Get<RenderTarget2D>(game, "renderTarget").GetData(data);
                 return data;
             });
