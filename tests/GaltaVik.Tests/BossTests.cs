@@ -85,7 +85,8 @@ namespace GaltaVik.Tests
                         Beside(g, foes[tries / 2 % foes.Count], gap, tries % 2 == 1);
                     return targets(g).Sum(e => e.HP);
                 });
-                if (Fight(40, g => targets(g).Sum(e => e.HP) < before, key) >= 0 && host.Run(g => targets(g).Sum(e => e.HP) < before))
+                Fight(40, g => targets(g).Sum(e => e.HP) < before, key);
+                if (host.Run(g => targets(g).Sum(e => e.HP) < before))
                     return true;
                 Fight(20, g => false);
             }
@@ -130,9 +131,7 @@ namespace GaltaVik.Tests
                 player.Vitality = 99;
                 player.ShieldID = 205;                      // the Holy Shield: no stuns or stone mid-fight
                 player.Experience = g.MaxExperience;        // no level-up screens mid-fight
-                player.GiveSpell(1);
-                player.GiveSpell(2);
-                player.GiveSpell(3);
+                player.GiveSpell(3);                        // Bolt: three bolts ahead
                 Rectangle feet = player.WorldSpaceFootBox, step = g.FieldScreen.Triggers.First(t => t.EventID == trigger).Bounds;
                 g.FieldScreen.SetPlayerPosition(player.Position + (step.Center - feet.Center).ToVector2());
                 return SpawnPoints(g).Count;
@@ -158,7 +157,6 @@ namespace GaltaVik.Tests
                 }
                 Assert.True(hurt + shots > 0, boss + " never attacked");
 
-                host.Run(g => g.FieldScreen.Player.SpellID = 3);     // Bolt: three bolts ahead
                 Assert.True(Strike(first, fight, GaltaVikGame.Settings.AttackKeys[0], -4) || Strike(first, fight, GaltaVikGame.Settings.SpellKeys[0], 24),
                     boss + " took no damage from the weapon or a spell");
 
