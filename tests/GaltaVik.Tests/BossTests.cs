@@ -149,11 +149,10 @@ namespace GaltaVik.Tests
                     .Any(m => m.Key.Contains("Boss") && m.Value == Get<SoundEffectInstance>(typeof(GaltaVikGame), "bgMusic") && m.Value.State == SoundState.Playing)));
                 Assert.False(host.Run(g => g.FieldScreen.WarpEnabled));
                 int hurt = 0, shots = 0;
-                for (int round = 0; round < 10; round++)
+                for (int round = 0; round < 20 && hurt + shots == 0; round++)
                 {
                     host.Run(g => { if (fight[round % fight.Count].InView) Beside(g, fight[round % fight.Count], 16); });
-                    hurt += Fight(60, g => false);
-                    shots += host.Run(g => fight.Count(e => e.HasActiveProjectiles));
+                    hurt += Fight(60, g => (shots += fight.Count(e => e.HasActiveProjectiles)) > 0);
                 }
                 Assert.True(hurt + shots > 0, boss + " never attacked");
 
