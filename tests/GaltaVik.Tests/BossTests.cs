@@ -23,11 +23,6 @@ namespace GaltaVik.Tests
         #region Helpers
         static List<EnemySpawnPoint> SpawnPoints(GaltaVikGame g) { return Get<List<EnemySpawnPoint>>(g.FieldScreen, "enemySpawnPoints"); }
 
-        static bool Idle(GaltaVikGame g)
-        {
-            return Get<List<Event>>(g.FieldScreen, "eventQueue").Count == 0 && GaltaVikGame.TopScreen == g.FieldScreen;
-        }
-
         static bool Alive(Enemy e)
         {
             return e.Enabled && e.CurrentStateType != AvatarStateType.Dead && e.CurrentStateType != AvatarStateType.Dying;

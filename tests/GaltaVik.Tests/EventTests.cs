@@ -63,11 +63,6 @@ namespace GaltaVik.Tests
             return Get<List<Event>>(g.FieldScreen, "eventQueue").ToList().Select(find).FirstOrDefault(m => m != null);
         }
 
-        static bool Idle(GaltaVikGame g)
-        {
-            return Get<List<Event>>(g.FieldScreen, "eventQueue").Count == 0 && GaltaVikGame.TopScreen == g.FieldScreen;
-        }
-
         static string Music(GaltaVikGame g) { return Get<string>(g.FieldScreen, "currentMusic"); }
 
         /// <summary>A new game put straight on a map's start point, with some world flags already set.</summary>

@@ -146,6 +146,12 @@ namespace GaltaVik.Tests
             Frames(2);
         }
 
+        /// <summary>No event queued or running, and the field on top.</summary>
+        public static bool Idle(GaltaVikGame g)
+        {
+            return Get<List<GaltaVik.Events.Event>>(g.FieldScreen, "eventQueue").Count == 0 && GaltaVikGame.TopScreen == g.FieldScreen;
+        }
+
         /// <summary>A field of an object (or a static field of a type), private ones and its base classes' included.</summary>
         public static T Get<T>(object target, string name)
         {
