@@ -177,6 +177,18 @@ namespace GaltaVik.Tests
             Assert.IsType<TitleScreen>(GaltaVikGame.TopScreen);
         }
 
+        [Fact]
+        public void CancelWhileWaitingForAKeyStopsOnlyTheRebinding()
+        {
+            host.Run(g => { g.ReturnToTitleScreen(); g.ShowSettingsScreen(); });
+            host.Press(Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Enter, Keys.Enter, Keys.Escape);
+            KeyboardSettingsScreen keys = Assert.IsType<KeyboardSettingsScreen>(GaltaVikGame.TopScreen);
+            Assert.False(Get<bool>(keys, "optionSelected") || Get<bool>(keys, "showWarningMessage"));
+            Assert.Equal(Keys.Enter, GaltaVikGame.Settings.AttackKeys[0]);
+            host.Press(Keys.Escape, Keys.Down, Keys.Right, Keys.Enter);
+            Assert.IsType<TitleScreen>(GaltaVikGame.TopScreen);
+        }
+
         /// <summary>Talks to an NPC (feet just below it, facing up) and closes its dialog until the shop opens.</summary>
         ShopScreen OpenShopOf(int npc, int gold)
         {

@@ -165,7 +165,8 @@ namespace GaltaVik.Menu {
         private void UpdateSelectKey()
         {
             Keys[] pressedKeys = InputManager.GetPressedKeys();
-            if (pressedKeys != null && pressedKeys.Length > 0 && pressedKeys[0] != Keys.Enter) // enter key was what selected this option
+            if (pressedKeys != null && pressedKeys.Length > 0 && pressedKeys[0] != Keys.Enter // enter key was what selected this option
+                && !InputManager.InKeySet(GaltaVikGame.Settings.BackKeys, pressedKeys[0])) // back key cancels the selection
             {
                 optionSelected = false;
 
@@ -231,10 +232,13 @@ namespace GaltaVik.Menu {
                     UpdateSelection();
                 }
 
-                // back menu
+                // back menu, or cancel selecting a key
                 if (InputManager.ButtonJustPressed(GaltaVikGame.Settings.BackButton) || InputManager.KeyJustPressed(GaltaVikGame.Settings.BackKeys))
                 {
-                    GaltaVikGame.PopScreen(this);
+                    if (optionSelected)
+                        optionSelected = false;
+                    else
+                        GaltaVikGame.PopScreen(this);
                 }
                     // select an option
                 else if (InputManager.ButtonJustPressed(GaltaVikGame.Settings.ConfirmButton) || InputManager.KeyJustPressed(GaltaVikGame.Settings.ConfirmKeys))
