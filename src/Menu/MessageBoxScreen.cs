@@ -64,7 +64,7 @@ namespace GaltaVik.Menu
             if (InputManager.ButtonJustPressed(GaltaVikGame.Settings.ConfirmButton)
                     || InputManager.KeyJustPressed(GaltaVikGame.Settings.ConfirmKeys))
             {
-                if (nextWord < words.Length - 1)
+                if (nextWord < words.Length)
                 {
                     UpdateLines();
                 }
@@ -91,7 +91,7 @@ namespace GaltaVik.Menu
                 Vector2 centered = new Vector2(120, 58 + i * 8);
                 SpriteBatch.DrawString(smallFont, lines[i], centered, Color.White);
             }
-            if (nextWord < words.Length - 1)
+            if (nextWord < words.Length)
             {
                 SpriteBatch.Draw(moreArrow, new Rectangle(265, 50, moreArrow.Width, moreArrow.Height), null, Color.White, 0, Vector2.Zero, SpriteEffects.FlipVertically, 0);
             }

@@ -189,6 +189,24 @@ namespace GaltaVik.Tests
             Assert.IsType<TitleScreen>(GaltaVikGame.TopScreen);
         }
 
+        [Fact]
+        public void AMessageBoxShowsTheOneWordLeftOnAPageOfItsOwn()
+        {
+            host.Run(g => g.ReturnToTitleScreen());
+            MessageBoxScreen box = Get<MessageBoxScreen>(typeof(UseScreen), "messageBox");
+            host.Run(g =>
+            {
+                box.Message = string.Join(" ", Enumerable.Repeat("word", 100));
+                box.Message = string.Join(" ", Enumerable.Repeat("word", Get<int>(box, "nextWord") + 1));
+                g.PushScreen(box);
+            });
+            host.Press(Keys.Enter);
+            Assert.Same(box, GaltaVikGame.TopScreen);
+            Assert.Equal("word", Get<string[]>(box, "lines")[0]);
+            host.Press(Keys.Enter);
+            Assert.IsType<TitleScreen>(GaltaVikGame.TopScreen);
+        }
+
         /// <summary>Talks to an NPC (feet just below it, facing up) and closes its dialog until the shop opens.</summary>
         ShopScreen OpenShopOf(int npc, int gold)
         {
