@@ -154,7 +154,7 @@ namespace GaltaVik.Events
                 this.fieldScreen.SpriteBatch.DrawString(this.smallFont, this.lines[i], pos, Color.White);
             }
 
-            if (this.nextWord < this.words.Length - 1)
+            if (this.nextWord < this.words.Length)
             {
                 this.fieldScreen.SpriteBatch.Draw(this.moreArrow, new Rectangle(355, 71, this.moreArrow.Width, this.moreArrow.Height), null, Color.White, 0f, Vector2.Zero, SpriteEffects.FlipVertically, 0f);
             }
