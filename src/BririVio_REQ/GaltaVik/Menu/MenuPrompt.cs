@@ -172,7 +172,7 @@ namespace GaltaVik.Menu
                 SpriteBatch.DrawString(smallFont, lines[iLine], lineLocation, Color.White);
             }
 
-            if (nextWord < words.Length - 1)
+            if (nextWord < words.Length)
                 SpriteBatch.Draw(moreArrow, new Rectangle(355, 71, moreArrow.Width, moreArrow.Height),
                     null, Color.White, 0, Vector2.Zero, SpriteEffects.FlipVertically, 0);
 
