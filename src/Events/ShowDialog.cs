@@ -228,7 +228,7 @@ namespace GaltaVik.Events
 					fieldScreen.SpriteBatch.DrawString(smallFont, lines[i], pos, Color.White);
 				}
 
-				if (nextWord < words.Length - 1)
+				if (nextWord < words.Length)
 				{
 					fieldScreen.SpriteBatch.Draw(moreArrow, new Rectangle(355, 71, moreArrow.Width, moreArrow.Height),
 						null, Color.White, 0.0f, Vector2.Zero, SpriteEffects.FlipVertically, 0);
