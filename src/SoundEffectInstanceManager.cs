@@ -34,7 +34,7 @@ namespace GaltaVik
 
         /// <summary>
         /// Finds an instance of the sound not currently in use. If none can be found, creates one and adds it to the list.
-        /// If a new instance cannot be created, then use the oldest instance
+        /// If a new instance cannot be created, then use the oldest instance (a first instance is always created)
         /// </summary>
         /// <returns></returns>
         public SoundEffectInstance GetInstance()
@@ -50,7 +50,7 @@ namespace GaltaVik
                 }
             }
 
-            if (soundEffectManager.InstanceCount < 299)
+            if (soundEffectManager.InstanceCount < 299 || instances.Count == 0)
             {
                 instances.Add(soundEffect.CreateInstance());
 

@@ -207,6 +207,18 @@ namespace GaltaVik.Tests
             Assert.IsType<TitleScreen>(GaltaVikGame.TopScreen);
         }
 
+        [Fact]
+        public void ASoundRegisteredPastTheInstanceLimitStillGetsAnInstance()
+        {
+            host.Run(g =>
+            {
+                SoundEffectManager sounds = new SoundEffectManager(g.Content);
+                for (int i = 0; i <= 300; i++)
+                    sounds.RegisterSound("CursorMoved" + i, "SFX/CursorMoved");
+                Assert.NotNull(sounds.GetInstance("CursorMoved300"));
+            });
+        }
+
         /// <summary>Talks to an NPC (feet just below it, facing up) and closes its dialog until the shop opens.</summary>
         ShopScreen OpenShopOf(int npc, int gold)
         {
