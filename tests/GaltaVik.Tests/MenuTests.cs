@@ -248,6 +248,20 @@ namespace GaltaVik.Tests
         }
 
         [Fact]
+        public void SellingTheLastItemWithADirectionHeldEmptiesTheList()
+        {
+            Player player = Field.Play(host, "TOWN1ENTRANCE", 1);
+            ShopScreen shop = OpenShopOf(6, 0);
+            host.Run(g => player.AddItemQuantity(400, 1 - player.GetItemQuantity(400)));
+            host.Press(Keys.Down, Keys.Enter, Keys.Enter);
+            host.Hold(1, Keys.Enter, Keys.Up);
+            Assert.Equal(0, player.GetItemQuantity(400));
+            Assert.Equal(5, player.Gold);
+            Assert.Empty(Get<System.Collections.ICollection>(shop, "playerItems"));
+            host.Press(Keys.Escape, Keys.Escape);
+        }
+
+        [Fact]
         public void ItemShopRefusesPastTheGoldOrThe99CapAndPreviewsGear()
         {
             Player player = Field.Play(host, "TOWN1ENTRANCE", 1);

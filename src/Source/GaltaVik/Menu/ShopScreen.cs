@@ -562,6 +562,7 @@ namespace GaltaVik.Menu
 
                     // Reload the player's item list.
                     LoadPlayerItems();
+                    return;
                 }
                 if (InputManager.InputDirectionPressed(InputDirection.Right))
                 {
