@@ -188,6 +188,7 @@ namespace GaltaVik.Menu
                 {
                     GaltaVikGame.PopScreen(this);
                     GaltaVikGame.PushStartingScreens();
+                    return;
                 }
 
                 for (int i = 0; i < 4; i++)
@@ -197,6 +198,7 @@ namespace GaltaVik.Menu
                         GaltaVikGame.CurrentPlayerIndex = (PlayerIndex)i;
                         GaltaVikGame.PopScreen(this);
                         GaltaVikGame.PushStartingScreens();
+                        return;
                     }
                 }
             }
