@@ -12,6 +12,7 @@ namespace GaltaVik.Intro
         
         IntroScreen[] introScreens;
         int currentScreenIndex;
+        Timer advanceDelay = new Timer(); // pause before the next screen
 
         IntroScreen CurrentIntroScreen
         {
@@ -95,6 +96,7 @@ namespace GaltaVik.Intro
                 introScreens[i].Reset();
             }
             currentScreenIndex = 0;
+            advanceDelay.Stop();
             base.OnPush();
         }
 
@@ -106,9 +108,12 @@ namespace GaltaVik.Intro
             {
                 if (currentScreenIndex < introScreens.Length - 1)
                 {
-                    // Advance to the next screen.
-                    System.Threading.Thread.Sleep(2000);
-                    currentScreenIndex++;
+                    // Advance to the next screen after two seconds.
+                    if (!advanceDelay.Running)
+                        advanceDelay.Play(2000);
+                    advanceDelay.Update(gameTime);
+                    if (advanceDelay.Complete)
+                        currentScreenIndex++;
                 }
                 else
                 {
