@@ -75,8 +75,10 @@ namespace GaltaVik.Menu
             else if (InputManager.InputDirectionPressed(InputDirection.Up))
             {
                 if (selectedSaveGame > 0)
+                {
                     selectedSaveGame--;
-                GaltaVikGame.PlaySFX("CursorMoved");
+                    GaltaVikGame.PlaySFX("CursorMoved");
+                }
             }
         }
 

@@ -508,8 +508,8 @@ namespace GaltaVik.Menu
                     {
                         selectedItem--;
                         if (itemStartIndex > 0) itemStartIndex--;
+                        GaltaVikGame.PlaySFX("CursorMoved");
                     }
-                    GaltaVikGame.PlaySFX("CursorMoved");
                 }
             }
 
@@ -649,8 +649,8 @@ namespace GaltaVik.Menu
                     {
                         selectedItem--;
                         if (itemStartIndex > 0) itemStartIndex--;
+                        GaltaVikGame.PlaySFX("CursorMoved");
                     }
-                    GaltaVikGame.PlaySFX("CursorMoved");
                 }
             }
         }
