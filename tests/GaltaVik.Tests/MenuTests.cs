@@ -177,6 +177,48 @@ namespace GaltaVik.Tests
             Assert.IsType<TitleScreen>(GaltaVikGame.TopScreen);
         }
 
+        [Fact]
+        public void CancelWhileWaitingForAKeyStopsOnlyTheRebinding()
+        {
+            host.Run(g => { g.ReturnToTitleScreen(); g.ShowSettingsScreen(); });
+            host.Press(Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Enter, Keys.Enter, Keys.Escape);
+            KeyboardSettingsScreen keys = Assert.IsType<KeyboardSettingsScreen>(GaltaVikGame.TopScreen);
+            Assert.False(Get<bool>(keys, "optionSelected") || Get<bool>(keys, "showWarningMessage"));
+            Assert.Equal(Keys.Enter, GaltaVikGame.Settings.AttackKeys[0]);
+            host.Press(Keys.Escape, Keys.Down, Keys.Right, Keys.Enter);
+            Assert.IsType<TitleScreen>(GaltaVikGame.TopScreen);
+        }
+
+        [Fact]
+        public void AMessageBoxShowsTheOneWordLeftOnAPageOfItsOwn()
+        {
+            host.Run(g => g.ReturnToTitleScreen());
+            MessageBoxScreen box = Get<MessageBoxScreen>(typeof(UseScreen), "messageBox");
+            host.Run(g =>
+            {
+                box.Message = string.Join(" ", Enumerable.Repeat("word", 100));
+                box.Message = string.Join(" ", Enumerable.Repeat("word", Get<int>(box, "nextWord") + 1));
+                g.PushScreen(box);
+            });
+            host.Press(Keys.Enter);
+            Assert.Same(box, GaltaVikGame.TopScreen);
+            Assert.Equal("word", Get<string[]>(box, "lines")[0]);
+            host.Press(Keys.Enter);
+            Assert.IsType<TitleScreen>(GaltaVikGame.TopScreen);
+        }
+
+        [Fact]
+        public void ASoundRegisteredPastTheInstanceLimitStillGetsAnInstance()
+        {
+            host.Run(g =>
+            {
+                SoundEffectManager sounds = new SoundEffectManager(g.Content);
+                for (int i = 0; i <= 300; i++)
+                    sounds.RegisterSound("CursorMoved" + i, "SFX/CursorMoved");
+                Assert.NotNull(sounds.GetInstance("CursorMoved300"));
+            });
+        }
+
         /// <summary>Talks to an NPC (feet just below it, facing up) and closes its dialog until the shop opens.</summary>
         ShopScreen OpenShopOf(int npc, int gold)
         {
@@ -203,6 +245,20 @@ namespace GaltaVik.Tests
             host.Press(Keys.Escape, Keys.Escape);
             host.Frames(5);
             Assert.Same(host.Run(g => g.FieldScreen), GaltaVikGame.TopScreen);
+        }
+
+        [Fact]
+        public void SellingTheLastItemWithADirectionHeldEmptiesTheList()
+        {
+            Player player = Field.Play(host, "TOWN1ENTRANCE", 1);
+            ShopScreen shop = OpenShopOf(6, 0);
+            host.Run(g => player.AddItemQuantity(400, 1 - player.GetItemQuantity(400)));
+            host.Press(Keys.Down, Keys.Enter, Keys.Enter);
+            host.Hold(1, Keys.Enter, Keys.Up);
+            Assert.Equal(0, player.GetItemQuantity(400));
+            Assert.Equal(5, player.Gold);
+            Assert.Empty(Get<System.Collections.ICollection>(shop, "playerItems"));
+            host.Press(Keys.Escape, Keys.Escape);
         }
 
         [Fact]

@@ -508,8 +508,8 @@ namespace GaltaVik.Menu
                     {
                         selectedItem--;
                         if (itemStartIndex > 0) itemStartIndex--;
+                        GaltaVikGame.PlaySFX("CursorMoved");
                     }
-                    GaltaVikGame.PlaySFX("CursorMoved");
                 }
             }
 
@@ -562,6 +562,7 @@ namespace GaltaVik.Menu
 
                     // Reload the player's item list.
                     LoadPlayerItems();
+                    return;
                 }
                 if (InputManager.InputDirectionPressed(InputDirection.Right))
                 {
@@ -648,8 +649,8 @@ namespace GaltaVik.Menu
                     {
                         selectedItem--;
                         if (itemStartIndex > 0) itemStartIndex--;
+                        GaltaVikGame.PlaySFX("CursorMoved");
                     }
-                    GaltaVikGame.PlaySFX("CursorMoved");
                 }
             }
         }
