@@ -39,7 +39,7 @@ namespace GaltaVik.Intro
         {
             galvis = content.Load<Texture2D>("Intro//Screen9/GalvisEndingCloseUp");
             flamesBG = content.Load<Texture2D>("Intro//Screen9/GalvisEndingCloseupBG1");
-            flamesFG = content.Load<Texture2D>("Intro//Screen9/GalvisEndingCloseupBG1");
+            flamesFG = content.Load<Texture2D>("Intro//Screen9/GalvisEndingCloseupBG2");
             foregroundMask = content.Load<Texture2D>("Intro//Screen1/foregroundMask");
 
             flameAnimation.Play(100);
