@@ -277,11 +277,11 @@ namespace GaltaVik
                     {
                         if (avoid3.Intersects(current.CollisionWorldSpaceRectangle))
                         {
-                            ret.Y = -avoidSpeed;
+                            ret.Y = avoidSpeed;
                         }
                         else if (avoid4.Intersects(current.CollisionWorldSpaceRectangle))
                         {
-                            ret.Y = avoidSpeed;
+                            ret.Y = -avoidSpeed;
                         }
                     }
                     if (ret.X == 0)

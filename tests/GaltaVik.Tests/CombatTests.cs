@@ -292,6 +292,16 @@ namespace GaltaVik.Tests
         }
 
         [Fact]
+        public void EnemiesOneAboveAnotherSteerApart()
+        {
+            Start();
+            host.Run(g => Player.AccessoryID = 303);        // unseen: they only wander
+            Enemy upper = Spawn(1, 540, 440), lower = Spawn(1, 540, 460);
+            Wait(40);
+            Assert.True(upper.Position.Y < 440 && lower.Position.Y > 460, upper.Position.Y + " " + lower.Position.Y);
+        }
+
+        [Fact]
         public void ArrowsAndBreathHurtThePlayerAndGhostsTurnInvincible()
         {
             Start();
