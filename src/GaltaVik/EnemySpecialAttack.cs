@@ -39,7 +39,7 @@ namespace GaltaVik
         protected Vector2 defaultDirection = new Vector2(0, 1);
         protected int spriteWidth;
         protected int spriteHeight;
-        protected int animFrames;
+        protected int animFrames = 1;
         protected ProjectileSpriteType spriteType;
         protected AilmentType ailmentType;
         protected Projectile projectile;

@@ -302,6 +302,35 @@ namespace GaltaVik.Tests
         }
 
         [Fact]
+        public void AnEnemyTypeWithACommentAndAShotWithoutFrameCountLoadsAndShoots()
+        {
+            Start();
+            host.Run(g =>
+            {
+                XElement node;
+                using (System.IO.Stream stream = TitleContainer.OpenStream("Content/Data/EnemyTypes.xml"))
+                    node = XDocument.Load(stream).Root.Elements().First(e => e.Attribute("ID").Value == "4");
+                node.SetAttributeValue("ID", 9001);
+                node.AddFirst(new XComment("an archer of single-frame arrows"));
+                node.Element("Projectile").SetAttributeValue("AnimFrames", null);
+                EnemyType archer = new EnemyType(g.FieldScreen);
+                archer.LoadXML(node);
+                archer.LoadContent();
+                GaltaVikGame.EnemyTypes[9001] = archer;
+            });
+            try
+            {
+                Enemy archer = Spawn(9001, 380, 488);
+                Vector2 at = archer.Position;
+                Assert.True(host.Frames(260, g => { archer.Position = at; return archer.Projectiles.Any(p => p.Enabled); }));
+            }
+            finally
+            {
+                host.Run(g => GaltaVikGame.EnemyTypes.Remove(9001));
+            }
+        }
+
+        [Fact]
         public void ArrowsAndBreathHurtThePlayerAndGhostsTurnInvincible()
         {
             Start();

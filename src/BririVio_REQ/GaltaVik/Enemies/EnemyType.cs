@@ -498,7 +498,7 @@ namespace GaltaVik
 
             behaviorType = (BehaviorType)Enum.Parse(typeof(BehaviorType), node.Attribute("BehaviorType").Value, true);
 
-            foreach (XElement xSpecialAttack in node.Nodes())
+            foreach (XElement xSpecialAttack in node.Elements())
             {
                 if (xSpecialAttack.Name == "Projectile")
                 {
