@@ -89,6 +89,38 @@ namespace GaltaVik.Tests
         }
         #endregion
 
+        [Fact]
+        public void TheKrakensInkFliesTowardThePlayerOnEitherSide()
+        {
+            host.Run(g =>
+            {
+                g.ReturnToTitleScreen();
+                g.NewGame();
+                g.ReturnToFieldScreen();
+                g.FieldScreen.LoadMap("WaterCave1", 1);
+                g.FieldScreen.ClearEventQueue();
+                foreach (EnemySpawnPoint spawnPoint in SpawnPoints(g))
+                    spawnPoint.Enemy.Enabled = false;
+                g.FieldScreen.Player.Vitality = 99;
+            });
+            host.RunEvent("<SpawnBoss BossID=\"9\" Position=\"45,3\"/>");
+            Enemy kraken = host.Run(g => SpawnPoints(g).Last().Enemy);
+            List<Projectile> ink = kraken.Projectiles.Skip(4).Take(3).ToList();
+            foreach (int side in new[] { 1, -1 })
+            {
+                bool spawned = false;
+                Assert.True(host.Frames(3600, g =>
+                {
+                    Player player = g.FieldScreen.Player;
+                    player.HP = player.MaxHP;
+                    player.Position = kraken.Position + new Vector2(kraken.SpriteWidth / 2 + side * 120, kraken.SpriteHeight / 2);
+                    spawned |= ink[0].Enabled && ink[0].Direction == Vector2.Zero;
+                    return spawned && ink[0].Direction != Vector2.Zero;
+                }));
+                Assert.All(ink, p => Assert.Equal(side, Math.Sign(p.Direction.X)));
+            }
+        }
+
         [Theory]
         [InlineData("GundalEntrance", 110, 50, "GiantBat")]
         [InlineData("GundalEntrance", 111, 51, "GeneralBoosh1")]

@@ -253,6 +253,7 @@ namespace GaltaVik.Bosses
                 if (Math.Abs(playerToKraken.X) > Math.Abs(playerToKraken.Y)*2)
                 {
                     projectile.Rotation = 0;
+                    projectile.RotationEffect = SpriteEffects.None;
                     if (playerToKraken.X > 0)
                     {
                         projectile.RotationEffect = SpriteEffects.FlipHorizontally;
