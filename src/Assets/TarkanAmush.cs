@@ -484,8 +484,8 @@ namespace GaltaVik.Bosses
 
                     if (attackState == AttackState.Charge)
                     {
-                        InitializeChargeOrbs();
                         chargeLevel = 0;
+                        InitializeChargeOrbs();
                         EndAttackTimer();
                         StartAttackTimer();
                         specialAttackTimer.Play(chargeLength);
