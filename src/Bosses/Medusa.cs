@@ -301,8 +301,6 @@ namespace GaltaVik.Bosses
             //just on or off
             if (this.currentState == MedusaState.ClosingEyes || this.currentState == MedusaState.OpeningEyes)
             {
-                this.stateTimer.Update(gameTime);
-
                 this.flickerTimer.Update(gameTime);
                 if (this.flickerTimer.Complete)
                 {
@@ -330,8 +328,6 @@ namespace GaltaVik.Bosses
             //also just 2 frames
             if (this.currentState == MedusaState.ClosingMouth || this.currentState == MedusaState.OpeningMouth)
             {
-                this.stateTimer.Update(gameTime);
-                
                 this.flickerTimer.Update(gameTime);
                 if (this.flickerTimer.Complete)
                 {
