@@ -495,6 +495,7 @@ namespace GaltaVik.Bosses
         {
             verticalLightning.EndSpell();
             FieldScreen.PlayLevelMusic();
+            FieldScreen.ShakeScreen = false;
             statusText = string.Empty;
         }
     }
