@@ -666,6 +666,7 @@ namespace GaltaVik.Bosses
             if (stepSoundInstance != null)
                 stepSoundInstance.Stop();
 
+            GaltaVikGame.StopSFX("HolyFireBreath");
             FieldScreen.ChaosShift = false;
             holySpell1.EndSpell();
 
