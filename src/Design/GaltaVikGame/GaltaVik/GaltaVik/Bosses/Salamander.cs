@@ -467,7 +467,7 @@ namespace GaltaVik.Bosses
 
                 GaltaVikGame.PlaySFX("SalamanderArmorBreak");
             }
-            else if (previousHP > enemyType.HP * 0.50f && HP <= enemyType.HP * 0.50f) // 50%
+            if (previousHP > enemyType.HP * 0.50f && HP <= enemyType.HP * 0.50f) // 50%
             {
                 armorPieces[0].Position = Position + new Vector2(48, 25);
                 armorPieces[1].Position = Position + new Vector2(25, 25);
@@ -483,7 +483,7 @@ namespace GaltaVik.Bosses
                 SetSpriteSheets(armor2.Texture, armor2.CollisionData, 128, 128, true);
                 GaltaVikGame.PlaySFX("SalamanderArmorBreak");
             }
-            else if (previousHP > enemyType.HP * 0.25f && HP <= enemyType.HP * 0.25f) // 25%
+            if (previousHP > enemyType.HP * 0.25f && HP <= enemyType.HP * 0.25f) // 25%
             {
                 SetSpriteSheets(armor3.Texture, armor3.CollisionData, 128, 128, true);
 
