@@ -153,6 +153,7 @@ namespace GaltaVik.Bosses
         {
             iceDrop.EndSpell();
             FieldScreen.PlayLevelMusic();
+            FieldScreen.ShakeScreen = false;
 
             projectiles[0].Enabled = false;
             
@@ -313,7 +314,6 @@ namespace GaltaVik.Bosses
             }
 
             UpdateSpriteSheetPosition(gameTime);
-            stateTimer.Update(gameTime);
 
             
         }
