@@ -156,15 +156,14 @@ namespace GaltaVik.Bosses
                 start.Y = target.Y;
                 start.X = target.X;
 
-                if (FrostGiant.FrostGiantState == FrostGiant.FrostGiantStateType.Casting)
+                if (FrostGiant.FrostGiantState == FrostGiant.FrostGiantStateType.Casting && handState != HandState.Returning)
                 {
                     handState = HandState.Returning;
                     stateTimer.Play(500f);
                     target.Y = 0f;
                     target.X = 0f;
                 }
-
-                if (handState == HandState.Resting)
+                else if (handState == HandState.Resting)
                 {
                     handState = HandState.Rising;
                     stateTimer.Play(1500f);
