@@ -1400,7 +1400,7 @@ namespace GaltaVik
                     {
                         heading = direction;
                         heading.Normalize();
-                        side = new Vector2(heading.Y, heading.X);
+                        side = new Vector2(-heading.Y, heading.X);
                     }
                    
 
