@@ -619,6 +619,18 @@ namespace GaltaVik.Tests
         }
 
         [Fact]
+        public void FlagGoldAndItemChecksPassOverCommentsAmongTheirBranches()
+        {
+            Enter("PRISON1", 1, 1);
+            host.Run(g => Player(g).Gold = 30);
+            host.RunEvent("<CheckFlag FlagID=\"1\"><!-- once --><True><!-- note --><Events><SetFlag FlagID=\"90\" Value=\"true\"/></Events></True></CheckFlag>" +
+                "<HasGP Quantity=\"30\"><!-- price --><True><Events><SetFlag FlagID=\"91\" Value=\"true\"/></Events></True></HasGP>" +
+                "<HasItem ItemID=\"501\"><!-- key --><False><Events><SetFlag FlagID=\"92\" Value=\"true\"/></Events></False></HasItem>");
+            Assert.True(Run(30, Idle));
+            Assert.True(host.Run(g => GaltaVikGame.GameLog.GetFlagState(90) && GaltaVikGame.GameLog.GetFlagState(91) && GaltaVikGame.GameLog.GetFlagState(92)));
+        }
+
+        [Fact]
         public void SteppingOnASavePointPlaysItsSound()
         {
             Enter("PRISON1", 1, 1);

@@ -44,7 +44,7 @@ namespace GaltaVik.Events
 
 			Event testEvent;
 			// iterate children - True or False
-			foreach (XElement valueNode in node.Nodes())
+			foreach (XElement valueNode in node.Elements())
 			{
 				testEvent = null;
 				// make sure it has sub elements

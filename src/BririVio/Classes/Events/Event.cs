@@ -288,9 +288,9 @@ namespace GaltaVik.Events
                 updateNPCs = bool.Parse(node.Attribute("UpdateNPCs").Value);
             }
 
-            if (node.FirstNode != null)
+            if (node.Elements().Any())
             {
-                foreach (XNode eventNode in ((XElement)node.FirstNode).Nodes())
+                foreach (XNode eventNode in node.Elements().First().Nodes())
                 {
                     if (eventNode is XElement)
                     {

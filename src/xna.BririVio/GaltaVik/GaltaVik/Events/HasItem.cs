@@ -45,7 +45,7 @@ namespace GaltaVik.Events
                 asynchronous = bool.Parse(node.Attribute("Asynchronous").Value);
             }
 
-            foreach (XElement xmlEvent in node.Nodes())
+            foreach (XElement xmlEvent in node.Elements())
             {
                 Event gameEvent = null;
                 if (xmlEvent.FirstNode != null)
