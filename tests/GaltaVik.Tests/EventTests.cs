@@ -631,6 +631,14 @@ namespace GaltaVik.Tests
         }
 
         [Fact]
+        public void AnInstantEnemyMoveByAnOffsetPutsTheEnemyThere()
+        {
+            Enter("WORLD1", 1, 1, 4, 5, 8, 9, 10);
+            host.RunEvent("<LoadEnemy EnemyID=\"1\" InstanceID=\"900\" Position=\"20,20\" Direction=\"Left\"/><MoveEnemy EnemyID=\"900\" Speed=\"0\" CurrentPositionOffset=\"48,0\"/>");
+            Assert.InRange(host.Run(g => g.FieldScreen.GetEnemyByEnemyID(900).Position.X), 20 * 16 + 44, 20 * 16 + 52);
+        }
+
+        [Fact]
         public void SteppingOnASavePointPlaysItsSound()
         {
             Enter("PRISON1", 1, 1);

@@ -61,11 +61,14 @@ namespace GaltaVik.Events
 
             if (speed == 0)
             {
-                if (waypointID > 0 || distance != Vector2.Zero)
+                if (waypointID > 0 || distance != Vector2.Zero || currentPositionOffset != Vector2.Zero)
                 {
                     enemy.Position = desiredPosition;
                 }
-                enemy.Direction = direction;
+                if (changeDirection)
+                {
+                    enemy.Direction = direction;
+                }
             }
             base.BeginEvent();
         }
