@@ -41,7 +41,8 @@ namespace GaltaVik.Events
 				if (waypointID > 0)
 					fieldScreen.Player.Position = desiredPosition;
 
-				fieldScreen.Player.Direction = faceDirection;
+				if (changeDirection)
+					fieldScreen.Player.Direction = faceDirection;
 			}
 
 			base.BeginEvent();
