@@ -84,13 +84,13 @@ namespace GaltaVik.Events
                         tempCamera.X = position.X;
                 }
 
-                diff = position - fieldScreen.Camera;
+                diff = position - tempCamera;
                 float length = diff.Length();
 
                 fieldScreen.SetCamera(tempCamera);
 
-                // If the length of diff vector is < speed, then stop moving
-                if (length < speed)
+                // If the camera has reached the goal, then stop moving
+                if (length == 0)
                     EndEvent();
             }
 
@@ -107,7 +107,8 @@ namespace GaltaVik.Events
             if (node.Attribute("Lerp") != null)
             {
                 lerp = bool.Parse(node.Attribute("Lerp").Value);
-                speed *= 1000;
+                if (lerp)
+                    speed *= 1000;
             }
 
             base.LoadXML(node);
