@@ -110,7 +110,12 @@ namespace GaltaVik.Events
 				{
 					fieldScreen.LoadMap(mapName, startPointID);
 					fadeOut = false;
-					fadeTimer.Play(500);
+					fadeTimer.Play(fadeInSpeed);
+					if (fadeInSpeed == 0)
+					{
+						fieldScreen.Opacity = 1.0f;
+						EndEvent();
+					}
 				}
 			}
 			else

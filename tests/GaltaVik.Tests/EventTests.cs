@@ -639,6 +639,15 @@ namespace GaltaVik.Tests
         }
 
         [Fact]
+        public void ALoadMapWithFadeInOffShowsTheMapOnceFadedOut()
+        {
+            Enter("PRISON1", 1, 1);
+            host.RunEvent("<LoadMap MapName=\"Prison1\" StartPointID=\"2\" FadeInSpeed=\"0\" FadeOutSpeed=\"100\"/>");
+            Assert.True(Run(20, Idle));
+            Assert.Equal(1f, host.Run(g => g.FieldScreen.Opacity));
+        }
+
+        [Fact]
         public void SteppingOnASavePointPlaysItsSound()
         {
             Enter("PRISON1", 1, 1);
