@@ -20,6 +20,7 @@ namespace GaltaVik.Events
 
 		public OpenShop(FieldScreen fieldScreen, int shopID) : base(fieldScreen)
 		{
+			this.shopID = shopID;
 		}
 
 		public OpenShop(FieldScreen fieldScreen)
