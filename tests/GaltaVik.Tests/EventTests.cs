@@ -648,6 +648,15 @@ namespace GaltaVik.Tests
         }
 
         [Fact]
+        public void AnAsynchronousBackgroundChangeLetsTheNextStepStart()
+        {
+            Enter("PRISON1", 1, 1);
+            host.RunEvent("<ChangeBackground Velocity=\"1,0\" TransitionSpeed=\"1000\" Asynchronous=\"true\"/><SetFlag FlagID=\"93\" Value=\"true\"/>");
+            Assert.True(host.Run(g => GaltaVikGame.GameLog.GetFlagState(93) && g.FieldScreen.BackgroundVelocity.X < 1));
+            Assert.True(Run(90, Idle));
+        }
+
+        [Fact]
         public void SteppingOnASavePointPlaysItsSound()
         {
             Enter("PRISON1", 1, 1);

@@ -43,7 +43,7 @@ namespace GaltaVik.Events
         Timer transitionTimer = new Timer();
         bool asynchronous;
 
-        public virtual bool Asynchronous
+        public override bool Asynchronous
         {
             get { return asynchronous; }
         }
