@@ -72,7 +72,7 @@ namespace GaltaVik.Events
             get
             {
                 if (subEvents.Count == 0)
-                    return true;
+                    return GetType() != typeof(Event);
                 return subEvents[0].HasSubEvents;
             }
         }
