@@ -619,6 +619,44 @@ namespace GaltaVik.Tests
         }
 
         [Fact]
+        public void FlagGoldAndItemChecksPassOverCommentsAmongTheirBranches()
+        {
+            Enter("PRISON1", 1, 1);
+            host.Run(g => Player(g).Gold = 30);
+            host.RunEvent("<CheckFlag FlagID=\"1\"><!-- once --><True><!-- note --><Events><SetFlag FlagID=\"90\" Value=\"true\"/></Events></True></CheckFlag>" +
+                "<HasGP Quantity=\"30\"><!-- price --><True><Events><SetFlag FlagID=\"91\" Value=\"true\"/></Events></True></HasGP>" +
+                "<HasItem ItemID=\"501\"><!-- key --><False><Events><SetFlag FlagID=\"92\" Value=\"true\"/></Events></False></HasItem>");
+            Assert.True(Run(30, Idle));
+            Assert.True(host.Run(g => GaltaVikGame.GameLog.GetFlagState(90) && GaltaVikGame.GameLog.GetFlagState(91) && GaltaVikGame.GameLog.GetFlagState(92)));
+        }
+
+        [Fact]
+        public void AnInstantEnemyMoveByAnOffsetPutsTheEnemyThere()
+        {
+            Enter("WORLD1", 1, 1, 4, 5, 8, 9, 10);
+            host.RunEvent("<LoadEnemy EnemyID=\"1\" InstanceID=\"900\" Position=\"20,20\" Direction=\"Left\"/><MoveEnemy EnemyID=\"900\" Speed=\"0\" CurrentPositionOffset=\"48,0\"/>");
+            Assert.InRange(host.Run(g => g.FieldScreen.GetEnemyByEnemyID(900).Position.X), 20 * 16 + 44, 20 * 16 + 52);
+        }
+
+        [Fact]
+        public void ALoadMapWithFadeInOffShowsTheMapOnceFadedOut()
+        {
+            Enter("PRISON1", 1, 1);
+            host.RunEvent("<LoadMap MapName=\"Prison1\" StartPointID=\"2\" FadeInSpeed=\"0\" FadeOutSpeed=\"100\"/>");
+            Assert.True(Run(20, Idle));
+            Assert.Equal(1f, host.Run(g => g.FieldScreen.Opacity));
+        }
+
+        [Fact]
+        public void AnAsynchronousBackgroundChangeLetsTheNextStepStart()
+        {
+            Enter("PRISON1", 1, 1);
+            host.RunEvent("<ChangeBackground Velocity=\"1,0\" TransitionSpeed=\"1000\" Asynchronous=\"true\"/><SetFlag FlagID=\"93\" Value=\"true\"/>");
+            Assert.True(host.Run(g => GaltaVikGame.GameLog.GetFlagState(93) && g.FieldScreen.BackgroundVelocity.X < 1));
+            Assert.True(Run(90, Idle));
+        }
+
+        [Fact]
         public void SteppingOnASavePointPlaysItsSound()
         {
             Enter("PRISON1", 1, 1);

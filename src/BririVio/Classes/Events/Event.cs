@@ -72,7 +72,7 @@ namespace GaltaVik.Events
             get
             {
                 if (subEvents.Count == 0)
-                    return true;
+                    return GetType() != typeof(Event);
                 return subEvents[0].HasSubEvents;
             }
         }
@@ -288,9 +288,9 @@ namespace GaltaVik.Events
                 updateNPCs = bool.Parse(node.Attribute("UpdateNPCs").Value);
             }
 
-            if (node.FirstNode != null)
+            if (node.Elements().Any())
             {
-                foreach (XNode eventNode in ((XElement)node.FirstNode).Nodes())
+                foreach (XNode eventNode in node.Elements().First().Nodes())
                 {
                     if (eventNode is XElement)
                     {
