@@ -14,6 +14,7 @@ namespace GaltaVik.Events
         protected int waypointID = -1;
         protected bool asynchronous;
         protected AvatarDirection direction;
+        protected bool changeDirection;
 
         public override bool Asynchronous
         {
@@ -44,7 +45,8 @@ namespace GaltaVik.Events
                 {
                     npc.Position = desiredPosition;
                 }
-                npc.Direction = direction;
+                if (changeDirection)
+                    npc.Direction = direction;
             }
 
 
@@ -105,6 +107,7 @@ namespace GaltaVik.Events
             if (node.Attribute("Direction") != null)
             {
                 direction = (AvatarDirection)Enum.Parse(typeof(AvatarDirection), node.Attribute("Direction").Value, true);
+                changeDirection = true;
             }
             base.LoadXML(node);
         }

@@ -46,7 +46,7 @@ namespace GaltaVik.Events
         {
             this.Message = node.Attribute("Message").Value;
 
-            foreach (XElement interior in ((XElement)node.FirstNode).Elements())
+            foreach (XElement interior in node.Elements().First().Elements())
             {
                 this.options.Add(interior.Attribute("Text").Value);
                 Event e = new Event(this.fieldScreen);
