@@ -366,6 +366,27 @@ namespace GaltaVik.Tests
         }
         #endregion
 
+        [Fact]
+        public void AttackNextToAClosedDoorWithAnEventRunsItOnce()
+        {
+            Start("Prison1", 72, 128);                      // cell A, just above the cell door (door 1)
+            host.Run(g =>
+            {
+                PropertyCollection properties = new PropertyCollection();
+                foreach (string[] p in new[] { new[] { "ID", "9" }, new[] { "ContentName", "Maps/CellDoor" }, new[] { "CollisionBox", "0,0,48,16" }, new[] { "EventID", "9001" } })
+                    properties.Add(p[0], p[1]);
+                Door door = new Door(new MapObject("DOOR", new Rectangle(64, 160, 48, 16), properties), g.FieldScreen);
+                door.Initialize();
+                door.LoadContent();
+                g.FieldScreen.Doors[door.ID] = door;        // a second door, as FieldScreen.LoadMap adds one
+                GaltaVikGame.Events[9001] = XElement.Parse("<Event ID=\"9001\"><Events><TakeGP Quantity=\"1\"/></Events></Event>");
+                Player.Gold = 10;
+            });
+            host.Press(Keys.Enter);
+            host.Run(g => GaltaVikGame.Events.Remove(9001));
+            Assert.Equal(9, host.Run(g => Player.Gold));
+        }
+
         #region Chests, flags and the journal
         /// <summary>Stands under a chest, faces up and presses Attack; returns the message shown.</summary>
         string OpenChest(int chestID)

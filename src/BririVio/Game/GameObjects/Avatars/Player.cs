@@ -1501,15 +1501,12 @@ namespace GaltaVik
             bounds.Y -= ExamineDistance;
             bounds.Width += ExamineDistance * 2;
             bounds.Height += ExamineDistance * 2;
-            for (int i = 0; i < FieldScreen.Doors.Values.Count; i++)
+            foreach (Door door in FieldScreen.Doors.Values)
             {
-                foreach (Door door in FieldScreen.Doors.Values)
+                if (!door.Open && door.EventID > 0 && bounds.Intersects(door.WorldSpaceCollisionBox))
                 {
-                    if (!door.Open && door.EventID > 0 && bounds.Intersects(door.WorldSpaceCollisionBox))
                     {
-                        {
-                            this.FieldScreen.GaltaVikGame.QueueEvent(door.EventID);
-                        }
+                        this.FieldScreen.GaltaVikGame.QueueEvent(door.EventID);
                     }
                 }
             }
