@@ -425,6 +425,23 @@ namespace GaltaVik.Tests
         }
 
         [Fact]
+        public void AnHpBonusRaisesMaxHpAndOutlastsASaveAndALevelUp()
+        {
+            Start();
+            host.Run(g =>
+            {
+                Player.AddToBaseStat(StatTypes.HP, 10);
+                Assert.Equal(30 + 10, Player.MaxHP);
+                g.SaveGame("combatTest.dat");
+                g.LoadGame("combatTest.dat");
+                System.IO.File.Delete(System.IO.Path.Combine(GaltaVikGame.DataFolder, "combatTest.dat"));
+                Assert.Equal(30 + 10, Player.MaxHP);
+                g.FieldScreen.GiveXP(20);
+                Assert.Equal(36 + 10, Player.MaxHP);
+            });
+        }
+
+        [Fact]
         public void AtNoHpThePlayerKneelsFallsAndGameOverLeadsToTheTitle()
         {
             Start();

@@ -173,7 +173,7 @@ namespace GaltaVik
         public int Toughness { get { return stats.Toughness; } set { stats.Toughness = value; } }
         public int Vitality { get { return stats.Vitality + (int)(statModifiers.Vitality * stats.Vitality); } set { stats.Vitality = value; } }
         public int MaxMP { get { int val = stats.MaxMP + (int)((Intelligence) * 0.5 + (Intelligence * Intelligence) * 0.05f); val += (int)Math.Round(statModifiers.MP * val, 0); return val; } }
-        public int MaxHP { get { int val = GaltaVikGame.LevelUps[Level-1].HP + (int)(Vitality*Vitality*0.15f); val += (int)Math.Round(statModifiers.HP * val, 0); return val; } }
+        public int MaxHP { get { int val = stats.MaxHP + (int)(Vitality*Vitality*0.15f); val += (int)Math.Round(statModifiers.HP * val, 0); return val; } }
         protected float damageRecoveryTime = 250;
         public int HP { get { if (stats.HP > MaxHP) stats.HP = MaxHP; return stats.HP; } set { stats.HP = value; } }
         public int MP { get { if (stats.MP > MaxMP) stats.MP = MaxMP; return stats.MP; } set { stats.MP = value; } }
@@ -1767,6 +1767,7 @@ namespace GaltaVik
                 if (Level < GaltaVikGame.LevelUps.Count)
                     NextLevelExperience = GaltaVikGame.LevelUps[Level].XP;
 
+                stats.MaxHP += GaltaVikGame.LevelUps[Level - 1].HP - GaltaVikGame.LevelUps[Level - 2].HP;
                 stats.MaxMP = GaltaVikGame.LevelUps[Level - 1].HP / 4;
             }
         }
@@ -1794,6 +1795,7 @@ namespace GaltaVik
             Level = Int32.Parse(node.Attribute("Level").Value);
             HP = Int32.Parse(node.Attribute("HP").Value);
             MP = Int32.Parse(node.Attribute("MP").Value);
+            this.stats.MaxHP = Int32.Parse(node.Attribute("MaxHP").Value);
             this.stats.MaxMP = Int32.Parse(node.Attribute("MaxMP").Value);
             Strength = Int32.Parse(node.Attribute("STR").Value);
             Toughness = Int32.Parse(node.Attribute("TGH").Value);
@@ -1845,7 +1847,7 @@ namespace GaltaVik
             playerNode.Add(new XAttribute("SpellID", SpellID.ToString()));
             playerNode.Add(new XAttribute("Level", Level.ToString()));
             playerNode.Add(new XAttribute("HP", HP.ToString()));
-            playerNode.Add(new XAttribute("MaxHP", MaxHP.ToString()));
+            playerNode.Add(new XAttribute("MaxHP", this.stats.MaxHP.ToString()));
             playerNode.Add(new XAttribute("MP", MP.ToString()));
             playerNode.Add(new XAttribute("MaxMP", this.stats.MaxMP.ToString()));
             playerNode.Add(new XAttribute("STR", Strength.ToString()));
