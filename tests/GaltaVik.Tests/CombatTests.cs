@@ -248,6 +248,18 @@ namespace GaltaVik.Tests
         }
 
         [Fact]
+        public void ASpellABossTakesKeepsItsElementAndAnimationLength()
+        {
+            Start();
+            host.Run(g =>
+            {
+                Spell wave = GaltaVikGame.SpellList[13].CreateInstance();     // the Demon Wave, as the Grand Demon takes it
+                Assert.Equal(Element.Chaos, wave.Element);
+                Assert.All(wave.Projectiles, p => { Assert.Equal(Element.Chaos, p.Element); Assert.Equal(300, p.AnimLength); });
+            });
+        }
+
+        [Fact]
         public void EnemiesOfEachSpriteTypeHurtByTouchAsTheDifficultySays()
         {
             // enemy type, difficulty, damage, the player's state after the touch

@@ -234,6 +234,12 @@ namespace GaltaVik
             targetSpell.duration = srcSpell.duration;
             targetSpell.spriteNumCols = srcSpell.spriteNumCols;
             targetSpell.spriteNumRows = srcSpell.spriteNumRows;
+            targetSpell.price = srcSpell.price;
+            targetSpell.element = srcSpell.element;
+            targetSpell.ailmentType = srcSpell.ailmentType;
+            targetSpell.ailmentChance = srcSpell.ailmentChance;
+            targetSpell.projectileRotationSpeed = srcSpell.projectileRotationSpeed;
+            targetSpell.animLength = srcSpell.animLength;
         }
 
         public virtual Spell CreateInstance()
