@@ -237,9 +237,11 @@ namespace GaltaVik
         public SpriteAnimation(FieldScreen fieldScreen, string contentName, int spriteWidth, int spriteHeight, float animLength, int numFrames)
             : base(fieldScreen)
         {
+            Enabled = true;
             this.animLength = animLength;
             animTimer = 0f;
             numCols = numFrames;
+            endFrame = numFrames - 1;
             this.spriteHeight = spriteHeight;
             this.spriteWidth = spriteWidth;
             spriteSheet = fieldScreen.Content.Load<Texture2D>(contentName);

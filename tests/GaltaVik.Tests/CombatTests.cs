@@ -154,6 +154,26 @@ namespace GaltaVik.Tests
         }
 
         [Fact]
+        public void ADroppedCoinSpinsThroughItsFourFrames()
+        {
+            Start();
+            HashSet<int> frames = host.Run(g =>
+            {
+                g.FieldScreen.DropCoin(Player.Position + new Vector2(100, 0), 7);
+                SpriteAnimation coin = Get<SpriteAnimation>(Get<CoinDrop[]>(g.FieldScreen, "coinDrops").First(d => d != null && d.Enabled), "coinAnimation");
+                MethodInfo frame = typeof(SpriteAnimation).GetMethod("GetFrame", BindingFlags.Instance | BindingFlags.NonPublic);
+                HashSet<int> seen = new HashSet<int>();
+                for (int i = 0; i < 42; i++)                // 700 ms, the coin's turn
+                {
+                    Step(g, 1);
+                    seen.Add((int)frame.Invoke(coin, null));
+                }
+                return seen;
+            });
+            Assert.Equal(new HashSet<int> { 0, 1, 2, 3 }, frames);
+        }
+
+        [Fact]
         public void HoldingAttackWithTheGauntletChargesOneShotAtSixAndThreeAtEight()
         {
             Start();
