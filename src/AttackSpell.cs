@@ -209,6 +209,7 @@ namespace GaltaVik.Spells
         public override void BeginSpell(int casterInt, Avatar caster, Vector2 targetPosition, GameTime gameTime)
         {
             this.caster = caster;
+            this.intelligence = casterInt;
             base.BeginSpell(casterInt, caster, targetPosition, gameTime);
         }
 
