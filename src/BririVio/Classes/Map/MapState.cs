@@ -72,7 +72,7 @@ namespace GaltaVik
         {
 
             int x = (int)(position.X / map.TileWidth);
-            int y = (int)(position.Y / map.TileWidth);
+            int y = (int)(position.Y / map.TileHeight);
 
             int radius = 5;
 
@@ -80,11 +80,11 @@ namespace GaltaVik
             {
                 for (int j = y - radius; j < y + radius; j++)
                 {
-                    if (i > 0 && i < map.Width && j > 0 && j < map.Height)
+                    if (i >= 0 && i < map.Width && j >= 0 && j < map.Height)
                     {
-                        float distance = (float)(Math.Abs(i - x) * Math.Abs(j - y));
+                        float distance = (float)((i - x) * (i - x) + (j - y) * (j - y));
 
-                        byte desiredVal = (byte)(255 * (1-(distance / (radius * radius))));
+                        byte desiredVal = (byte)(255 * Math.Max(0, 1-(distance / (radius * radius))));
 
                         if(visitData[(j * map.Width) + i] < desiredVal)
                         {
