@@ -43,7 +43,7 @@ namespace GaltaVik
         public int[] AnimSequence { get { return animSequence; } set { animSequence = value; } }
         public float Opacity { get { return opacity; } set { opacity = value; } }
         public float Scale { get { return scale; } set { scale = value; } }
-        public bool Impacted { get { return impacted; } set { impacted = true; } }
+        public bool Impacted { get { return impacted; } set { impacted = value; } }
 
         public SpriteSheet SpriteSheet { get; set; }
         public AilmentType AilmentType { get; set; }
