@@ -1081,7 +1081,7 @@ namespace GaltaVik
                         {
                             takeDamage = CheckProjectilesCollision(player.Projectiles, enemy);
                             if(!takeDamage && player.EquippedSpell != null && player.EquippedSpell.Running)
-                                CheckProjectilesCollision(player.EquippedSpell.Projectiles, enemy);
+                                takeDamage = CheckProjectilesCollision(player.EquippedSpell.Projectiles, enemy);
 
                             if (!takeDamage && !player.WeaponDamageDisabled && player.IsAttacking)
                             {
