@@ -29,7 +29,7 @@ namespace GaltaVik.Spells
             this.intelligence = intelligence;
 
             projectiles[0].Position = CenterProjectileOnCaster(projectiles[0]);
-            projectiles[1].Position = CenterProjectileOnCaster(projectiles[0]);
+            projectiles[1].Position = CenterProjectileOnCaster(projectiles[1]);
 
             if (caster.Direction == AvatarDirection.Left || caster.Direction == AvatarDirection.Right)
             {
