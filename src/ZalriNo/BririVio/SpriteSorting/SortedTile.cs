@@ -12,7 +12,7 @@ namespace GaltaVik
         {
             get
             {
-                return new Rectangle((int)position.X, (int)position.Y + Layer, FieldScreen.Map.TileWidth, FieldScreen.Map.TileWidth);
+                return new Rectangle((int)position.X, (int)position.Y + Layer, FieldScreen.Map.TileWidth, FieldScreen.Map.TileHeight);
             }
         }
 
