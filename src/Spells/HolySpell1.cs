@@ -88,7 +88,8 @@ namespace GaltaVik.Spells
                 if (timer.Complete)
                 {
                     projectile.Enabled = false;
-                    FieldScreen.CurrentEffect = null;
+                    if (FieldScreen.CurrentEffect == flashEffect)
+                        FieldScreen.CurrentEffect = null;
                 }
             }
 
