@@ -243,6 +243,8 @@ namespace GaltaVik
             set
             {
                 this.fadeColor = value;
+                if (this.fadeColorTexture != null)
+                    this.fadeColorTexture.Dispose();
                 this.fadeColorTexture = new Texture2D(GraphicsDevice, 1, 1);
                 fadeColorTexture.SetData(new Color[] { fadeColor });
             }
@@ -574,6 +576,8 @@ namespace GaltaVik
             this.map = null;
             GaltaVikGame.GameLog.LevelName = string.Empty;
             currentMusic = string.Empty;
+            if (this.fadeColorTexture != null)
+                this.fadeColorTexture.Dispose();
             this.fadeColorTexture = new Texture2D(GraphicsDevice, 1, 1);
             fadeColorTexture.SetData(new Color[] { Color.Black });
             popupTextList.Clear();
