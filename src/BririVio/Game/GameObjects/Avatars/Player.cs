@@ -1768,7 +1768,7 @@ namespace GaltaVik
                     NextLevelExperience = GaltaVikGame.LevelUps[Level].XP;
 
                 stats.MaxHP += GaltaVikGame.LevelUps[Level - 1].HP - GaltaVikGame.LevelUps[Level - 2].HP;
-                stats.MaxMP = GaltaVikGame.LevelUps[Level - 1].HP / 4;
+                stats.MaxMP += GaltaVikGame.LevelUps[Level - 1].HP / 4 - GaltaVikGame.LevelUps[Level - 2].HP / 4;
             }
         }
 
