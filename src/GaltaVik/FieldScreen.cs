@@ -243,6 +243,8 @@ namespace GaltaVik
             set
             {
                 this.fadeColor = value;
+                if (this.fadeColorTexture != null)
+                    this.fadeColorTexture.Dispose();
                 this.fadeColorTexture = new Texture2D(GraphicsDevice, 1, 1);
                 fadeColorTexture.SetData(new Color[] { fadeColor });
             }
@@ -574,6 +576,8 @@ namespace GaltaVik
             this.map = null;
             GaltaVikGame.GameLog.LevelName = string.Empty;
             currentMusic = string.Empty;
+            if (this.fadeColorTexture != null)
+                this.fadeColorTexture.Dispose();
             this.fadeColorTexture = new Texture2D(GraphicsDevice, 1, 1);
             fadeColorTexture.SetData(new Color[] { Color.Black });
             popupTextList.Clear();
@@ -1081,7 +1085,7 @@ namespace GaltaVik
                         {
                             takeDamage = CheckProjectilesCollision(player.Projectiles, enemy);
                             if(!takeDamage && player.EquippedSpell != null && player.EquippedSpell.Running)
-                                CheckProjectilesCollision(player.EquippedSpell.Projectiles, enemy);
+                                takeDamage = CheckProjectilesCollision(player.EquippedSpell.Projectiles, enemy);
 
                             if (!takeDamage && !player.WeaponDamageDisabled && player.IsAttacking)
                             {

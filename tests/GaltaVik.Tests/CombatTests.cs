@@ -154,6 +154,26 @@ namespace GaltaVik.Tests
         }
 
         [Fact]
+        public void ADroppedCoinSpinsThroughItsFourFrames()
+        {
+            Start();
+            HashSet<int> frames = host.Run(g =>
+            {
+                g.FieldScreen.DropCoin(Player.Position + new Vector2(100, 0), 7);
+                SpriteAnimation coin = Get<SpriteAnimation>(Get<CoinDrop[]>(g.FieldScreen, "coinDrops").First(d => d != null && d.Enabled), "coinAnimation");
+                MethodInfo frame = typeof(SpriteAnimation).GetMethod("GetFrame", BindingFlags.Instance | BindingFlags.NonPublic);
+                HashSet<int> seen = new HashSet<int>();
+                for (int i = 0; i < 42; i++)                // 700 ms, the coin's turn
+                {
+                    Step(g, 1);
+                    seen.Add((int)frame.Invoke(coin, null));
+                }
+                return seen;
+            });
+            Assert.Equal(new HashSet<int> { 0, 1, 2, 3 }, frames);
+        }
+
+        [Fact]
         public void HoldingAttackWithTheGauntletChargesOneShotAtSixAndThreeAtEight()
         {
             Start();
@@ -245,6 +265,18 @@ namespace GaltaVik.Tests
             host.Run(g => { Player.SetItemQuantity(400, 0); Player.HP = 5; });
             host.Press(Keys.X);
             Assert.Equal(5, Player.HP);
+        }
+
+        [Fact]
+        public void ASpellABossTakesKeepsItsElementAndAnimationLength()
+        {
+            Start();
+            host.Run(g =>
+            {
+                Spell wave = GaltaVikGame.SpellList[13].CreateInstance();     // the Demon Wave, as the Grand Demon takes it
+                Assert.Equal(Element.Chaos, wave.Element);
+                Assert.All(wave.Projectiles, p => { Assert.Equal(Element.Chaos, p.Element); Assert.Equal(300, p.AnimLength); });
+            });
         }
 
         [Fact]
@@ -461,6 +493,23 @@ namespace GaltaVik.Tests
             Assert.Equal(Player.MaxHP, Player.HP);
             Assert.Equal(Player.MaxMP, Player.MP);
             Assert.Equal(36, Player.MaxHP);
+        }
+
+        [Fact]
+        public void AnHpBonusRaisesMaxHpAndOutlastsASaveAndALevelUp()
+        {
+            Start();
+            host.Run(g =>
+            {
+                Player.AddToBaseStat(StatTypes.HP, 10);
+                Assert.Equal(30 + 10, Player.MaxHP);
+                g.SaveGame("combatTest.dat");
+                g.LoadGame("combatTest.dat");
+                System.IO.File.Delete(System.IO.Path.Combine(GaltaVikGame.DataFolder, "combatTest.dat"));
+                Assert.Equal(30 + 10, Player.MaxHP);
+                g.FieldScreen.GiveXP(20);
+                Assert.Equal(36 + 10, Player.MaxHP);
+            });
         }
 
         [Fact]
