@@ -43,7 +43,7 @@ namespace GaltaVik
 		protected AvatarState[] states;
 		
 		protected Vector2 heading = Vector2.UnitY;
-		protected Vector2 m = Vector2.Zero;
+		protected Vector2 velocity = Vector2.Zero;
 		protected Vector2 side = Vector2.Zero;
 		
 		protected float spriteHieghtCollisionPercent = 0.5f;
@@ -234,7 +234,7 @@ namespace GaltaVik
 
 		public Vector2 Velocity
 		{
-			get { return m; }
+			get { return velocity; }
 		}
 
 		public virtual float MaxSpeed

@@ -14,7 +14,6 @@ namespace GaltaVik
 {
     public class Enemy : Avatar
     {
-        protected ref Vector2 direction { get { return ref m; } }
         #region Fields
 
         protected SpriteSheet weaponSpriteSheet;
@@ -565,7 +564,7 @@ namespace GaltaVik
                 else if (animTimer > (AnimLength / 3.0f))
                     spriteSheetX = spriteWidth;
 
-                if (direction.X < 0)
+                if (velocity.X < 0)
                     spriteSheetY = spriteSheetY + spriteHeight;
             }
 
@@ -741,9 +740,7 @@ namespace GaltaVik
             if (attack.DamageType == DamageType.Magic)
                 defense = defense / 2;
 
-            int defenseAmt = Stats.CalcDefenseAmount(defense);
-
-            return defenseAmt;
+            return Stats.CalcDefenseAmount(defense);
         }
 
         /// <summary>
@@ -793,7 +790,7 @@ namespace GaltaVik
             }
 
             if (IsBoss && attack.DamageType == DamageType.Magic)
-                damage = (int)(((float)damage) * .6f);
+                damage = (int)(damage * .6f);
 
             HP -= damage;
 
@@ -980,7 +977,7 @@ namespace GaltaVik
                 currentStateType = AvatarStateType.Fleeing;
                 steeringBehaviors.ClearAllBehaviors();
                 steeringBehaviors.EnableFlee = true;
-                direction = -direction;
+                velocity = -velocity;
                 return;
             }
 
@@ -1154,7 +1151,7 @@ namespace GaltaVik
                     if (!IsCasting)
                         CastRandomSpell(gameTime);
 
-                    direction = Vector2.Zero;
+                    velocity = Vector2.Zero;
                 }
             }
 
@@ -1283,7 +1280,7 @@ namespace GaltaVik
 
         public void ResetAnimationTimer()
         {
-            animTimer = AnimLength / (float)3.0;
+            animTimer = AnimLength / 3.0f;
         }
 
         public override void  Update(GameTime gameTime)
@@ -1353,7 +1350,7 @@ namespace GaltaVik
 
                 if (IsAttacking || IsThrowing)
                 {
-                    direction = Vector2.Zero;
+                    velocity = Vector2.Zero;
                     if (IsThrowing)
                     {
                         Vector2 heading = FieldScreen.Player.Position - position;
@@ -1376,16 +1373,16 @@ namespace GaltaVik
                 }
 
                 Vector2 steeringForce = steeringBehaviors.Calculate();
-                direction += (steeringForce * (float)gameTime.ElapsedGameTime.TotalSeconds);
+                velocity += (steeringForce * (float)gameTime.ElapsedGameTime.TotalSeconds);
                 findPathDelay.Update(gameTime);
 
-                if (direction.Length() > MaxSpeed)
+                if (velocity.Length() > MaxSpeed)
                 {
-                    direction.Normalize();
-                    direction *= MaxSpeed;
+                    velocity.Normalize();
+                    velocity *= MaxSpeed;
                 }
 
-                Vector2 correctedDirection = CorrectCollision(position, direction *
+                Vector2 correctedDirection = CorrectCollision(position, velocity *
                     (float)gameTime.ElapsedGameTime.TotalSeconds);
 
                 bool collided = (position == correctedDirection);
@@ -1394,11 +1391,11 @@ namespace GaltaVik
                 {
                     position = correctedDirection;
 
-                    float speed = Vector2.DistanceSquared(Vector2.Zero, direction) * (float)gameTime.ElapsedGameTime.TotalSeconds;
+                    float speed = Vector2.DistanceSquared(Vector2.Zero, velocity) * (float)gameTime.ElapsedGameTime.TotalSeconds;
 
                     if (speed > .01f)
                     {
-                        heading = direction;
+                        heading = velocity;
                         heading.Normalize();
                         side = new Vector2(-heading.Y, heading.X);
                     }
@@ -1409,7 +1406,7 @@ namespace GaltaVik
                 else  // they bumped into a wall
                 {                   
                     navNodes.Clear();
-                    direction = Vector2.Zero;
+                    velocity = Vector2.Zero;
                 }
 
                 UpdateSpriteSheetPosition(gameTime);

@@ -1025,8 +1025,8 @@ namespace GaltaVik
                 {
                     projectiles[x].Impacted = true;
                     projectiles[x].Attack.UpdatePosition(projectiles[x].Position);
-                    int livePoints = target.TakeDamage(projectiles[x].Attack);
-                    if (livePoints > 0)
+                    int damage = target.TakeDamage(projectiles[x].Attack);
+                    if (damage > 0)
                     {
                         if (!target.IsBoss && projectiles[x].AilmentType != AilmentType.None && GaltaVikGame.Random.NextDouble() <= projectiles[x].AilmentChance)
                             target.ApplyAilment(projectiles[x].AilmentType);
@@ -1038,7 +1038,7 @@ namespace GaltaVik
                     {
                         GaltaVikGame.PlaySFX("PlayerShielded");
                     }
-                    if (livePoints < 0)
+                    if (damage < 0)
                         return true;
                 }
             }
@@ -1095,10 +1095,10 @@ namespace GaltaVik
                                     player.WeaponPixelCollision(enemy.SpriteCollisionSheet, enemy.CollisionType, enemy.WorldSpaceCollisionBox, enemy.CollisionWorldSpaceRectangle, enemy.SpriteSheetX, enemy.SpriteSheetY, enemy.SpriteSheetWidth))
                                 {
 
-                                    int livePoints;
-                                    livePoints = enemy.TakeDamage(new Attack(Stats.CalcPhysicalDamage((int)(player.Attack * 1.5f)), player.Position, player.EquippedWeapon.Element, DamageType.Phyicical));
+                                    int damage;
+                                    damage = enemy.TakeDamage(new Attack(Stats.CalcPhysicalDamage((int)(player.Attack * 1.5f)), player.Position, player.EquippedWeapon.Element, DamageType.Phyicical));
 
-                                    if (livePoints > 0)
+                                    if (damage > 0)
                                         GaltaVikGame.PlaySFX("WeaponSlash");
                                     else
                                         GaltaVikGame.PlaySFX("PlayerShielded");
@@ -1298,10 +1298,9 @@ namespace GaltaVik
             {
                 if (warpPoints[i].Bounds.Intersects(this.player.WorldSpaceFootBox) && !player.TakingDamage)
                 {
-                    var p = warpPoints[i].StartPointID;
-                    var sp = reuseableEvents.LoadMap;
-                    sp.BeginEvent(warpPoints[i].MapName, p);
-                    AddEventToQueue(sp);
+                    var loadMap = reuseableEvents.LoadMap;
+                    loadMap.BeginEvent(warpPoints[i].MapName, warpPoints[i].StartPointID);
+                    AddEventToQueue(loadMap);
                     return;
                 }
             }
@@ -1786,10 +1785,10 @@ namespace GaltaVik
             if (Player.ItemID > 0)
             {
                 Point pos = new Point(291, 21);
-                GaltaVik.Items.Item i2 = GaltaVikGame.ItemList[Player.ItemID];
-                spriteBatch.Draw(ItemIcons, new Rectangle(pos.X, pos.Y, 16, 16), new Rectangle(i2.SpriteSheetIndex.X * 16, i2.SpriteSheetIndex.Y * 16, 16, 16), Color.White);
+                GaltaVik.Items.Item item = GaltaVikGame.ItemList[Player.ItemID];
+                spriteBatch.Draw(ItemIcons, new Rectangle(pos.X, pos.Y, 16, 16), new Rectangle(item.SpriteSheetIndex.X * 16, item.SpriteSheetIndex.Y * 16, 16, 16), Color.White);
                 HUDstringBuilder.Set("x");
-                HUDstringBuilder.Append(Player.GetItemQuantity(i2.ID), 2);
+                HUDstringBuilder.Append(Player.GetItemQuantity(item.ID), 2);
                 spriteBatch.DrawString(hudFont, HUDstringBuilder.ToString(), new Vector2(pos.X, pos.Y + 18), Color.White);
             }
             if (Player.SpellID > 0)
@@ -1849,25 +1848,23 @@ namespace GaltaVik
         }
         public void ShowShop(int shopID)
         {
-            var sp = reuseableEvents.OpenShop;
-            sp.ShopID = shopID;
-            sp.BeginEvent();
-            AddEventToQueue(sp);
+            var openShop = reuseableEvents.OpenShop;
+            openShop.ShopID = shopID;
+            openShop.BeginEvent();
+            AddEventToQueue(openShop);
         }
 
         public void ShowDialog(string message)
         {
-            var sp = reuseableEvents.ShowDialog;
-            sp.Message = message;
-            sp.BeginEvent();
+            var showDialog = reuseableEvents.ShowDialog;
+            showDialog.Message = message;
+            showDialog.BeginEvent();
 
-            PrependEventToQueue(sp);
+            PrependEventToQueue(showDialog);
         }
         public void PlayerDeath()
         {
-            var sp = reuseableEvents.PlayerDeath;
-
-            sp.BeginEvent();
+            reuseableEvents.PlayerDeath.BeginEvent();
         }
 
         public void PrependEventToQueue(GaltaVik.Events.Event nextEvent)

@@ -82,7 +82,7 @@ namespace GaltaVik
                 {
                     if (i >= 0 && i < map.Width && j >= 0 && j < map.Height)
                     {
-                        float distance = (float)((i - x) * (i - x) + (j - y) * (j - y));
+                        float distance = (i - x) * (i - x) + (j - y) * (j - y);
 
                         byte desiredVal = (byte)(255 * Math.Max(0, 1-(distance / (radius * radius))));
 

@@ -35,8 +35,8 @@ namespace GaltaVik
         /// </summary>
         public Vector2 MovementDirection
         {
-            get { return m; }
-            set { m = value; }
+            get { return velocity; }
+            set { velocity = value; }
         }
 
         public Vector2 CirclePoint
@@ -88,7 +88,7 @@ namespace GaltaVik
         public void Spawn(Vector2 spawnPosition)
         {
             position = spawnPosition;
-            m = Vector2.Zero;
+            velocity = Vector2.Zero;
             if (circlePoint == Vector2.Zero)
                 circlePoint = spawnPosition;
             UpdateSpriteSheet();
@@ -135,13 +135,13 @@ namespace GaltaVik
             if (movementType == NPCMovementType.Wander && behaviorTimer.Complete)
             {
                 // alternate between walking in a random direction and pausing
-                if (m == Vector2.Zero)
+                if (velocity == Vector2.Zero)
                 {
                     float angle = (float)(GaltaVikGame.Random.NextDouble() * MathHelper.TwoPi);
-                    m = new Vector2((float)Math.Cos(angle), (float)Math.Sin(angle)) * speed;
+                    velocity = new Vector2((float)Math.Cos(angle), (float)Math.Sin(angle)) * speed;
                 }
                 else
-                    m = Vector2.Zero;
+                    velocity = Vector2.Zero;
                 behaviorTimer.Play(1000 + GaltaVikGame.Random.Next(2000));
             }
             else if (movementType == NPCMovementType.Dance && behaviorTimer.Complete)
@@ -153,26 +153,26 @@ namespace GaltaVik
             {
                 // the velocity that reaches the point on the circle this frame, when the speed allows
                 circleAngle += speed / circleRadius * dt;
-                m = (circlePoint + new Vector2((float)Math.Cos(circleAngle), (float)Math.Sin(circleAngle)) * circleRadius - position) / dt;
-                if (m.Length() > speed)
-                    m = Vector2.Normalize(m) * speed;
+                velocity = (circlePoint + new Vector2((float)Math.Cos(circleAngle), (float)Math.Sin(circleAngle)) * circleRadius - position) / dt;
+                if (velocity.Length() > speed)
+                    velocity = Vector2.Normalize(velocity) * speed;
             }
             else if (movementType == NPCMovementType.Fleeing)
             {
-                m = position - FieldScreen.Player.Position;
-                m = m.Length() < 64 ? Vector2.Normalize(m) * speed : Vector2.Zero;
+                velocity = position - FieldScreen.Player.Position;
+                velocity = velocity.Length() < 64 ? Vector2.Normalize(velocity) * speed : Vector2.Zero;
             }
 
-            if (m != Vector2.Zero)
+            if (velocity != Vector2.Zero)
             {
-                heading = m;
-                Vector2 corrected = CorrectCollision(position, m * dt);
+                heading = velocity;
+                Vector2 corrected = CorrectCollision(position, velocity * dt);
                 if (corrected == position && movementType == NPCMovementType.Wander)
-                    m = Vector2.Zero;
+                    velocity = Vector2.Zero;
                 position = corrected;
             }
 
-            if (m != Vector2.Zero || movementType == NPCMovementType.Dance)
+            if (velocity != Vector2.Zero || movementType == NPCMovementType.Dance)
                 UpdateAnimationTimer(gameTime);
             else
                 animTimer = AnimLength / animSequence.Length;

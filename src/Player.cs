@@ -16,7 +16,6 @@ namespace GaltaVik
 {
     public class Player : Avatar
     {
-        ref Vector2 spawnPosition { get { return ref position; } }
         #region ContentItems
 
         protected Texture2D armoredSheet;
@@ -186,7 +185,7 @@ namespace GaltaVik
         protected List<Projectile> projectiles = new List<Projectile>();
         public int ChargeLevel { 
             get { 
-                int lvl = (int)Math.Floor((double)(this.chargeTimer / chargeUnitTime));
+                int lvl = (int)Math.Floor(this.chargeTimer / chargeUnitTime);
                 if (lvl > 6) lvl = 6 + (int)((chargeTimer - 600) / (chargeUnitTime*5));
                 lvl = Math.Min(lvl, maxChargeLevel);
                 return lvl; 
@@ -220,7 +219,7 @@ namespace GaltaVik
         public Player(FieldScreen fieldScreen)
             : base(fieldScreen)
         {
-            spawnPosition = new Vector2(160, 20);
+            position = new Vector2(160, 20);
 
             stats = new Stats();
 
@@ -623,7 +622,7 @@ namespace GaltaVik
 
         protected void CastEquipedSpell(GameTime gameTime)
         {
-            Vector2 fireballPos = this.spawnPosition;
+            Vector2 fireballPos = this.position;
             fireballPos.X += spriteWidth / 2 - 32;
             fireballPos.Y += spriteHeight / 2 - 32;
             Spell equipedSpell = GaltaVikGame.SpellList[SpellID];
@@ -833,7 +832,7 @@ namespace GaltaVik
             if (ChargeLevel < 6)
             {
 
-                direction *= 200 + GaltaVikGame.Random.Next() % Player.MaxItemRows;
+                direction *= 200 + GaltaVikGame.Random.Next() % 50;
                 halfDir *= 0.25f;
                 orb.OrbSize = 1;
                 orb.Flicker = true;
@@ -951,7 +950,7 @@ namespace GaltaVik
             {
                 effectTimer.Update(gameTime);
                 effect.Update(gameTime);
-                Vector2 pos = spawnPosition;
+                Vector2 pos = position;
                 pos.X -= spriteWidth / 2;
                 pos.Y -= spriteHeight / 2;
                 effect.Position = pos;
@@ -980,14 +979,14 @@ namespace GaltaVik
             }
 
 
-            Vector2 humanization = this.desiredMovement;
+            Vector2 previousMovement = this.desiredMovement;
             this.desiredMovement = Vector2.Zero;
 
             if (InputManager.KeyboardKeysHeld(GaltaVikGame.Settings.DashKeys) || InputManager.ButtonHeld(GaltaVikGame.Settings.DashButton))
             {
                 if (GetItemQuantity(506) > 0 || this.FieldScreen.GaltaVikGame.DebugMode)
                 {
-                    humanization /= dashSpeed;
+                    previousMovement /= dashSpeed;
                 }
             }
 
@@ -1014,10 +1013,10 @@ namespace GaltaVik
 
                 if (!Jumping)
                 {
-                    string targetCollisionProp = this.FieldScreen.Map.WorldPositionPropertyValue(spawnPosition + new Vector2(spriteWidth / 2, spriteHeight - spriteWidth / 4), "Friction");
-                    if (targetCollisionProp != String.Empty)
+                    string friction = this.FieldScreen.Map.WorldPositionPropertyValue(position + new Vector2(spriteWidth / 2, spriteHeight - spriteWidth / 4), "Friction");
+                    if (friction != String.Empty)
                     {
-                        Vector2 newDesired = Vector2.Lerp(humanization, this.desiredMovement, 0.04f);
+                        Vector2 newDesired = Vector2.Lerp(previousMovement, this.desiredMovement, 0.04f);
                         if (desiredMovement.LengthSquared() == 0)
                         {
                             if (Math.Abs(newDesired.X) < (1.0 / 3))
@@ -1029,10 +1028,10 @@ namespace GaltaVik
                     }
                     else
                     {
-                        int damage = this.FieldScreen.Map.WorldPositionDamage(spawnPosition + new Vector2(spriteWidth / 2, spriteHeight - spriteWidth / 4));
+                        int damage = this.FieldScreen.Map.WorldPositionDamage(position + new Vector2(spriteWidth / 2, spriteHeight - spriteWidth / 4));
                         if (!TakingDamage && damage > 0)
                         {
-                            this.TakeDamage(damage, this.spawnPosition, 0, false, 1250);
+                            this.TakeDamage(damage, this.position, 0, false, 1250);
                         }
                     }
                 }
@@ -1133,7 +1132,7 @@ namespace GaltaVik
                         weaponDamageDisabled = true;
                         if (ChargeLevel >= 6)
                         {
-                            this.CreateProjectile(spawnPosition, desiredMovement, Direction);
+                            this.CreateProjectile(position, desiredMovement, Direction);
                             if (ChargeLevel < 8)
                                 GaltaVikGame.PlaySFX("ChargeReleased");
                             else
@@ -1165,8 +1164,8 @@ namespace GaltaVik
                                 offset2 = new Vector2(20, -12);
                             }
 
-                            this.CreateProjectile(spawnPosition + offset1, desiredMovement, Direction);
-                            this.CreateProjectile(spawnPosition + offset2, desiredMovement, Direction);
+                            this.CreateProjectile(position + offset1, desiredMovement, Direction);
+                            this.CreateProjectile(position + offset2, desiredMovement, Direction);
                         }
                         if (attackTimer == 0)
                             StartAttackTimer();
@@ -1181,7 +1180,7 @@ namespace GaltaVik
                 {
                     if (InputManager.ButtonJustPressed(GaltaVikGame.Settings.JumpButton) || InputManager.KeyJustPressed(GaltaVikGame.Settings.JumpKeys))
                     {
-                        jumpStartPosition = this.spawnPosition;
+                        jumpStartPosition = this.position;
                         Jump();
                     }
                 }
@@ -1195,8 +1194,8 @@ namespace GaltaVik
                     if (IsStuck())
                     {
                         GaltaVikGame.PlaySFX("PlayerHit");
-                        Vector2 pos = this.spawnPosition;
-                        spawnPosition = jumpStartPosition;
+                        Vector2 pos = this.position;
+                        position = jumpStartPosition;
                         this.TakeDamage(1, pos, 0, false, 0);
                     }
 
@@ -1232,26 +1231,25 @@ namespace GaltaVik
             {
                 if (!Jumping)
                     animTimer = (animTimer + (float)gameTime.ElapsedGameTime.TotalMilliseconds) % AnimLength;
-                Vector2 corrected = CorrectCollision(spawnPosition, desiredMovement);
+                Vector2 corrected = CorrectCollision(position, desiredMovement);
                 this.IsStuck();
-                if (corrected == this.spawnPosition && desiredMovement.X != 0 && desiredMovement.Y != 0)
+                if (corrected == this.position && desiredMovement.X != 0 && desiredMovement.Y != 0)
                 {
-                    corrected = CorrectCollision(spawnPosition, new Vector2(desiredMovement.X, 0));
-                    if (corrected == this.spawnPosition)
+                    corrected = CorrectCollision(position, new Vector2(desiredMovement.X, 0));
+                    if (corrected == this.position)
                     {
-                        corrected = CorrectCollision(spawnPosition, new Vector2(0, desiredMovement.Y));
+                        corrected = CorrectCollision(position, new Vector2(0, desiredMovement.Y));
                     }
                 }
-                if (corrected != spawnPosition)
+                if (corrected != position)
                 {
-                    Vector2 oldHeading = corrected - spawnPosition;
-                    heading = oldHeading;
+                    heading = corrected - position;
                     heading.Normalize();
                 }
 
-                spawnPosition = corrected;
-                spawnPosition.X -= spawnPosition.X % (1f / 3);
-                spawnPosition.Y -= spawnPosition.Y % (1f / 3);
+                position = corrected;
+                position.X -= position.X % (1f / 3);
+                position.Y -= position.Y % (1f / 3);
             }
             else
             {
@@ -1284,7 +1282,7 @@ namespace GaltaVik
 
             if (moveEnabled)
             {
-                GaltaVikGame.GameLog.MapStates[GaltaVikGame.GameLog.MapName].SetVisited(spawnPosition, this.FieldScreen.Map, this.FieldScreen.InGameMap);
+                GaltaVikGame.GameLog.MapStates[GaltaVikGame.GameLog.MapName].SetVisited(position, this.FieldScreen.Map, this.FieldScreen.InGameMap);
             }
             base.Update(gameTime);
         }
@@ -1293,7 +1291,7 @@ namespace GaltaVik
         {
             if (this.EquippedSpell != null && EquippedSpell.Running)
             {
-                this.EquippedSpell.Update(spawnPosition, gameTime);
+                this.EquippedSpell.Update(position, gameTime);
             }
         }
 
@@ -1471,7 +1469,7 @@ namespace GaltaVik
                     TreasureChest chest = this.FieldScreen.TreasureChests[i];
                     if (this.WorldSpaceCollisionBox.Intersects(chest.WorldSpaceCollisionBox))
                     {
-                        if (spawnPosition.Y >= chest.Position.Y && !chest.Opened)
+                        if (position.Y >= chest.Position.Y && !chest.Opened)
                         {
                             if (chest.KeyItemID <= 0 || GetItemQuantity(chest.KeyItemID) > 0)
                             {
@@ -1517,10 +1515,10 @@ namespace GaltaVik
             for (int n = 0; n < this.FieldScreen.NPCs.Count; n++)
             {
                 NPC npc = this.FieldScreen.NPCs[n];
-                if (this.Direction == AvatarDirection.Up && npc.Position.Y < this.spawnPosition.Y ||
-                    this.Direction == AvatarDirection.Down && npc.Position.Y > this.spawnPosition.Y ||
-                    this.Direction == AvatarDirection.Right && npc.Position.X > this.spawnPosition.X ||
-                    this.Direction == AvatarDirection.Left && npc.Position.X < this.spawnPosition.X)
+                if (this.Direction == AvatarDirection.Up && npc.Position.Y < this.position.Y ||
+                    this.Direction == AvatarDirection.Down && npc.Position.Y > this.position.Y ||
+                    this.Direction == AvatarDirection.Right && npc.Position.X > this.position.X ||
+                    this.Direction == AvatarDirection.Left && npc.Position.X < this.position.X)
                 {
                     if (npcBounds.Intersects(npc.WorldSpaceCollisionBox))
                     {
@@ -1547,7 +1545,7 @@ namespace GaltaVik
 
         protected void DrawChargeOrbs()
         {
-            Vector2 targetPos = this.spawnPosition;
+            Vector2 targetPos = this.position;
             targetPos.X += spriteWidth / 2;
             targetPos.Y += spriteHeight / 2;
             targetPos.X -= 2;
@@ -1563,7 +1561,7 @@ namespace GaltaVik
         {
             if (!Visible || opacity == 0)
                 return;
-            FieldScreen.SpriteBatch.Draw(shadow, spawnPosition, color);
+            FieldScreen.SpriteBatch.Draw(shadow, position, color);
         }
 
 
@@ -1575,7 +1573,7 @@ namespace GaltaVik
             {
                 Rectangle spriteSource = new Rectangle(weaponSpriteSheetX, weaponSpriteSheetY, this.EquippedWeapon.SpriteSheet.SpriteWidth, this.EquippedWeapon.SpriteSheet.SpriteHeight);
                 FieldScreen.SpriteBatch.Draw(EquippedWeapon.SpriteSheet.Texture,
-                        new Vector2(spawnPosition.X + weaponPositionOffsetX, spawnPosition.Y + weaponPositionOffsetY + jumpOffset),
+                        new Vector2(position.X + weaponPositionOffsetX, position.Y + weaponPositionOffsetY + jumpOffset),
                         spriteSource, Color.White);
             }
         }
@@ -1602,7 +1600,7 @@ namespace GaltaVik
             if (Shielding && Direction == AvatarDirection.Up)
             {
                 Rectangle shieldSource = new Rectangle(this.shieldSpriteSheetX, this.shieldSpriteSheetY, spriteWidth, spriteHeight);
-                FieldScreen.SpriteBatch.Draw(shieldSheet, new Vector2(spawnPosition.X, spawnPosition.Y + jumpOffset), shieldSource, color, 0, Vector2.Zero, 1, SpriteEffects.None, 1);
+                FieldScreen.SpriteBatch.Draw(shieldSheet, new Vector2(position.X, position.Y + jumpOffset), shieldSource, color, 0, Vector2.Zero, 1, SpriteEffects.None, 1);
             }
 
             if (Direction == AvatarDirection.Up)
@@ -1617,7 +1615,7 @@ namespace GaltaVik
                 FieldScreen.SpriteBatch.End();
                 this.FieldScreen.BeginSpriteBatch(colorize, BlendState.AlphaBlend);
                 this.colorize.Parameters["xDesaturate"].SetValue(true);
-                this.colorize.Parameters["xBlendMode"].SetValue(8);
+                this.colorize.Parameters["xBlendMode"].SetValue((int)BlendModes.ColorBurn);
                 this.colorize.Parameters["xInvert"].SetValue(false);
                 if (currentStateType == AvatarStateType.Petrified)
                     colorize.CurrentTechnique = colorize.Techniques["GrayScale"];
@@ -1633,7 +1631,7 @@ namespace GaltaVik
                     colorize.CurrentTechnique = colorize.Techniques["Colorize"];
                     this.colorize.Parameters["xColor"].SetValue(new Vector4(0, 0.8f, 1.0f, 1));
                     this.colorize.Parameters["xColorPercent"].SetValue(0.75f);
-                    this.colorize.Parameters["xBlendMode"].SetValue(10);
+                    this.colorize.Parameters["xBlendMode"].SetValue((int)BlendModes.Lightness);
                     this.colorize.Parameters["xAlpha"].SetValue(this.opacity);
                 }
                 else if (currentStateType == AvatarStateType.Burning)
@@ -1653,7 +1651,7 @@ namespace GaltaVik
                 colorize.CurrentTechnique.Passes[0].Apply();
             }
 
-            FieldScreen.SpriteBatch.Draw(spriteSheet, new Vector2(spawnPosition.X, spawnPosition.Y + jumpOffset), spriteSource, color * opacity, 0, Vector2.Zero, 1, spriteEffect, 1);
+            FieldScreen.SpriteBatch.Draw(spriteSheet, new Vector2(position.X, position.Y + jumpOffset), spriteSource, color * opacity, 0, Vector2.Zero, 1, spriteEffect, 1);
 
             if (currentStateType == AvatarStateType.Petrified ||
                 currentStateType == AvatarStateType.Burning ||
@@ -1670,14 +1668,14 @@ namespace GaltaVik
             {
 
                 Rectangle shieldSource = new Rectangle(this.shieldSpriteSheetX, this.shieldSpriteSheetY, spriteWidth, spriteHeight);
-                FieldScreen.SpriteBatch.Draw(shieldSheet, new Vector2(spawnPosition.X, spawnPosition.Y + jumpOffset), shieldSource, color, 0, Vector2.Zero, 1, SpriteEffects.None, 1);
+                FieldScreen.SpriteBatch.Draw(shieldSheet, new Vector2(position.X, position.Y + jumpOffset), shieldSource, color, 0, Vector2.Zero, 1, SpriteEffects.None, 1);
             }
 
             if (Direction != AvatarDirection.Up)
                 DrawWeapon();
             if (keyItemRecieved > 0)
             {
-                Vector2 kPos = spawnPosition;
+                Vector2 kPos = position;
                 Item keyItem = GaltaVikGame.ItemList[keyItemRecieved];
                 kPos.Y -= 6;
                 kPos.X -= 4;
@@ -1685,7 +1683,7 @@ namespace GaltaVik
             }
             else if (keySpellRecieved > 0)
             {
-                Vector2 kPos = spawnPosition;
+                Vector2 kPos = position;
                 Spell keySpell = GaltaVikGame.SpellList[keySpellRecieved];
                 kPos.Y -= 6;
                 kPos.X -= 4;
@@ -1781,9 +1779,9 @@ namespace GaltaVik
         {
 
             string positionString = node.Attribute("Position").Value;
-            string[] newPositionString = positionString.Split(',');
+            string[] positionParts = positionString.Split(',');
 
-            this.spawnPosition = new Vector2(GaltaVikGame.ParseFloat(newPositionString[0]), GaltaVikGame.ParseFloat(newPositionString[1]));
+            this.position = new Vector2(GaltaVikGame.ParseFloat(positionParts[0]), GaltaVikGame.ParseFloat(positionParts[1]));
 
             gold = Int32.Parse(node.Attribute("Gold").Value);
             weaponID = Int32.Parse(node.Attribute("WeaponID").Value);
@@ -1836,7 +1834,7 @@ namespace GaltaVik
         public XElement CreateXML()
         {
             XElement playerNode = new XElement("Player");
-            string positionString = spawnPosition.X.ToString(System.Globalization.CultureInfo.InvariantCulture.NumberFormat) + "," + spawnPosition.Y.ToString(System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
+            string positionString = position.X.ToString(System.Globalization.CultureInfo.InvariantCulture.NumberFormat) + "," + position.Y.ToString(System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
             playerNode.Add(new XAttribute("Position", positionString));
             playerNode.Add(new XAttribute("Gold", gold.ToString()));
             playerNode.Add(new XAttribute("WeaponID", WeaponID.ToString()));

@@ -5,7 +5,6 @@ namespace GaltaVik
 {
     public class PopupText : DrawableEntity
     {
-        ref Vector2 startingPosition { get { return ref position; } }
         const float fadeDuration = 2000f;
         const float visibleDuration = 5000f;
 
@@ -30,7 +29,7 @@ namespace GaltaVik
         public PopupText(FieldScreen fieldScreen) :
             base(fieldScreen)
         {
-            startingPosition = new Vector2(42, 42);
+            position = new Vector2(42, 42);
             Color = Color.Yellow;
             Scale = 1.0f;
             AutoFadeOut = true;
@@ -148,7 +147,7 @@ namespace GaltaVik
                 opacity = 1.0f - timer.CounterPercent;
             }
 
-            Vector2 pos = startingPosition;
+            Vector2 pos = position;
 
             FieldScreen.SpriteBatch.DrawString(font, tipText, pos, Color.Black * opacity, 0f, Vector2.Zero, Scale, SpriteEffects.None, 0f);
             pos.X -= 1;

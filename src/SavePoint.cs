@@ -48,7 +48,7 @@ namespace GaltaVik
             float animTime = 500;
 
             animTimer = (animTimer + (float)gameTime.ElapsedGameTime.TotalMilliseconds) % animTime;
-            int index = (int)((float)animSequence.Length * animTimer / animTime);
+            int index = (int)(animSequence.Length * animTimer / animTime);
 
             spriteSheetX = SpriteWidth * animSequence[index];
 

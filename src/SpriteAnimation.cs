@@ -282,12 +282,12 @@ namespace GaltaVik
 
         protected int GetFrame()
         {
-            int num = 1 + endFrame - startFrame;
+            int frameCount = 1 + endFrame - startFrame;
             if (animLength == animTimer)
             {
                 return endFrame;
             }
-            return startFrame + (int)(animTimer / animLength * (float)num);
+            return startFrame + (int)(animTimer / animLength * frameCount);
         }
 
         public override void Draw(GameTime gameTime)
@@ -298,8 +298,8 @@ namespace GaltaVik
             }
             int frame = GetFrame();
             Vector2 origin = new Vector2(spriteWidth / 2, spriteHeight / 2);
-            Rectangle sourceRectangle = new Rectangle(frame % numCols * spriteWidth, (int)Math.Floor((float)(frame / numCols)) * spriteHeight, spriteWidth, spriteHeight);
-            Rectangle destinationRectangle = new Rectangle((int)(position.X + origin.X), (int)(position.Y + origin.Y), (int)((float)spriteWidth * scale), (int)((float)spriteHeight * scale));
+            Rectangle sourceRectangle = new Rectangle(frame % numCols * spriteWidth, frame / numCols * spriteHeight, spriteWidth, spriteHeight);
+            Rectangle destinationRectangle = new Rectangle((int)(position.X + origin.X), (int)(position.Y + origin.Y), (int)(spriteWidth * scale), (int)(spriteHeight * scale));
             SpriteEffects effects = SpriteEffects.None;
             if (hFlip)
             {

@@ -139,7 +139,7 @@ namespace GaltaVik
                     // Update animation
                     if (AnimFrames > 0 && AnimLength > 0)
                     {
-                        int currentFrame = (int)(((float)AnimFrames * animTimer) / (float)AnimLength);
+                        int currentFrame = (int)((AnimFrames * animTimer) / AnimLength);
                         sourceRectangle.X += currentFrame * SpriteWidth;
                     }
 

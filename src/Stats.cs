@@ -43,10 +43,10 @@ namespace GaltaVik
         {
             float k = .03f;
             float percentRange = .2f;
-            int damage = def + (int)(def * def * k);
-            damage += (int)(damage * percentRange * GaltaVikGame.Random.NextDouble());
-            damage = (int)(damage * .33f);
-            return damage;
+            int amount = def + (int)(def * def * k);
+            amount += (int)(amount * percentRange * GaltaVikGame.Random.NextDouble());
+            amount = (int)(amount * .33f);
+            return amount;
         }
     }
 }

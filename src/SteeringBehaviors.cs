@@ -204,15 +204,15 @@ namespace GaltaVik
         {
 
             float deceleration = 1.0f;
-            Vector2 velocity = target - avatar.Position;
-            float dist = velocity.Length();
+            Vector2 toTarget = target - avatar.Position;
+            float dist = toTarget.Length();
 
             if (dist > 0)
             {
                 const float decelerationTweaker = 0.3f;
                 float speed = dist / (deceleration * decelerationTweaker);
-                speed = (float)Math.Min(speed, avatar.MaxSpeed);
-                Vector2 DesiredVelocity = velocity * speed / dist;
+                speed = Math.Min(speed, avatar.MaxSpeed);
+                Vector2 DesiredVelocity = toTarget * speed / dist;
                 return DesiredVelocity - avatar.Velocity;
             }
 
@@ -241,25 +241,25 @@ namespace GaltaVik
         {
             int avoidDistance = 10;
             float avoidSpeed = avatar.MaxSpeed * 0.5f;
-            Rectangle avoid = new Rectangle(
+            Rectangle avoidLeft = new Rectangle(
                 avatar.CollisionWorldSpaceRectangle.X - avoidDistance,
                 avatar.CollisionWorldSpaceRectangle.Y,
                 avoidDistance,
                 avatar.CollisionWorldSpaceRectangle.Height);
 
-            Rectangle avoid2 = new Rectangle(
+            Rectangle avoidRight = new Rectangle(
                avatar.CollisionWorldSpaceRectangle.Right,
                avatar.CollisionWorldSpaceRectangle.Y,
                avoidDistance,
                avatar.CollisionWorldSpaceRectangle.Height);
 
-            Rectangle avoid3 = new Rectangle(
+            Rectangle avoidAbove = new Rectangle(
                avatar.CollisionWorldSpaceRectangle.X,
                avatar.CollisionWorldSpaceRectangle.Y - avoidDistance,
                avatar.CollisionWorldSpaceRectangle.Width,
                avoidDistance);
 
-            Rectangle avoid4 = new Rectangle(
+            Rectangle avoidBelow = new Rectangle(
                avatar.CollisionWorldSpaceRectangle.X,
                avatar.CollisionWorldSpaceRectangle.Bottom,
                avatar.CollisionWorldSpaceRectangle.Width,
@@ -275,22 +275,22 @@ namespace GaltaVik
                 {
                     if (ret.Y == 0)
                     {
-                        if (avoid3.Intersects(current.CollisionWorldSpaceRectangle))
+                        if (avoidAbove.Intersects(current.CollisionWorldSpaceRectangle))
                         {
                             ret.Y = avoidSpeed;
                         }
-                        else if (avoid4.Intersects(current.CollisionWorldSpaceRectangle))
+                        else if (avoidBelow.Intersects(current.CollisionWorldSpaceRectangle))
                         {
                             ret.Y = -avoidSpeed;
                         }
                     }
                     if (ret.X == 0)
                     {
-                        if (avoid.Intersects(current.CollisionWorldSpaceRectangle))
+                        if (avoidLeft.Intersects(current.CollisionWorldSpaceRectangle))
                         {
                             ret.X = avoidSpeed;
                         }
-                        else if (avoid2.Intersects(current.CollisionWorldSpaceRectangle))
+                        else if (avoidRight.Intersects(current.CollisionWorldSpaceRectangle))
                         {
                             ret.X = -avoidSpeed;
                         }

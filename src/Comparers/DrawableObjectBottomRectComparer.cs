@@ -10,14 +10,14 @@ namespace GaltaVik.Comparers
         //sorts by some field y to make it look like the tile map
         public int Compare(DrawableEntity drawableEntity1, DrawableEntity drawableEntity2)
         {
-            int number = drawableEntity1.DesiredDrawOrder.CompareTo(drawableEntity2.DesiredDrawOrder);
-            if (number == 0)
+            int drawOrderComparison = drawableEntity1.DesiredDrawOrder.CompareTo(drawableEntity2.DesiredDrawOrder);
+            if (drawOrderComparison == 0)
             {
                 return drawableEntity1.WorldSpaceCollisionBox.Bottom.CompareTo(drawableEntity2.WorldSpaceCollisionBox.Bottom);
             }
             else
             {
-                return number;
+                return drawOrderComparison;
             }
         }
 
