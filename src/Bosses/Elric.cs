@@ -238,10 +238,10 @@ namespace GaltaVik.Bosses
                 }
                 else
                 {
-                    bool prevInvie = InView;
+                    bool wasInView = InView;
                     position.Y += 7;
 
-                    if (!prevInvie && InView && elricJumpR != null)
+                    if (!wasInView && InView && elricJumpR != null)
                         elricJumpR.Play();
                 }
             }

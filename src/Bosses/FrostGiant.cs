@@ -343,10 +343,7 @@ namespace GaltaVik.Bosses
 
         public override int TakeDamage(Attack attack)
         {
-            DamageType damageType = attack.DamageType;
-            int damage = base.TakeDamage(attack);
-
-            return damage;
+            return base.TakeDamage(attack);
         }
 
         public override void PreMapDraw(GameTime gameTime)

@@ -163,17 +163,17 @@ namespace GaltaVik.Bosses
                         projectiles[i].Position -= new Vector2(64, 64) * .5f;//get the center
                         projectiles[i].Position += heading;
 
-                        Vector2 lol = direction;
+                        Vector2 spreadDirection = direction;
                         if (i == 1)
                         {
-                            lol = Vector2.Transform(lol, Matrix.CreateRotationZ(MathHelper.PiOver4 / 4));
+                            spreadDirection = Vector2.Transform(spreadDirection, Matrix.CreateRotationZ(MathHelper.PiOver4 / 4));
                         }
                         else if (i == 2)
                         {
-                            lol = Vector2.Transform(lol, Matrix.CreateRotationZ(-MathHelper.PiOver4 / 4));
+                            spreadDirection = Vector2.Transform(spreadDirection, Matrix.CreateRotationZ(-MathHelper.PiOver4 / 4));
                         }
-                        projectiles[i].Position += lol;
-                        projectiles[i].Direction = lol;
+                        projectiles[i].Position += spreadDirection;
+                        projectiles[i].Direction = spreadDirection;
 
                         projectiles[i].Arm();
                     }

@@ -9,7 +9,7 @@ namespace GaltaVik.Bosses
 {
     internal class GrandDemon : Enemy
     {
-        Timer p = new Timer();
+        Timer stateTimer = new Timer();
         enum GrandDemonState
         {
             Pausing,
@@ -84,7 +84,7 @@ namespace GaltaVik.Bosses
                 this.projectiles.Add(p);
             }
 
-            this.p.Play(1000f);
+            this.stateTimer.Play(1000f);
             this.attackRateTimer.Play(2500);
             startBackround = this.FieldScreen.Background;
             redHell = this.FieldScreen.Content.Load<Texture2D>("SpaceBG1Inverted");
@@ -149,7 +149,7 @@ namespace GaltaVik.Bosses
                 else
                 {
                     demonState = GrandDemonState.Pausing;
-                    p.Play(maxPauseLength / 2 + (float)(GaltaVikGame.Random.NextDouble() * maxPauseLength));
+                    stateTimer.Play(maxPauseLength / 2 + (float)(GaltaVikGame.Random.NextDouble() * maxPauseLength));
                 }
 
                 int wpPrev = nextWaypoint;
@@ -204,7 +204,7 @@ namespace GaltaVik.Bosses
 
             animTimer = (animTimer + (float)gameTime.ElapsedGameTime.TotalMilliseconds) % AnimLength;
 
-                p.Update(gameTime);
+                stateTimer.Update(gameTime);
             attackRateTimer.Update(gameTime);
 
             if (this.demonState == GrandDemonState.Walking)
@@ -213,7 +213,7 @@ namespace GaltaVik.Bosses
             }
             else
             {
-                if (this.p.Complete)
+                if (this.stateTimer.Complete)
                 {
                     if (this.demonState == GrandDemonState.Pausing)
                     {
@@ -235,7 +235,7 @@ namespace GaltaVik.Bosses
                     }
                     else if (this.demonState == GrandDemonState.Attack1)
                     {
-                        p.Play(maxPauseLength / 2 + (float)(GaltaVikGame.Random.NextDouble() * maxPauseLength));
+                        stateTimer.Play(maxPauseLength / 2 + (float)(GaltaVikGame.Random.NextDouble() * maxPauseLength));
                         demonState = GrandDemonState.PostAttack;
                     }
                     else if (this.demonState == GrandDemonState.Attack2)
@@ -269,7 +269,7 @@ namespace GaltaVik.Bosses
 
             if (demonState == GrandDemonState.Turteling || demonState == GrandDemonState.ClosingWings)
             {
-                this.FieldScreen.BackgroundVelocity = Vector2.Lerp(backgroundVelocity, -backgroundVelocity, p.CounterPercent);
+                this.FieldScreen.BackgroundVelocity = Vector2.Lerp(backgroundVelocity, -backgroundVelocity, stateTimer.CounterPercent);
             }
             
             Point range = new Point(20, 30);
@@ -292,7 +292,7 @@ namespace GaltaVik.Bosses
                     }
 
                     demonState = GrandDemonState.Attack1;
-                    p.Play(AnimLength);
+                    stateTimer.Play(AnimLength);
                     animTimer = 0;
                     attackRateTimer.Play(2500);
 
@@ -322,13 +322,13 @@ namespace GaltaVik.Bosses
             this.animTimer = 0;
             this.demonState = GrandDemonState.ClosingWings;
             this.backgroundVelocity = -this.backgroundVelocity;
-            p.Play(AnimLength);
+            stateTimer.Play(AnimLength);
         }
 
         private void StartAttack2()
         {
             this.demonState = GrandDemonState.Attack2;
-            p.Play(AnimLength);
+            stateTimer.Play(AnimLength);
             animTimer = 0;
             previousFrame = -1;
             this.attackRateTimer.Play(2500);
@@ -348,7 +348,7 @@ namespace GaltaVik.Bosses
             this.demonState = GrandDemonState.SpellCasting;
             animTimer = 0;
             this.previousFrame = -1;
-            p.Play(meteo.Duration);
+            stateTimer.Play(meteo.Duration);
             this.meteo.BeginSpell(25, this.position, this.FieldScreen.Player.Position);
             this.position.X -= 32;
         }
@@ -394,7 +394,7 @@ namespace GaltaVik.Bosses
                 {
                     if (previousFrame == 1 && frame == 2)
                     {
-                        p.Play(3000);
+                        stateTimer.Play(3000);
                         demonState = GrandDemonState.Turteling;
                     }
                 }
@@ -406,7 +406,7 @@ namespace GaltaVik.Bosses
             else if (this.demonState == GrandDemonState.SpellCasting)
             {
                 spriteSheetY = spriteHeight * 5;
-                if (this.p.CounterPercent < 0.25)
+                if (this.stateTimer.CounterPercent < 0.25)
                 {
                     frame = 0;
                 }

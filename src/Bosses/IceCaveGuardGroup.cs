@@ -40,16 +40,16 @@ namespace GaltaVik.Bosses
 			// set up the minions around me
 			for (int i = 0; i < 5; i++)
 			{
-				Enemy temp;
+				Enemy guard;
 				// first 2 are the attackers; rest are armor
 				if(i < 2)
-					temp = new Enemy(this.FieldScreen, GaltaVikGame.EnemyTypes[81]);
+					guard = new Enemy(this.FieldScreen, GaltaVikGame.EnemyTypes[81]);
 				else
-					temp = new Enemy(this.FieldScreen, GaltaVikGame.EnemyTypes[82]);
-				temp.KeepInCameraView = true;
-				temp.Initialize();
-				temp.LoadContent();
-				temp.Respawn();
+					guard = new Enemy(this.FieldScreen, GaltaVikGame.EnemyTypes[82]);
+				guard.KeepInCameraView = true;
+				guard.Initialize();
+				guard.LoadContent();
+				guard.Respawn();
 
 				// set their position around me
 				Vector2 childPosition = this.position;
@@ -75,22 +75,22 @@ namespace GaltaVik.Bosses
 					childPosition.X += 48;
 					childPosition.Y += 64;
 				}
-				temp.Position = childPosition;
+				guard.Position = childPosition;
 				// respawn again in the right position
-				temp.Respawn();
-				temp.Enabled = true;
+				guard.Respawn();
+				guard.Enabled = true;
 
 				// set up respawn point
 				EnemySpawnPoint enemySpawnPoint = new EnemySpawnPoint();
-				enemySpawnPoint.Enemy = temp;
+				enemySpawnPoint.Enemy = guard;
 				enemySpawnPoint.AutoRespawn = false;
 				// save the reference
 				this.children[i] = enemySpawnPoint;
 
 				// tell the screen about the new minion
 				this.FieldScreen.AddEnemySpawnPoint(enemySpawnPoint);
-				temp.Direction = AvatarDirection.Left;
-				temp.UpdateSpriteSheetPosition(null);
+				guard.Direction = AvatarDirection.Left;
+				guard.UpdateSpriteSheetPosition(null);
 			}
 
 			// load my content

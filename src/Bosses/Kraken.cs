@@ -246,15 +246,15 @@ namespace GaltaVik.Bosses
 
         private void SpawnInkBall()
         {
-            Vector2 playerToKraken = FieldScreen.Player.Position - (Position + new Vector2(spriteWidth/2, spriteHeight/2));
+            Vector2 krakenToPlayer = FieldScreen.Player.Position - (Position + new Vector2(spriteWidth/2, spriteHeight/2));
             for (int i = 0; i < 3; i++)
             {
                 Projectile projectile = projectiles[4 + i];
-                if (Math.Abs(playerToKraken.X) > Math.Abs(playerToKraken.Y)*2)
+                if (Math.Abs(krakenToPlayer.X) > Math.Abs(krakenToPlayer.Y)*2)
                 {
                     projectile.Rotation = 0;
                     projectile.RotationEffect = SpriteEffects.None;
-                    if (playerToKraken.X > 0)
+                    if (krakenToPlayer.X > 0)
                     {
                         projectile.RotationEffect = SpriteEffects.FlipHorizontally;
                         projectile.Position = Position + new Vector2(24, 72);
@@ -406,11 +406,11 @@ namespace GaltaVik.Bosses
                     {
                         for (int i = 0; i < 4; i++)
                         {
-                            Vector2 tmp = new Vector2(0, 1) * 4;
-                            tmp = Vector2.Transform(tmp, Matrix.CreateRotationZ((float)(Math.PI * 10 * timer.CounterPercent)));
+                            Vector2 wobbleOffset = new Vector2(0, 1) * 4;
+                            wobbleOffset = Vector2.Transform(wobbleOffset, Matrix.CreateRotationZ((float)(Math.PI * 10 * timer.CounterPercent)));
                             if (i == 0 || i == 3)
-                                tmp.X *= -1;
-                            projectiles[i].Position = Position + largeTentacleOffsets[i] + tmp;
+                                wobbleOffset.X *= -1;
+                            projectiles[i].Position = Position + largeTentacleOffsets[i] + wobbleOffset;
                         }
                     }
                 }
@@ -516,7 +516,7 @@ namespace GaltaVik.Bosses
                         colorize.CurrentTechnique = colorize.Techniques["Colorize"];
                         colorize.Parameters["xColor"].SetValue(color.ToVector4());
                         colorize.Parameters["xColorPercent"].SetValue(.3f);
-                        colorize.Parameters["xBlendMode"].SetValue(8);
+                        colorize.Parameters["xBlendMode"].SetValue((int)BlendModes.ColorBurn);
                         colorize.CurrentTechnique.Passes[0].Apply();
                     }
 

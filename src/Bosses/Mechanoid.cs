@@ -10,7 +10,7 @@ namespace GaltaVik.Bosses
 {
 	class Mechanoid : Enemy
 	{
-		Timer p = new Timer();
+		Timer stateTimer = new Timer();
 		
 
 		const float maxBeamInterval = 2000;
@@ -93,10 +93,10 @@ namespace GaltaVik.Bosses
 
 		public override void LoadContent()
 		{
-			p.Play(maxBeamInterval);
+			stateTimer.Play(maxBeamInterval);
 			fireMissileCountdown = GaltaVikGame.Random.Next(3) + 1;
-			Texture2D t = FieldScreen.Content.Load<Texture2D> ("SpellSprites/eyeBeam");
-			SpriteSheet eyeBeamSS = new SpriteSheet (t, 160, 128);
+			Texture2D eyeBeamTexture = FieldScreen.Content.Load<Texture2D> ("SpellSprites/eyeBeam");
+			SpriteSheet eyeBeamSS = new SpriteSheet (eyeBeamTexture, 160, 128);
 			Projectile eyeBeam = new Projectile (FieldScreen);
 			eyeBeam.SpriteSheet = eyeBeamSS;
 			eyeBeam.SpriteSheetX = 0;
@@ -109,9 +109,9 @@ namespace GaltaVik.Bosses
 			eyeBeam.Flicker = true;
 			eyeBeam.Direction = Vector2.Zero;
 			projectiles.Add (eyeBeam);
-			for (int t2 = 0; t2 < missiles.Length; t2++) {
-				missiles [t2] = (MechanoidMissile)GaltaVikGame.SpellList [1204].CreateInstance ();
-				projectiles.Add (missiles [t2].Projectile);
+			for (int i = 0; i < missiles.Length; i++) {
+				missiles [i] = (MechanoidMissile)GaltaVikGame.SpellList [1204].CreateInstance ();
+				projectiles.Add (missiles [i].Projectile);
 			}
 			for (int i = 0; i < gunFire.Length; i++) {
 				gunFire [i] = (MechanoidGunFire)GaltaVikGame.SpellList [1205].CreateInstance ();
@@ -136,14 +136,14 @@ namespace GaltaVik.Bosses
 		void StartMissileAttack()
 		{
 			this.state = MechanoidState.OpenBatteries;
-			p.Play(openBatteriesLength);
+			stateTimer.Play(openBatteriesLength);
 			GaltaVikGame.PlaySFX("MechBattery");
 		}
 
 		void StartGunAttack()
 		{
 			this.state = MechanoidState.FiringGun;
-			p.Play(firingGunLength);
+			stateTimer.Play(firingGunLength);
 			currentBullet = 0;
 		}
 
@@ -167,7 +167,7 @@ namespace GaltaVik.Bosses
 			this.ResetAnimTimer();
 			this.state = MechanoidState.EyeBeam;
 			EyeBeamProjectile.Arm();
-			p.Play(beamLength);
+			stateTimer.Play(beamLength);
 			EyeBeamProjectile.Enabled = true;
 			EyeBeamProjectile.RotationEffect = this.spriteEffects;
 			EyeBeamProjectile.Position = this.position;
@@ -186,7 +186,7 @@ namespace GaltaVik.Bosses
 
 		void StartBeamAttackTimer()
 		{
-			p.Play(1000 + GaltaVikGame.Random.Next(1000));
+			stateTimer.Play(1000 + GaltaVikGame.Random.Next(1000));
 		}
 
 		public override void Update(GameTime gameTime)
@@ -220,10 +220,10 @@ namespace GaltaVik.Bosses
 
 			animTimer = (animTimer + (float)gameTime.ElapsedGameTime.TotalMilliseconds) % AnimLength;
 
-			p.Update(gameTime);
+			stateTimer.Update(gameTime);
 			attackRateTimer.Update(gameTime);
 
-			if (state != MechanoidState.Walking && state != MechanoidState.Charging && p.Complete)
+			if (state != MechanoidState.Walking && state != MechanoidState.Charging && stateTimer.Complete)
 			{
 				ResetAnimTimer();
 
@@ -283,7 +283,7 @@ namespace GaltaVik.Bosses
 				else if (state == MechanoidState.OpenBatteries)
 				{
 					state = MechanoidState.CloseBatteries;
-					p.Play(closeBatteriesLength);
+					stateTimer.Play(closeBatteriesLength);
 				}
 				else if (state == MechanoidState.CloseBatteries)
 				{
@@ -304,7 +304,7 @@ namespace GaltaVik.Bosses
 				if (state == MechanoidState.Charging)
 					speed = moveSpeed * 3;
 
-				if (state == MechanoidState.Walking && p.Complete)
+				if (state == MechanoidState.Walking && stateTimer.Complete)
 				{
 					if (FieldScreen.Player.Position.X > position.X)
 					{
@@ -343,7 +343,7 @@ namespace GaltaVik.Bosses
 							position = dest;
 							state = MechanoidState.Idle;
 
-							p.Play(maxPauseLength / 2 + (float)GaltaVikGame.Random.NextDouble() * maxPauseLength);
+							stateTimer.Play(maxPauseLength / 2 + (float)GaltaVikGame.Random.NextDouble() * maxPauseLength);
 
 							int currentWaypoint = nextWaypoint;
 							while (nextWaypoint == currentWaypoint)
@@ -548,9 +548,7 @@ namespace GaltaVik.Bosses
 
 		public override int TakeDamage(Attack attack)
 		{
-			int dmg = base.TakeDamage(attack);
-
-			return dmg;
+			return base.TakeDamage(attack);
 		}
 
 		protected override void OnDeath()

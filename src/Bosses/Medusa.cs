@@ -67,11 +67,9 @@ namespace GaltaVik.Bosses
 
             hissSound = GaltaVikGame.SoundEffectManager.GetInstance("Hiss");
 
-            Texture2D eyesTexture = FieldScreen.Content.Load<Texture2D>("EnemySprites//Medusa2");
-            this.eyes = eyesTexture;
+            this.eyes = FieldScreen.Content.Load<Texture2D>("EnemySprites//Medusa2");
 
-            Texture2D mouthTexture = FieldScreen.Content.Load<Texture2D>("EnemySprites//Medusa3");
-            this.mouth = mouthTexture;
+            this.mouth = FieldScreen.Content.Load<Texture2D>("EnemySprites//Medusa3");
 
             Texture2D projectileTex = FieldScreen.Content.Load<Texture2D>("SpellSprites//medusaprojectile");
 
@@ -288,11 +286,11 @@ namespace GaltaVik.Bosses
             this.weaponSpriteSheetY = 0;
 
             //bodyspritesheet animation timer
-            if (this.animTimer > (float)this.AnimLength * 2.0f / 3.0f)
+            if (this.animTimer > this.AnimLength * 2.0f / 3.0f)
             {
                 this.spriteSheetX += this.spriteWidth * 2;
             }
-            else if (this.animTimer > (float)this.AnimLength / 3.0f)
+            else if (this.animTimer > this.AnimLength / 3.0f)
             {
                 this.spriteSheetX += this.spriteWidth;
             }

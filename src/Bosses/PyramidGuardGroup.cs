@@ -64,7 +64,7 @@ namespace GaltaVik.Bosses
         public override void LoadContent()
         {
 
-            Point position = new Point(96 / 16, 64 / 16);
+            Point spacing = new Point(96 / 16, 64 / 16);
 
             for (int i = 0; i < children.Length; i++)
             {
@@ -78,12 +78,12 @@ namespace GaltaVik.Bosses
 
                 Vector2 newPos = new Vector2(1600, 1312);
 
-                if (i == 1) newPos.X += position.X * 16;
-                else if (i == 2) newPos.Y += position.Y * 16;
+                if (i == 1) newPos.X += spacing.X * 16;
+                else if (i == 2) newPos.Y += spacing.Y * 16;
                 else if (i == 3)
                 {
-                    newPos.Y += position.Y * 16;
-                    newPos.X += position.X * 16;
+                    newPos.Y += spacing.Y * 16;
+                    newPos.X += spacing.X * 16;
                 }
 
                 enemy.Position = newPos;

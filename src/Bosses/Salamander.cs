@@ -7,7 +7,7 @@ namespace GaltaVik.Bosses
 {
     class Salamander : Enemy
     {
-        Timer p = new Timer();
+        Timer stateTimer = new Timer();
         enum SalamanderState
         {
             Pausing,
@@ -104,7 +104,7 @@ namespace GaltaVik.Bosses
 
         public override void LoadContent()
         {
-            p.Play(1000);
+            stateTimer.Play(1000);
 
             Texture2D tex = FieldScreen.Content.Load<Texture2D>("EnemySprites//SalamanderArmorOff1");
             armor1 = new SpriteSheet(tex, 128, 128);            
@@ -175,13 +175,13 @@ namespace GaltaVik.Bosses
                 state = SalamanderState.TailSwipe;
 
             if (state == SalamanderState.Pausing)
-                p.Play(maxPauseLength);
+                stateTimer.Play(maxPauseLength);
             else if (state == SalamanderState.PreThrowing)
-                p.Play(preThrowLength);
+                stateTimer.Play(preThrowLength);
             else if (state == SalamanderState.OpeningMouth)
-                p.Play(AnimLength);
+                stateTimer.Play(AnimLength);
             else if (state == SalamanderState.TailSwipe)
-                p.Play(tailSwipeLength);
+                stateTimer.Play(tailSwipeLength);
 
             nextState = (nextState + 1) % statePattern.Length;
         }
@@ -219,20 +219,20 @@ namespace GaltaVik.Bosses
             if (currentStateType == AvatarStateType.Dead)
                 return;
 
-            animTimer = (animTimer + (float)gameTime.ElapsedGameTime.TotalMilliseconds) % (float)AnimLength;
+            animTimer = (animTimer + (float)gameTime.ElapsedGameTime.TotalMilliseconds) % AnimLength;
 
             heading = Vector2.Zero;
 
-            p.Update(gameTime);
+            stateTimer.Update(gameTime);
             attackRateTimer.Update(gameTime);
 
             //handle attack state
-            if (state != SalamanderState.Walking && p.Complete)
+            if (state != SalamanderState.Walking && stateTimer.Complete)
             {
                 if (state == SalamanderState.PreThrowing)
                 {
                     state = SalamanderState.Throwing;
-                    p.Play(throwLength);
+                    stateTimer.Play(throwLength);
                 }
                 else if (state == SalamanderState.Throwing)
                 {
@@ -244,7 +244,7 @@ namespace GaltaVik.Bosses
                     GaltaVikGame.PlaySFX("SalamanderBreath");
 
                     state = SalamanderState.Breathing;
-                    p.Play(breathLength);
+                    stateTimer.Play(breathLength);
 
                     //arm the firestream
                     projectiles[2].ResetTimer();
@@ -283,7 +283,7 @@ namespace GaltaVik.Bosses
                     projectiles[3].ArmInert();
 
                     state = SalamanderState.ChargeTail;
-                    p.Play(tailSwipeLength);
+                    stateTimer.Play(tailSwipeLength);
                 }
                 else if (state == SalamanderState.ChargeTail)
                 {
@@ -322,7 +322,7 @@ namespace GaltaVik.Bosses
 
                     Position = nextPosition;
                     state = SalamanderState.Pausing;
-                    p.Play(maxPauseLength/2 + ((float)GaltaVikGame.Random.NextDouble()*maxPauseLength));
+                    stateTimer.Play(maxPauseLength/2 + ((float)GaltaVikGame.Random.NextDouble()*maxPauseLength));
 
                     int prevWaypoint = nextWaypoint;
                     while (nextWaypoint == prevWaypoint)
@@ -372,7 +372,7 @@ namespace GaltaVik.Bosses
                         spriteEffects = SpriteEffects.None;
 
                     state = SalamanderState.OpeningMouth;
-                    p.Play(AnimLength);
+                    stateTimer.Play(AnimLength);
                     animTimer = 0;
                     attackRateTimer.Play(4000);
                 }
@@ -406,7 +406,7 @@ namespace GaltaVik.Bosses
             if (state == SalamanderState.TailSwipe)
             {
                 spriteSheetY = spriteHeight * 4;
-                currentFrame = (int)Math.Min(p.CounterPercent * (animSequence.Length - 1), animSequence.Length - 2);
+                currentFrame = (int)Math.Min(stateTimer.CounterPercent * (animSequence.Length - 1), animSequence.Length - 2);
             }
             else if (state == SalamanderState.ChargeTail)
             {
@@ -423,7 +423,7 @@ namespace GaltaVik.Bosses
                     currentFrame = 0;
                 else
                 {
-                    currentFrame = (int)Math.Min(p.CounterPercent * animSequence.Length, animSequence.Length - 1);
+                    currentFrame = (int)Math.Min(stateTimer.CounterPercent * animSequence.Length, animSequence.Length - 1);
                     if (currentFrame == 1 && previousFrame == 0)
                         ThrowFireBall(0);
                 }
@@ -435,7 +435,7 @@ namespace GaltaVik.Bosses
                 if (state == SalamanderState.Breathing)
                     currentFrame = 2;
                 else
-                    currentFrame = (int)Math.Min(p.CounterPercent *(animSequence.Length -1), animSequence.Length - 2);
+                    currentFrame = (int)Math.Min(stateTimer.CounterPercent *(animSequence.Length -1), animSequence.Length - 2);
             }
 
             if (state == SalamanderState.Walking && currentFrame == 1 && previousFrame != 1)

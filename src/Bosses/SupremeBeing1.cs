@@ -87,12 +87,12 @@ namespace GaltaVik.Bosses
 		}
 		public void CastHoly(GameTime gameTime)
 		{
-			Vector2 player = FieldScreen.Player.Position;
-			player.X -= (holySpell1.SpriteWidth - FieldScreen.Player.SpriteWidth) / 2f;
-			player.Y -= (holySpell1.SpriteHeight / 2 + FieldScreen.Player.SpriteHeight);
+			Vector2 target = FieldScreen.Player.Position;
+			target.X -= (holySpell1.SpriteWidth - FieldScreen.Player.SpriteWidth) / 2f;
+			target.Y -= (holySpell1.SpriteHeight / 2 + FieldScreen.Player.SpriteHeight);
 
 			holySpell1.SetValue(400);
-			holySpell1.BeginSpell(20, position, player);
+			holySpell1.BeginSpell(20, position, target);
 		} 
 		public override void Update(GameTime gameTime)
 		{

@@ -312,12 +312,12 @@ namespace GaltaVik.Bosses
 
         protected void CastHoly1(GameTime gameTime)
 		{                        
-            Vector2 direction = FieldScreen.Player.Position;
+            Vector2 target = FieldScreen.Player.Position;
 
-            direction.X -= (holySpell1.SpriteWidth - FieldScreen.Player.SpriteWidth) / 2f;
-            direction.Y -= (holySpell1.SpriteHeight / 2 + FieldScreen.Player.SpriteHeight);
+            target.X -= (holySpell1.SpriteWidth - FieldScreen.Player.SpriteWidth) / 2f;
+            target.Y -= (holySpell1.SpriteHeight / 2 + FieldScreen.Player.SpriteHeight);
             holySpell1.SetValue(400);
-            holySpell1.BeginSpell(15, position, direction);                        
+            holySpell1.BeginSpell(15, position, target);                        
 
             supremeBeing2StateType = SupremeBeing2StateType.Stopped;
             stateTimer.Play(2500);

@@ -48,7 +48,7 @@ namespace GaltaVik.Bosses
             new Vector2(48, 19)
         };
 
-        private Vector2 chaosShitStartPoint = new Vector2(6, 0);
+        private Vector2 chaosShiftStartPoint = new Vector2(6, 0);
 
         //the index of the next waypoint the avatar will head for
         private Vector2 nextChaosShiftPoint;
@@ -293,8 +293,7 @@ namespace GaltaVik.Bosses
         private void SpawnAsteroid(Projectile projectile)
         {
 
-            Vector2 offSet = waypoints[0] * 16 + new Vector2(GaltaVikGame.Random.Next() % 420, -GaltaVikGame.Random.Next() % 92);
-            projectile.Position = offSet;
+            projectile.Position = waypoints[0] * 16 + new Vector2(GaltaVikGame.Random.Next() % 420, -GaltaVikGame.Random.Next() % 92);
             projectile.Direction = new Vector2(0, 4 + GaltaVikGame.Random.Next() % 3);
             projectile.Arm();
             projectile.Enabled = true;
@@ -374,7 +373,7 @@ namespace GaltaVik.Bosses
         {
             for (int l = this.fireBallStartIndex; l < this.fireBallStartIndex + fireBallCount; ++l)
             {
-                projectiles[l].Position = Position + new Vector2((int)(spriteWidth / 2) - 24, (int)(spriteHeight / 2) - 16)
+                projectiles[l].Position = Position + new Vector2(spriteWidth / 2 - 24, spriteHeight / 2 - 16)
                     + new Vector2((float)((l - 1) * projectiles[1].SpriteSheet.SpriteWidth / 2), 0);
                 projectiles[l].Arm();
                 projectiles[l].Enabled = true;
@@ -405,7 +404,7 @@ namespace GaltaVik.Bosses
                 offset = Vector2.Transform(offset, Matrix.CreateRotationZ((float)(Math.PI * Math.Abs(Math.Sin(2 * Math.PI * this.stateTimer.CounterPercent)))));
 
                 float lerpFactor = 0.1f + (1.0f - offsetPercent * l) * 0.3f;
-                projectiles[l].Position = Vector2.Lerp(projectiles[l].Position, Position + new Vector2((int)(spriteWidth / 2) - 24, (int)(spriteHeight / 2) - 16) + offset, lerpFactor);
+                projectiles[l].Position = Vector2.Lerp(projectiles[l].Position, Position + new Vector2(spriteWidth / 2 - 24, spriteHeight / 2 - 16) + offset, lerpFactor);
             }
         }
 
@@ -456,7 +455,7 @@ namespace GaltaVik.Bosses
 
         private void UpdatePreChaosShiftState(GameTime gameTime)
         {
-            Vector2 destination = chaosShitStartPoint * 16;
+            Vector2 destination = chaosShiftStartPoint * 16;
 
             Vector2 direction = destination - Position;
             if (direction.Length() < 2)
@@ -632,9 +631,9 @@ namespace GaltaVik.Bosses
             else
             {
                 //determine the index of the animation offset..
-                int offsetIndex = (int)((float)animSequence.Length * (float)animTimer / (float)AnimLength);
+                int offsetIndex = (int)(animSequence.Length * animTimer / AnimLength);
 
-                spriteSheetX = (int)(animSequence[offsetIndex]) * spriteWidth;
+                spriteSheetX = animSequence[offsetIndex] * spriteWidth;
 
                 if (nextWaypoint > 4 && supremeBeing3State != SupremeBeing3State.Swoop && supremeBeing3State != SupremeBeing3State.PreSwoop)
                 {

@@ -150,43 +150,43 @@ namespace GaltaVik.Bosses
                 child.LoadContent();
                 child.Respawn();
 
-                Vector2 childOffset = Position;
+                Vector2 childPosition = Position;
                 if (i == 0)
                 {
-                    childOffset.X += 64;
-                    childOffset.Y -= 32;
+                    childPosition.X += 64;
+                    childPosition.Y -= 32;
                 }
                 if (i == 1)
                 {
-                    childOffset.X += 64;
-                    childOffset.Y += 32;
+                    childPosition.X += 64;
+                    childPosition.Y += 32;
                 } 
                 else if (i == 2)
                 {
-                    childOffset.X += 96;
-                    childOffset.Y -= 64;
+                    childPosition.X += 96;
+                    childPosition.Y -= 64;
                 } 
                 else if (i == 3)
                 {
-                    childOffset.X += 96;
-                    childOffset.Y += 64;
+                    childPosition.X += 96;
+                    childPosition.Y += 64;
                 }
                 else if (i == 4)
                 {
-                    childOffset.X += 96;
+                    childPosition.X += 96;
                 }
                 else if (i == 5)
                 {
-                    childOffset.X += 32;
-                    childOffset.Y += 24;
+                    childPosition.X += 32;
+                    childPosition.Y += 24;
                 }
                 else if (i == 6)
                 {
-                    childOffset.X += 32;
-                    childOffset.Y -= 24;
+                    childPosition.X += 32;
+                    childPosition.Y -= 24;
                 }
 
-                child.Position = childOffset;
+                child.Position = childPosition;
                 child.Respawn();
                 
                 child.Enabled = true;

@@ -54,9 +54,7 @@ namespace GaltaVik.Bosses
 				child.LoadContent();
 				child.Respawn();
 
-				Vector2 origin = position;
-
-				child.Position = origin;
+				child.Position = position;
 				child.Respawn();
 				child.Enabled = true;
 				EnemySpawnPoint spawn = new EnemySpawnPoint();

@@ -127,7 +127,7 @@ namespace GaltaVik.Items
                 givenEventID = Int32.Parse(itemNode.Attribute("GivenEventID").Value);
             }
 
-            sellPrice = (int)((float)price / 2f);
+            sellPrice = (int)(price / 2f);
         }
 
         public bool Use(Player player)

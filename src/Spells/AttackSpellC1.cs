@@ -41,7 +41,7 @@ namespace GaltaVik.Spells
                     Matrix.CreateRotationZ(MathHelper.TwoPi / 
                     projectiles.Count * i));
                 p.Direction.Normalize();
-                p.Direction *= 4.0f;
+                p.Direction *= projectileSpeed;
                 p.Rotation = MathHelper.PiOver2 + MathHelper.TwoPi / 
                     projectiles.Count * i;
                 p.Attack = GetDefaultAttack(p);

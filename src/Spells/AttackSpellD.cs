@@ -123,7 +123,7 @@ namespace GaltaVik.Spells
                     {
                         projectiles[i].Position = projectilePosition + Vector2.Transform(new Vector2(0, spinDistance),
                             Matrix.CreateRotationZ((MathHelper.TwoPi / projectiles.Count) * i + rotationOffset));
-                        projectiles[i].Rotation = (float)Math.PI / 2.0f + 
+                        projectiles[i].Rotation = MathHelper.PiOver2 + 
                             ((MathHelper.TwoPi / projectiles.Count) * i) + rotationOffset;
                     }
                 }

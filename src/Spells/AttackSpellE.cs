@@ -84,12 +84,12 @@ namespace GaltaVik.Spells
                 // spread them across the screen
                 if (caster.Direction == AvatarDirection.Left || caster.Direction == AvatarDirection.Right)
 				{
-				    float yOffset = 0.9f * FieldScreen.GaltaVikGame.RenderHeight * ((float)i / (float)this.projectiles.Count - 0.5f) + projectile.SpriteSheet.SpriteHeight / 2;
+				    float yOffset = 0.9f * FieldScreen.GaltaVikGame.RenderHeight * ((float)i / this.projectiles.Count - 0.5f) + projectile.SpriteSheet.SpriteHeight / 2;
 				    projectile.Position = new Vector2(projectile.Position.X + projectile.SpriteSheet.SpriteWidth * (i % 2), projectile.Position.Y + yOffset);
 				}
 				else
 				{
-				    float xOffset = FieldScreen.GaltaVikGame.RenderWidth * 0.75f * ((float)i / (float)this.projectiles.Count - 0.5f);
+				    float xOffset = FieldScreen.GaltaVikGame.RenderWidth * 0.75f * ((float)i / this.projectiles.Count - 0.5f);
 				    projectile.Position = new Vector2(projectile.Position.X + xOffset, projectile.Position.Y + (i % 2) * projectile.SpriteSheet.SpriteHeight);
 				    if (caster.Direction == AvatarDirection.Up)
 				        projectile.Position += new Vector2(0, -caster.SpriteHeight);

@@ -38,7 +38,7 @@ namespace GaltaVik.Spells
                         Matrix.CreateRotationZ(MathHelper.TwoPi / (
                         projectiles.Count - 1) * (i - 1)));
                     p.Direction.Normalize();
-                    p.Direction *= 3.0f;
+                    p.Direction *= projectileSpeed;
                     p.Rotation = MathHelper.PiOver2 + MathHelper.TwoPi / 
                         (projectiles.Count - 1) * (i - 1);
                     p.Arm();
@@ -64,7 +64,7 @@ namespace GaltaVik.Spells
             this.intelligence = intelligence;
 
             projectiles[0].Position = CenterProjectileOnCaster(projectiles[0]);
-            projectiles[0].Direction = BaseDirection * 3.0f;
+            projectiles[0].Direction = BaseDirection * projectileSpeed;
             projectiles[0].Attack = GetDefaultAttack(projectiles[0]);
             projectiles[0].Arm();
             projectiles[0].Rotation = DesiredRotation;

@@ -110,7 +110,7 @@ namespace GaltaVik.Spells
 
             // Start the loop.
             projectiles[0].Position = CenterProjectileOnCaster(projectiles[0]);
-            projectiles[0].Direction = BaseDirection * 2;
+            projectiles[0].Direction = BaseDirection * projectileSpeed;
 
             if (BaseDirection.Y != 0)
             {

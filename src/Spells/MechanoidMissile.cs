@@ -54,8 +54,7 @@ namespace GaltaVik.Spells
 			// calculate direction from caster to target
 			Vector2 direction = targetPosition - casterPosition;
 			direction.Normalize();
-			float movementSpeed = 4.0f * Speed;
-			direction *= movementSpeed;
+			direction *= 4.0f * Speed;
 
             this.Position = casterPosition;
 			// reset the projectile

@@ -85,8 +85,7 @@ namespace GaltaVik.Spells
         public override void Update(GameTime gameTime)
         {
             float distance;
-            Vector2 distanceVector3 = targetPosition - projectile.Position;
-            distance = distanceVector3.Length();
+            distance = (targetPosition - projectile.Position).Length();
 
             // Has the fire ball reached it's destination?
             if (arriving) 

@@ -192,7 +192,7 @@ namespace GaltaVik.Spells
 				}
 				else
 				{
-					int bonus = Value + (int)((float)Value * Stats.CalcSpellIntMultiplier(intelligence) / 10f);
+					int bonus = Value + (int)(Value * Stats.CalcSpellIntMultiplier(intelligence) / 10f);
 					if (bonus + player.HP > player.MaxHP)
 					{
 						bonus = player.MaxHP - player.HP;
