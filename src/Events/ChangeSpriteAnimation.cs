@@ -5,7 +5,7 @@ namespace GaltaVik.Events
 {
     class ChangeSpriteAnimation : Event
     {
-        protected int id;
+        protected int spriteAnimationID;
         #region Abstract Implementation
         public override bool Asynchronous
         {
@@ -36,7 +36,7 @@ namespace GaltaVik.Events
 
         public override void BeginEvent()
         {
-            SpriteAnimation spriteAnimation = fieldScreen.GetSpriteAnimation(id);
+            SpriteAnimation spriteAnimation = fieldScreen.GetSpriteAnimation(spriteAnimationID);
             if (changePosition)
             {
                 if (changePositionLength == 0)
@@ -86,7 +86,7 @@ namespace GaltaVik.Events
                 else
                 {
                     stateTimer.Update(gameTime);
-                    fieldScreen.GetSpriteAnimation(id).Position = Vector2.Lerp(startPosition, position * fieldScreen.Map.TileWidth, stateTimer.CounterPercent);
+                    fieldScreen.GetSpriteAnimation(spriteAnimationID).Position = Vector2.Lerp(startPosition, position * fieldScreen.Map.TileWidth, stateTimer.CounterPercent);
                     if (stateTimer.Complete)
                         EndEvent();
                 }
@@ -99,7 +99,7 @@ namespace GaltaVik.Events
 
         public override void LoadXML(XElement node)
         {
-            id = int.Parse(node.Attribute("ID").Value);
+            spriteAnimationID = int.Parse(node.Attribute("ID").Value);
             if (node.Attribute("ContentName") != null)
             {
                 contentName = node.Attribute("ContentName").Value;

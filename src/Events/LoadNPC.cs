@@ -34,7 +34,7 @@ namespace GaltaVik.Events
         #region Action
         public override void BeginEvent()
         {
-            npc = (NPC)GaltaVikGame.NPCS[npcID].CreateInstance(instanceID);
+            npc = GaltaVikGame.NPCS[npcID].CreateInstance(instanceID);
 
             npc.Initialize();
             npc.LoadContent();

@@ -35,8 +35,8 @@ namespace GaltaVik.Events
             position = npc.Position;
             if (waypointID > 0)
             {
-                TiledLib.MapObject o = fieldScreen.Waypoints[waypointID];
-                desiredPosition = new Vector2(o.Bounds.X, o.Bounds.Y);
+                TiledLib.MapObject waypoint = fieldScreen.Waypoints[waypointID];
+                desiredPosition = new Vector2(waypoint.Bounds.X, waypoint.Bounds.Y);
             }
 
             if (speed == 0f)

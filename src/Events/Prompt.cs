@@ -46,11 +46,11 @@ namespace GaltaVik.Events
         {
             this.Message = node.Attribute("Message").Value;
 
-            foreach (XElement interior in node.Elements().First().Elements())
+            foreach (XElement optionNode in node.Elements().First().Elements())
             {
-                this.options.Add(interior.Attribute("Text").Value);
+                this.options.Add(optionNode.Attribute("Text").Value);
                 Event e = new Event(this.fieldScreen);
-                e.LoadXML(interior);
+                e.LoadXML(optionNode);
                 e.Initialize();
                 e.LoadContent();
                 this.events.Add(e);

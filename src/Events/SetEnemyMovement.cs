@@ -9,7 +9,7 @@ namespace GaltaVik.Events
 	{
 		#region Variables
 
-		int id;
+		int enemyID;
 		bool moveEnabled;
 		
 		#endregion
@@ -36,7 +36,7 @@ namespace GaltaVik.Events
 
 		public override void BeginEvent()
 		{
-			fieldScreen.GetEnemyByEnemyID(id).MoveEnabled = moveEnabled;
+			fieldScreen.GetEnemyByEnemyID(enemyID).MoveEnabled = moveEnabled;
 			base.BeginEvent();
 		}
 
@@ -50,7 +50,7 @@ namespace GaltaVik.Events
 		public override void LoadXML(XElement node)
 		{
 			base.LoadXML(node);
-			id = Int32.Parse(node.Attribute("ID").Value);
+			enemyID = Int32.Parse(node.Attribute("ID").Value);
 			moveEnabled = Boolean.Parse(node.Attribute("MoveEnabled").Value);
 		}
 	}

@@ -13,7 +13,7 @@ namespace GaltaVik.Events
         #endregion
         #region VarsConst
 
-        bool complete = true;
+        bool entryComplete = true;
         int journalEntryID;
         bool updateOnly;
         #endregion
@@ -30,15 +30,15 @@ namespace GaltaVik.Events
                 if (!updateOnly)
                 {
                     fieldScreen.ShowPopupTip("Journal entry added.");
-                    GaltaVikGame.GameLog.SetJournalEntryState(journalEntryID, complete);
+                    GaltaVikGame.GameLog.SetJournalEntryState(journalEntryID, entryComplete);
                 }
             }
             else
             {
-                if (state.Complete != complete)
+                if (state.Complete != entryComplete)
                 {
                     fieldScreen.ShowPopupTip("Journal entry updated.");
-                    GaltaVikGame.GameLog.SetJournalEntryState(journalEntryID, complete);
+                    GaltaVikGame.GameLog.SetJournalEntryState(journalEntryID, entryComplete);
                 }
             }
 
@@ -54,7 +54,7 @@ namespace GaltaVik.Events
         public override void LoadXML(XElement node)
         {
             journalEntryID = int.Parse(node.Attribute("ID").Value);
-            complete = node.Attribute("State").Value == "Complete";
+            entryComplete = node.Attribute("State").Value == "Complete";
             if (node.Attribute("UpdateOnly") != null)
             {
                 updateOnly = bool.Parse(node.Attribute("UpdateOnly").Value);

@@ -14,7 +14,7 @@ namespace GaltaVik.Events
         EnemySpawnPoint spawnPoint = new EnemySpawnPoint();
         protected Vector2 position;
         protected int bossID;
-        int id;
+        int instanceID;
 
         public SpawnBoss(FieldScreen fieldScreen)
             : base(fieldScreen)
@@ -50,7 +50,7 @@ namespace GaltaVik.Events
             else if (bossID == 19) enemy = new SupremeBeing2(fieldScreen);
             else if (bossID == 20) enemy = new SupremeBeing3(fieldScreen);
 
-            enemy.ID = id;
+            enemy.ID = instanceID;
             enemy.Position = objectPosition;
             enemy.Initialize();
             enemy.LoadContent();
@@ -70,7 +70,7 @@ namespace GaltaVik.Events
             position = GaltaVikGame.Vector2FromString(node.Attribute("Position").Value);
             bossID = int.Parse(node.Attribute("BossID").Value);
             if (node.Attribute("ID") != null)
-                id = int.Parse(node.Attribute("ID").Value);
+                instanceID = int.Parse(node.Attribute("ID").Value);
 
             base.LoadXML(node);
         }

@@ -9,8 +9,8 @@ namespace GaltaVik.Intro
 	class IntroScreen10 : IntroScreen
 	{
         // the current state of the intro screen
-        private IntroScreeen10State currentState;
-        enum IntroScreeen10State
+        private IntroScreen10State currentState;
+        enum IntroScreen10State
         {
             // display the credits
             Credits,
@@ -39,7 +39,7 @@ namespace GaltaVik.Intro
 		/// </summary>
 		public override void Reset()
 		{
-            this.currentState = IntroScreeen10State.Credits;
+            this.currentState = IntroScreen10State.Credits;
             this.scrollPosition = 250;
 			base.Reset();
 		}
@@ -133,7 +133,7 @@ namespace GaltaVik.Intro
             spriteBatch.Draw(this.theEnd, line, Color.White);
 
             // draw the press A to continue if fully scrolled
-            if (this.currentState == IntroScreeen10State.TheEnd)
+            if (this.currentState == IntroScreen10State.TheEnd)
             {
                 line.X -= 20;
                 line.Y += lineY * 6;
@@ -152,12 +152,12 @@ namespace GaltaVik.Intro
             // keep scrolling the credits
             if (this.scrollPosition >= -800)
             {
-                this.scrollPosition -= (float)1 / 3;
+                this.scrollPosition -= 1f / 3;
             }
             else
             {
                 // take input to end
-                this.currentState = IntroScreeen10State.TheEnd;
+                this.currentState = IntroScreen10State.TheEnd;
                 if (InputManager.ButtonJustPressed(GaltaVikGame.Settings.ConfirmButton)
                     || InputManager.KeyJustPressed(GaltaVikGame.Settings.ConfirmKeys))
                 {

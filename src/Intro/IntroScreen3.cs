@@ -71,11 +71,11 @@ namespace GaltaVik.Intro
 			if (this.camera.X < 0)
 				this.camera.X += 0.5f;
 			
-            Rectangle treatmentRectangle;
+            Rectangle flamesBGSource;
 
 			// repeated background fire
-			treatmentRectangle = new Rectangle(0, 0, villageBGFire.Width, villageBGFire.Height);
-			this.spriteBatch.Draw(villageBGFire, this.flamesBGOffset, treatmentRectangle, AdjustedColor);
+			flamesBGSource = new Rectangle(0, 0, villageBGFire.Width, villageBGFire.Height);
+			this.spriteBatch.Draw(villageBGFire, this.flamesBGOffset, flamesBGSource, AdjustedColor);
 			this.spriteBatch.Draw(villageBGFire, new Vector2(this.flamesBGOffset.X + villageBGFire.Width, 0), AdjustedColor);
 			// draw village and foreground
 			this.spriteBatch.Draw(villageBG, camera, AdjustedColor);

@@ -84,44 +84,44 @@ namespace GaltaVik.Intro
 
             Rectangle destinationRectangle = new Rectangle(0, 0, background.Width, background.Height);
             spriteBatch.Draw(background, flamesBGOffset, destinationRectangle, AdjustedColor);
-            spriteBatch.Draw(background, new Vector2(flamesBGOffset.X + (float)background.Width, 0f), AdjustedColor);
+            spriteBatch.Draw(background, new Vector2(flamesBGOffset.X + background.Width, 0f), AdjustedColor);
 
-            int num = 0;
-            int num2 = 0;
+            int shakeX = 0;
+            int shakeY = 0;
             if (currentState == IntroScreen7State.LightningStrikes && stateTimer.CounterPercent > 0.75f && townFrame < 6)
             {
-                num = -3 + GaltaVikGame.Random.Next(4);
-                num2 = GaltaVikGame.Random.Next(3);
+                shakeX = -3 + GaltaVikGame.Random.Next(4);
+                shakeY = GaltaVikGame.Random.Next(3);
             }
             else if (townFrame == 6)
             {
-                num = -3 + GaltaVikGame.Random.Next(4);
-                num2 = GaltaVikGame.Random.Next(3);
+                shakeX = -3 + GaltaVikGame.Random.Next(4);
+                shakeY = GaltaVikGame.Random.Next(3);
             }
-            destinationRectangle = new Rectangle(num, num2, background.Width, background.Height);
+            destinationRectangle = new Rectangle(shakeX, shakeY, background.Width, background.Height);
             spriteBatch.Draw(mountains, Vector2.Zero, destinationRectangle, AdjustedColor, 0f, Vector2.Zero, 1f, SpriteEffects.None, 0f);
 
             spriteBatch.Draw(galvis, Vector2.Zero, AdjustedColor * galvisOpacity);
 
-            int num3 = townFrame;
-            num = 0;
-            num2 = 0;
+            int shownTownFrame = townFrame;
+            shakeX = 0;
+            shakeY = 0;
             if (currentState == IntroScreen7State.LightningStrikes && stateTimer.CounterPercent > 0.75f)
             {
                 if (townFrame < 6 && GaltaVikGame.FlickerOn)
                 {
-                    num3 = townFrame + 1;
+                    shownTownFrame = townFrame + 1;
                 }
-                num = -3 + GaltaVikGame.Random.Next(4);
-                num2 = GaltaVikGame.Random.Next(3);
+                shakeX = -3 + GaltaVikGame.Random.Next(4);
+                shakeY = GaltaVikGame.Random.Next(3);
             }
             else if (townFrame == 6)
             {
-                num = -3 + GaltaVikGame.Random.Next(4);
-                num2 = GaltaVikGame.Random.Next(3);
+                shakeX = -3 + GaltaVikGame.Random.Next(4);
+                shakeY = GaltaVikGame.Random.Next(3);
             }
-            Rectangle sourceRectangle = new Rectangle(0, num3 * 128, 432, 128);
-            destinationRectangle = new Rectangle(num, num2, background.Width, background.Height);
+            Rectangle sourceRectangle = new Rectangle(0, shownTownFrame * 128, 432, 128);
+            destinationRectangle = new Rectangle(shakeX, shakeY, background.Width, background.Height);
             spriteBatch.Draw(town, destinationRectangle, sourceRectangle, AdjustedColor);
 
             if (currentState == IntroScreen7State.LightningStrikes && (stateTimer.CounterPercent <= 0.75f || townFrame == 6))
@@ -140,7 +140,7 @@ namespace GaltaVik.Intro
         public override void Update(GameTime gameTime)
         {
             flamesBGOffset.X -= 0.66f;
-            if (flamesBGOffset.X <= (float)(-background.Width))
+            if (flamesBGOffset.X <= -background.Width)
             {
                 flamesBGOffset.X += background.Width;
             }

@@ -58,9 +58,9 @@ namespace GaltaVik.Intro
             base.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.LinearClamp, DepthStencilState.None, RasterizerState.CullNone, null, Matrix.CreateTranslation(0, 32, 0));
             graphicsDevice.Clear(GaltaVikGame.BlackColor);
 
-            Rectangle destRectangle;
-            destRectangle = new Rectangle(0, 0, flamesBG.Width, flamesBG.Height);
-            spriteBatch.Draw(flamesBG, flamesBGOffset, destRectangle, AdjustedColor);
+            Rectangle flamesBGSource;
+            flamesBGSource = new Rectangle(0, 0, flamesBG.Width, flamesBG.Height);
+            spriteBatch.Draw(flamesBG, flamesBGOffset, flamesBGSource, AdjustedColor);
             spriteBatch.Draw(flamesBG, new Vector2(flamesBGOffset.X + flamesBG.Width, 0), AdjustedColor);
             spriteBatch.Draw(flamesFG, Vector2.Zero, null, AdjustedColor, 0, Vector2.Zero, 1, flameFGEffect, 0);
             int shakeX = 0;

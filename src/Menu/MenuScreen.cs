@@ -16,7 +16,7 @@ namespace GaltaVik.Menu
         protected Texture2D smallCursor;
         protected Texture2D moreArrow;
         protected SpriteFont font;
-        protected SpriteFont q, smallFont, defaultFont, menuFont, informationFont, dialogFont;
+        protected SpriteFont statFont, smallFont, defaultFont, menuFont, informationFont, dialogFont;
         #endregion
 
         #region State
@@ -41,7 +41,7 @@ namespace GaltaVik.Menu
             moreArrow = Content.Load<Texture2D>(@"Menu//MoreArrow");
             font = Content.Load<SpriteFont>(@"MenuFont");
             font.Spacing = 1f;
-            q = smallFont = defaultFont = menuFont = informationFont = dialogFont = font;
+            statFont = smallFont = defaultFont = menuFont = informationFont = dialogFont = font;
             cursorPosition = new Vector2(280, 100);
             base.LoadContent();
         }

@@ -327,7 +327,7 @@ namespace GaltaVik.Menu
 
 
             //if the cursor is at the Background Music
-            if ((int)selectedOption == 0)
+            if (selectedOption == SettingOptions.MusicVolume)
             {
                 UpdateBGMusicVolume();
             }

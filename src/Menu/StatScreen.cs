@@ -74,31 +74,31 @@ namespace GaltaVik.Menu
             playerINT = player.Intelligence.ToString();
             playerMPower = player.MagicPower.ToString();
             playerGold = player.Gold.ToString();
-            int num = (int)Math.Floor(GaltaVikGame.GameLog.ElapsedTime.TotalHours);
+            int hours = (int)Math.Floor(GaltaVikGame.GameLog.ElapsedTime.TotalHours);
             int minutes = GaltaVikGame.GameLog.ElapsedTime.Minutes;
             int seconds = GaltaVikGame.GameLog.ElapsedTime.Seconds;
-            time = num.ToString().PadLeft(2, '0') + ":" + minutes.ToString().PadLeft(2, '0') + ":" + seconds.ToString().PadLeft(2, '0');
+            time = hours.ToString().PadLeft(2, '0') + ":" + minutes.ToString().PadLeft(2, '0') + ":" + seconds.ToString().PadLeft(2, '0');
         }
 
         protected void DrawItem(string type, Item item, int x1, int x2, int y)
         {
-            spriteBatch.DrawString(q, type, new Vector2(x1, y), Color.White, 0f, Vector2.Zero, fontScale, SpriteEffects.None, 0f);
+            spriteBatch.DrawString(statFont, type, new Vector2(x1, y), Color.White, 0f, Vector2.Zero, fontScale, SpriteEffects.None, 0f);
             spriteBatch.Draw(itemBox, new Vector2(x2, y - 4), Color.White);
             if (item != null)
             {
                 spriteBatch.Draw(itemIcons, new Rectangle(x2 + 1, y - 3, 16, 16), new Rectangle(item.SpriteSheetIndex.X * 16, item.SpriteSheetIndex.Y * 16, 16, 16), Color.White);
-                spriteBatch.DrawString(q, item.Name, new Vector2(x2 + 24, y), Color.White, 0f, Vector2.Zero, fontScale, SpriteEffects.None, 0f);
+                spriteBatch.DrawString(statFont, item.Name, new Vector2(x2 + 24, y), Color.White, 0f, Vector2.Zero, fontScale, SpriteEffects.None, 0f);
             }
         }
 
         protected void DrawSpell(string type, Spell spell, int x1, int x2, int y)
         {
-            spriteBatch.DrawString(q, type, new Vector2(x1, y), Color.White, 0f, Vector2.Zero, fontScale, SpriteEffects.None, 0f);
+            spriteBatch.DrawString(statFont, type, new Vector2(x1, y), Color.White, 0f, Vector2.Zero, fontScale, SpriteEffects.None, 0f);
             spriteBatch.Draw(itemBox, new Vector2(x2, y - 4), Color.White);
             if (spell != null)
             {
                 spriteBatch.Draw(spellIcons, new Rectangle(x2 + 1, y - 3, 16, 16), new Rectangle(spell.IconSpriteSheetIndex.X * 16, spell.IconSpriteSheetIndex.Y * 16, 16, 16), Color.White);
-                spriteBatch.DrawString(q, spell.Name, new Vector2(x2 + 24, y), Color.White, 0f, Vector2.Zero, fontScale, SpriteEffects.None, 0f);
+                spriteBatch.DrawString(statFont, spell.Name, new Vector2(x2 + 24, y), Color.White, 0f, Vector2.Zero, fontScale, SpriteEffects.None, 0f);
             }
         }
 
@@ -108,8 +108,8 @@ namespace GaltaVik.Menu
             int x2 = 140;
             spriteBatch.Begin();
             spriteBatch.Draw(statScreen, Vector2.Zero, Color.White);
-            spriteBatch.DrawString(q, "LEVEL:", new Vector2(58f, 36f), Color.White, 0f, Vector2.Zero, fontScale, SpriteEffects.None, 0f);
-            spriteBatch.DrawString(q, playerLevel, new Vector2(90f, 36f), Color.White, 0f, Vector2.Zero, fontScale, SpriteEffects.None, 0f);
+            spriteBatch.DrawString(statFont, "LEVEL:", new Vector2(58f, 36f), Color.White, 0f, Vector2.Zero, fontScale, SpriteEffects.None, 0f);
+            spriteBatch.DrawString(statFont, playerLevel, new Vector2(90f, 36f), Color.White, 0f, Vector2.Zero, fontScale, SpriteEffects.None, 0f);
             DrawLabeledValue("EXP:", playerXP, x, x2, 57);
             DrawLabeledValue("HP:", playerHP, x, x2, 68);
             DrawLabeledValue("MP:", playerMP, x, x2, 79);
@@ -124,11 +124,11 @@ namespace GaltaVik.Menu
             DrawLabeledValue("MAGIC POWER - ", playerMPower, x, x2, 172);
             if (InputManager.ControllerAvailable)
             {
-                spriteBatch.DrawString(q, "Press \"A\" to change equipment", new Vector2(196f, 32f), Color.Yellow, 0f, Vector2.Zero, fontScale, SpriteEffects.None, 0f);
+                spriteBatch.DrawString(statFont, "Press \"A\" to change equipment", new Vector2(196f, 32f), Color.Yellow, 0f, Vector2.Zero, fontScale, SpriteEffects.None, 0f);
             }
             else
             {
-                spriteBatch.DrawString(q, "Press the \"" + GaltaVikGame.Settings.ConfirmKeys[0] + "\" key to change equipment", new Vector2(130f, 32f), Color.Yellow, 0f, Vector2.Zero, fontScale, SpriteEffects.None, 0f);
+                spriteBatch.DrawString(statFont, "Press the \"" + GaltaVikGame.Settings.ConfirmKeys[0] + "\" key to change equipment", new Vector2(130f, 32f), Color.Yellow, 0f, Vector2.Zero, fontScale, SpriteEffects.None, 0f);
             }
             Item item;
             if (player.WeaponID > 0)
@@ -173,7 +173,7 @@ namespace GaltaVik.Menu
             }
             else
             {
-                spriteBatch.DrawString(q, "SPELL:", new Vector2(189f, 130f), Color.White, 0f, Vector2.Zero, fontScale, SpriteEffects.None, 0f);
+                spriteBatch.DrawString(statFont, "SPELL:", new Vector2(189f, 130f), Color.White, 0f, Vector2.Zero, fontScale, SpriteEffects.None, 0f);
                 spriteBatch.Draw(itemBox, new Vector2(230f, 126f), Color.White);
             }
             if (player.AccessoryID > 0)

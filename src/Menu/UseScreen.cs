@@ -323,8 +323,8 @@ namespace GaltaVik.Menu
                 //filter entries
                 //0==all 1==active only - 2==completed only
 
-                if ((currentJournalOption == 2 && journalEntryState.Complete == false) ||
-                    (currentJournalOption == 1 && journalEntryState.Complete == true))
+                if ((currentJournalOption == (int)JournalEntryType.Complete && journalEntryState.Complete == false) ||
+                    (currentJournalOption == (int)JournalEntryType.Active && journalEntryState.Complete == true))
                 {
                     continue;
                 }
@@ -619,7 +619,7 @@ namespace GaltaVik.Menu
                     xPos,
                     26);
 
-                if (ix == 4 && saveEnabled == false)
+                if (ix == (int)UseMenuItem.Save && saveEnabled == false)
                 {
                     spriteBatch.DrawString(font, menuOptions[ix], optionPosition, Color.Silver);
                 }
@@ -797,10 +797,10 @@ namespace GaltaVik.Menu
         }
         protected void DrawControls(GameTime gameTime)
         {
-            bool showComputerControls = true;
-            showComputerControls = InputManager.ControllerAvailable == true;
+            bool showControllerControls = true;
+            showControllerControls = InputManager.ControllerAvailable == true;
 
-            if (showComputerControls == true)
+            if (showControllerControls == true)
             {
                 spriteBatch.Draw(instructions, Vector2.Zero, Color.White);
                 spriteBatch.DrawString(font, "Prev. Spell", new Vector2(65, 65), Color.White);
