@@ -46,7 +46,7 @@ namespace GaltaVik
 		protected Vector2 velocity = Vector2.Zero;
 		protected Vector2 side = Vector2.Zero;
 		
-		protected float spriteHieghtCollisionPercent = 0.5f;
+		protected float spriteHeightCollisionPercent = 0.5f;
 		
 		protected SteeringBehaviors steeringBehaviors;
 
@@ -613,8 +613,8 @@ namespace GaltaVik
 		
 		public virtual Rectangle GetEnvironmentCollisionBox(Vector2 projectedPosition)
 		{
-			return new Rectangle((int)(projectedPosition.X - EnvironmentCollisionHalo), (int)(projectedPosition.Y + spriteHeight * spriteHieghtCollisionPercent - EnvironmentCollisionHalo), 
-			                     spriteWidth + EnvironmentCollisionHalo*2, (int)(spriteHeight - spriteHeight * spriteHieghtCollisionPercent + EnvironmentCollisionHalo));
+			return new Rectangle((int)(projectedPosition.X - EnvironmentCollisionHalo), (int)(projectedPosition.Y + spriteHeight * spriteHeightCollisionPercent - EnvironmentCollisionHalo), 
+			                     spriteWidth + EnvironmentCollisionHalo*2, (int)(spriteHeight - spriteHeight * spriteHeightCollisionPercent + EnvironmentCollisionHalo));
 		}
 		
 		public bool PositionWalkable(Vector2 desiredPosition)

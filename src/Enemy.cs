@@ -35,7 +35,7 @@ namespace GaltaVik
         private float playerLastSeen;
         private EnemySpecialAttack specialAttack;
         protected Vector2 birthPosition;
-        protected bool invincibile;
+        protected bool invincible;
 
         protected List<Projectile> projectiles = new List<Projectile>();
         protected int id = -1;
@@ -111,10 +111,10 @@ namespace GaltaVik
             }
         }
 
-        public virtual bool Invincibile
+        public virtual bool Invincible
         {
-            get { return invincibile; }
-            set { invincibile = value; }
+            get { return invincible; }
+            set { invincible = value; }
         }
 
         /// <summary>
@@ -139,7 +139,7 @@ namespace GaltaVik
                     currentStateType == AvatarStateType.Dead)
                     return false;
 
-                return !Invincibile;
+                return !Invincible;
 
             }
         }
@@ -350,9 +350,9 @@ namespace GaltaVik
 
                 Rectangle spriteRectangle = new Rectangle(
                     (int)(position.X - EnvironmentCollisionHalo),
-                    (int)(position.Y + spriteHeight * spriteHieghtCollisionPercent - EnvironmentCollisionHalo),
+                    (int)(position.Y + spriteHeight * spriteHeightCollisionPercent - EnvironmentCollisionHalo),
                     spriteWidth + EnvironmentCollisionHalo,
-                    (int)(spriteHeight - spriteHeight * spriteHieghtCollisionPercent + EnvironmentCollisionHalo));
+                    (int)(spriteHeight - spriteHeight * spriteHeightCollisionPercent + EnvironmentCollisionHalo));
 
                 int leftWorld = spriteRectangle.Left;
                 int rightWorld = spriteRectangle.Right;
@@ -773,7 +773,7 @@ namespace GaltaVik
                 damage = Math.Max(damage - CalcDefenseAmount(attack), 0);
             }
  
-            else if (attack.ElementType != Element.None && attack.ElementType == enemyType.HealElemet)
+            else if (attack.ElementType != Element.None && attack.ElementType == enemyType.HealElement)
             {
                 int hpGain = Math.Min(MaxHP - HP, damage);
                 damage = -hpGain;

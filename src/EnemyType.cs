@@ -87,7 +87,7 @@ namespace GaltaVik
         }
 
         private Element healElement;
-        public Element HealElemet
+        public Element HealElement
         {
             get { return healElement; }
         }
@@ -235,7 +235,7 @@ namespace GaltaVik
         /// <summary>
         /// Should this sprite preform environment collision detection or not?
         /// </summary>
-        protected bool evironmentCollisionDisabled;
+        protected bool environmentCollisionDisabled;
         /// <summary>
         /// The type of movement this enemy exibits, random, linear aligned in either the vertical or horizontal direction
         /// </summary>
@@ -267,7 +267,7 @@ namespace GaltaVik
 
         public bool EnvironmentCollisionDisabled
         {
-            get{ return evironmentCollisionDisabled; }
+            get{ return environmentCollisionDisabled; }
         }
 
         public BehaviorType BehaviorType
@@ -413,7 +413,7 @@ namespace GaltaVik
             leftRightSpriteHeight = Int32.Parse(node.Attribute("LeftRightSpriteHeight").Value);
             collisionType = (AvatarCollisionType)Enum.Parse(typeof(AvatarCollisionType), node.Attribute("CollisionType").Value, true);
             collisionBoxPadding = Int32.Parse(node.Attribute("CollisionBoxPadding").Value);
-            evironmentCollisionDisabled = bool.Parse(node.Attribute("EvironmentCollisionDisabled").Value);
+            environmentCollisionDisabled = bool.Parse(node.Attribute("EvironmentCollisionDisabled").Value);
             recoveryTime = GaltaVikGame.ParseFloat(node.Attribute("RecoveryTime").Value);
 
             if (node.Attribute("SoundEffectName") != null) soundEffectName = node.Attribute("SoundEffectName").Value;

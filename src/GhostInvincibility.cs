@@ -56,7 +56,7 @@ namespace GaltaVik
             if (timer.Complete)
             {
                 running = false;
-                enemy.Invincibile = false;
+                enemy.Invincible = false;
                 enemy.Opacity = startOpacity;
             }
         }
@@ -65,7 +65,7 @@ namespace GaltaVik
         {
             this.enemy = enemy;
 
-            enemy.Invincibile = true;
+            enemy.Invincible = true;
             addOpacity = false;
             startOpacity = enemy.Opacity;
             timer.Play(length);

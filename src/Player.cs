@@ -491,7 +491,7 @@ namespace GaltaVik
             return TakeDamage(damage, attackPosition, pushDistance, true, 1250);
         }
 
-        public bool TakeDamage(int damage, Vector2 attackPosition, float pushDistance, bool defend, int revoveryLenth)
+        public bool TakeDamage(int damage, Vector2 attackPosition, float pushDistance, bool defend, int recoveryLength)
         {
             if (defend)
             {
@@ -522,8 +522,8 @@ namespace GaltaVik
 
             if (!takingDamageTimer.Running)
             {
-                if (revoveryLenth > 0)
-                    takingDamageTimer.Play(revoveryLenth);
+                if (recoveryLength > 0)
+                    takingDamageTimer.Play(recoveryLength);
                 if (EquippedShield != null && GaltaVikGame.Random.Next(100) < EquippedShield.Value)
                 {
                     if (defend)

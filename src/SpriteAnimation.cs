@@ -155,7 +155,7 @@ namespace GaltaVik
             }
         }
 
-        private Timer rotaionTimer = new Timer();
+        private Timer rotationTimer = new Timer();
 
         private float rotationSpeed;
 
@@ -249,7 +249,7 @@ namespace GaltaVik
 
         public void Play()
         {
-            rotaionTimer.Play(rotationSpeed);
+            rotationTimer.Play(rotationSpeed);
             animTimer = 0f;
         }
 
@@ -271,11 +271,11 @@ namespace GaltaVik
             position += velocity * (float)gameTime.ElapsedGameTime.TotalMilliseconds;
             if (rotationSpeed > 0f)
             {
-                rotaionTimer.Update(gameTime);
-                if (rotaionTimer.Complete)
+                rotationTimer.Update(gameTime);
+                if (rotationTimer.Complete)
                 {
                     rotation = (rotation + (float)Math.PI / 8f) % ((float)Math.PI * 2f);
-                    rotaionTimer.Play(rotationSpeed);
+                    rotationTimer.Play(rotationSpeed);
                 }
             }
         }

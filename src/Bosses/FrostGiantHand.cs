@@ -40,10 +40,10 @@ namespace GaltaVik.Bosses
             get { return readyToCast; }
         }
 
-        public override bool Invincibile
+        public override bool Invincible
         {
             get { return true; }
-            set { base.Invincibile = value; }
+            set { base.Invincible = value; }
         }
 
         public bool ReadyToSmash

@@ -70,7 +70,7 @@ namespace GaltaVik.Bosses
 			projectiles.Add(holySpell1.Projectile);
 		}
 
-		public override bool Invincibile
+		public override bool Invincible
 		{
 			get
 			{
@@ -82,7 +82,7 @@ namespace GaltaVik.Bosses
 			}
 			set
 			{
-				base.Invincibile = value;
+				base.Invincible = value;
 			}
 		}
 		public void CastHoly(GameTime gameTime)

@@ -35,7 +35,7 @@ namespace GaltaVik.Bosses
 
         private Texture2D armSegment;
 
-        public override bool Invincibile
+        public override bool Invincible
         {
             get
             {
@@ -43,7 +43,7 @@ namespace GaltaVik.Bosses
             }
             set
             {
-                base.Invincibile = value;
+                base.Invincible = value;
             }
         }
 

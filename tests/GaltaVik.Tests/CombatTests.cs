@@ -390,7 +390,7 @@ namespace GaltaVik.Tests
             Wait(10, pinned(() => Player.HP < hp));
             Assert.Equal(hp - 8, Player.HP);
 
-            Wait(300, pinned(() => ghost.Invincibile));
+            Wait(300, pinned(() => ghost.Invincible));
             Assert.False(ghost.Attackable);
             host.Run(g => ghost.Position = Player.Position + new Vector2(28, 8));
             host.Press(Keys.Enter);
