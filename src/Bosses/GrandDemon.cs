@@ -61,7 +61,7 @@ namespace GaltaVik.Bosses
         Meteo meteo;
         Vector2[] waypoints = new Vector2[] { new Vector2(8, 32), new Vector2(22, 32), new Vector2(20, 35), new Vector2(8, 35), new Vector2(15, 28) };
         Vector2 backgroundVelocity = new Vector2(-3, 0);
-        Texture2D startBackround;
+        Texture2D startBackground;
         Texture2D redHell;
         
         public GrandDemon(FieldScreen fieldScreen) : base(fieldScreen, GaltaVikGame.EnemyTypes[77])
@@ -86,7 +86,7 @@ namespace GaltaVik.Bosses
 
             this.stateTimer.Play(1000f);
             this.attackRateTimer.Play(2500);
-            startBackround = this.FieldScreen.Background;
+            startBackground = this.FieldScreen.Background;
             redHell = this.FieldScreen.Content.Load<Texture2D>("SpaceBG1Inverted");
 
             base.LoadContent();
@@ -189,7 +189,7 @@ namespace GaltaVik.Bosses
 
                 if (this.currentStateType == AvatarStateType.Dying || this.currentStateType == AvatarStateType.Dead)
                 {
-                    this.FieldScreen.Background = this.startBackround;
+                    this.FieldScreen.Background = this.startBackground;
                     return;
                 }
             }
@@ -197,7 +197,7 @@ namespace GaltaVik.Bosses
             {
                 if (this.currentStateType == AvatarStateType.Dead)
                 {
-                    this.FieldScreen.Background = this.startBackround;
+                    this.FieldScreen.Background = this.startBackground;
                     return;
                 }
             }
@@ -264,7 +264,7 @@ namespace GaltaVik.Bosses
             }
             else
             {
-                this.FieldScreen.Background = this.startBackround;
+                this.FieldScreen.Background = this.startBackground;
             }
 
             if (demonState == GrandDemonState.Turteling || demonState == GrandDemonState.ClosingWings)

@@ -36,7 +36,7 @@ namespace GaltaVik.Bosses
 
         private float moveSpeed = 1.66f;
         private float idleTime = 5000;
-        private float tansitionTime = 2500;
+        private float transitionTime = 2500;
         private float openTime = 5000;
 
         private SoundEffectInstance hissSound;
@@ -218,7 +218,7 @@ namespace GaltaVik.Bosses
                     }
                     else
                     {
-                        stateTimer.Play(tansitionTime);
+                        stateTimer.Play(transitionTime);
                     }
                 }
 

@@ -13,7 +13,7 @@ namespace GaltaVik.Spells
         private const float projectileSpeed = 4.0f;
 
         private Timer creationTimer = new Timer();
-        private float creationLegth = 3000f;
+        private float creationLength = 3000f;
 
         public AttackSpellI(FieldScreen fieldScreen)
             : base(fieldScreen)
@@ -112,7 +112,7 @@ namespace GaltaVik.Spells
                 count++;
             }
 
-            creationTimer.Play(creationLegth);
+            creationTimer.Play(creationLength);
 
             FieldScreen.CurrentEffect = flashEffect;
             base.BeginSpell(intelligence, caster, targetPosition, gameTime);
