@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
 """Writes Colorize.xnb (MonoGame 3.8.3 DesktopGL, MGFX version 10, OpenGL) from Colorize.glsl and
-GrayScale.glsl, because mgfxc needs wine. Byte layout: /work/shared/gaps/mgfx-format.md section 1-5.
+GrayScale.glsl, because mgfxc needs wine.
 Run: python3 Content/Colorize/build_colorize.py"""
 import os, struct
 
