@@ -16,7 +16,7 @@ using static GaltaVik.Tests.GameHost;
 namespace GaltaVik.Tests
 {
     /// <summary>
-    /// Issue 8: the world's maps, warps and events, played from the title or from a map's start point.
+    /// The world's maps, warps and events, played from the title or from a map's start point.
     /// Long scenes run through the game's own Update (keys included) without waiting for the clock.
     /// </summary>
     [Collection("Game")]
